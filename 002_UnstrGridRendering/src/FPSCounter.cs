@@ -1,0 +1,60 @@
+using System;
+
+namespace Jaldefen.Fennonia.UnstrGridRendering
+{
+   public class FPSCounter
+   {
+      /// <summary>
+      /// Tick count (in milliseconds) of the last measurement step start.
+      /// </summary>
+      private int lastTickCount;
+      /// <summary>
+      /// Frame count in current second.
+      /// </summary>
+      private int fpsTmp;
+      /// <summary>
+      /// Frame count of the last full second step.
+      /// </summary>
+      private int fps;
+
+      public FPSCounter()
+      {
+         Reset();
+      }
+
+      /// <summary>
+      /// Initialize FPS counter with start values. 
+      /// </summary>
+      public void Reset()
+      {
+         lastTickCount = Environment.TickCount;
+         fps = 0;
+         fpsTmp = 0;
+      }
+
+      /// <summary>
+      /// Update FPS counter. 
+      /// </summary>
+      public void Update()
+      {
+         // Add frame in current second.
+         fpsTmp++;
+         if (Environment.TickCount - lastTickCount > 1000)
+         {
+            // Sets start of new second and reset count value.
+            lastTickCount = Environment.TickCount;
+            fps = fpsTmp;
+            fpsTmp = 0;
+         }
+      }
+
+      /// <summary>
+      /// Returns frame count of the last full second step.
+      /// </summary>
+      /// <returns>Number of frames of the last second.</returns>
+      public int GetFPS()
+      {
+         return fps;
+      }
+   }
+}

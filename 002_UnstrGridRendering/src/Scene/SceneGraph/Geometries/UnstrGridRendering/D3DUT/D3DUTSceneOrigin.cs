@@ -1,0 +1,5 @@
+using Jaldefen.Graphics.D3DUT;
+
+namespace Jaldefen.Fennonia.UnstrGridRendering
+{
+}

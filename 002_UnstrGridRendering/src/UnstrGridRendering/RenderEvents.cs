@@ -1,0 +1,6 @@
+namespace Jaldefen.Fennonia.UnstrGridRendering
+{
+	public delegate void RenderingStartEventHandler();
+
+	public delegate void RenderingEndEventHandler();
+}

@@ -1,0 +1,227 @@
+using System;
+using Microsoft.DirectX.Direct3D;
+using Jaldefen.Fennonia.Visualization;
+using Jaldefen.Fennonia.Core;
+using Jaldefen.Fennonia.Numerics;
+
+namespace Jaldefen.Fennonia.UnstrGridRendering
+{
+	/// <summary>
+	/// Wrapps the c# scene class into directx scene
+	/// </summary>
+	public class SceneWrapper : IDisposable
+	{
+		private SceneObjectWrapper[] d3dutSceneObjects;
+		private LightWrapper[] d3dutLights;
+		private SceneOrigin d3dutSceneOrigin;
+
+		private Scene scene;
+
+		private long lmtScene;
+
+		private Point3D minPoint;
+		private Point3D midPoint;
+		private Point3D maxPoint;
+
+		public Point3D MinPoint
+		{
+			get { return minPoint; }
+			set { minPoint = value; }
+		}
+		public Point3D MidPoint
+		{
+			get { return midPoint; }
+			set { midPoint = value; }
+		}
+		public Point3D MaxPoint
+		{
+			get { return maxPoint; }
+			set { maxPoint = value; }
+		}
+
+		/// <summary>
+		/// Creates aa warapper for c# scene
+		/// </summary>
+		/// <param name="scene">Scene to wrap</param>
+		public SceneWrapper(Scene scene)
+		{
+			this.scene = scene;
+			lmtScene = 0;
+
+			d3dutSceneOrigin = new SceneOrigin();
+			UpdateBoundingBox();
+		}
+
+		/// <summary>
+		/// Updates the wrapper and load all required textures and services
+		/// </summary>
+		public void Update(Device device)
+		{
+
+			if (lmtScene == scene.ModificationTime) { return; }
+			lmtScene = scene.ModificationTime;
+
+			int i;
+
+			//loads scenee objects
+			if (scene.SceneObjects != null)
+			{
+				i = 0;
+				foreach (SceneObject so in scene.SceneObjects)
+				{
+					if (so != null)
+					{
+						i++;
+					}
+				}
+				if (d3dutSceneObjects == null || i != d3dutSceneObjects.Length)
+				{
+					d3dutSceneObjects = new SceneObjectWrapper[i];
+					for (int j = 0; j < i; j++)
+					{
+						d3dutSceneObjects[j] = new SceneObjectWrapper();
+					}
+				}
+				for (int j = 0; j < scene.SceneObjects.Count; j++)
+				{
+					if (scene.SceneObjects[j] != null)
+					{
+						d3dutSceneObjects[j].Update(device, (SceneObject)scene.SceneObjects[j]);
+					}
+				}
+			}
+
+			//loads light
+			if (scene.Lights != null)
+			{
+				i = 0;
+				foreach (Light li in scene.Lights)
+				{
+					if (li != null)
+					{
+						i++;
+					}
+				}
+				if (d3dutLights == null || i != d3dutLights.Length)
+				{
+					d3dutLights = new LightWrapper[i];
+					for (int j = 0; j < i; j++)
+					{
+						d3dutLights[j] = new LightWrapper();
+					}
+				}
+				for (int j = 0; j < scene.Lights.Count; j++)
+				{
+					if (scene.Lights[j] != null)
+					{
+						d3dutLights[j].Update(device, (Light)scene.Lights[j]);
+					}
+				}
+			}
+			if (scene.ShowSceneOrigin)
+			{
+				d3dutSceneOrigin.Update(device, scene.SceneOriginSize);
+			}
+		}
+
+		/// <summary>
+		/// Draw the scene.
+		/// </summary>
+		/// <param name="device">Device to draw the scene to.</param>
+		public void Draw(Device device)
+		{
+			//set light
+			if (d3dutLights != null)
+			{
+				int i = 0;
+				foreach (LightWrapper w in d3dutLights)
+				{
+					w.SetLight(device, i);
+					i++;
+				}
+			}
+
+			//draws the scene
+			if (d3dutSceneObjects != null)
+			{
+				foreach (SceneObjectWrapper w in d3dutSceneObjects)
+				{
+					w.Draw(device, scene.Frame);
+				}
+			}
+			if (scene.ShowSceneOrigin)
+			{
+				d3dutSceneOrigin.Draw();
+			}
+		}
+		/// <summary>
+		/// calculates scene bounding box for camera settings
+		/// </summary>
+		private void UpdateBoundingBox()
+		{
+			minPoint = new Point3D(Single.MaxValue, Single.MaxValue, Single.MaxValue);
+			midPoint = new Point3D(0.0D, 0.0D, 0.0D);
+			maxPoint = new Point3D(Single.MinValue, Single.MinValue, Single.MinValue);
+			Point3D tempPoint;
+			int k = 0;
+			foreach (SceneObject so in scene.SceneObjects)
+			{
+				if (so.ShowSceneObject)
+				{
+					if (so.UnstructuredGrid != null && so.UnstructuredGrid.Points!=null)
+					{
+						tempPoint=new Point3D((float)so.UnstructuredGrid.BoundingBox.MinPoint[0], (float)so.UnstructuredGrid.BoundingBox.MinPoint[1], (float)so.UnstructuredGrid.BoundingBox.MinPoint[2]);
+						tempPoint = so.UnstructuredGrid.Transform.Transform(tempPoint);
+						if (minPoint.X > tempPoint.X)
+						{
+							minPoint.X = tempPoint.X;
+						}
+						if (minPoint.Y > tempPoint.Y)
+						{
+							minPoint.Y = tempPoint.Y;
+						}
+						if (minPoint.Z > tempPoint.Z)
+						{
+							minPoint.Z = tempPoint.Z;
+						}
+						tempPoint = new Point3D((float)so.UnstructuredGrid.BoundingBox.MaxPoint[0], (float)so.UnstructuredGrid.BoundingBox.MaxPoint[1], (float)so.UnstructuredGrid.BoundingBox.MaxPoint[2]);
+						tempPoint = so.UnstructuredGrid.Transform.Transform(tempPoint);
+						if (maxPoint.X < tempPoint.X)
+						{
+							maxPoint.X = tempPoint.X;
+						}
+						if (maxPoint.Y < tempPoint.Y)
+						{
+							maxPoint.Y = tempPoint.Y;
+						}
+						if (maxPoint.Z < tempPoint.Z)
+						{
+							maxPoint.Z = tempPoint.Z;
+						}
+						//compute center
+						tempPoint = new Point3D((float)so.UnstructuredGrid.BoundingBox.MidPoint[0], (float)so.UnstructuredGrid.BoundingBox.MidPoint[1], (float)so.UnstructuredGrid.BoundingBox.MidPoint[2]);
+						midPoint = midPoint + tempPoint; k++;
+					}
+				}
+			}
+			midPoint = midPoint / k;
+		}
+
+		#region IDisposable implementation
+
+		public void Dispose()
+		{
+			if (d3dutSceneObjects == null)
+			{
+				return;
+			}
+			foreach (SceneObjectWrapper w in d3dutSceneObjects)
+			{
+				w.Dispose();
+			}
+		}
+
+		#endregion
+
+	}
+}
