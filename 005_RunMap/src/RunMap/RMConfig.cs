@@ -12,7 +12,7 @@ namespace Jaldefen.Fennonia.RunMap
         private const string XML_LIBPATHS = "lib-paths";
 
 
-        CoreConfig coreConfig;
+        CoreConfig coreConfig = new CoreConfig();
 
         protected override void Init()
         {
@@ -29,7 +29,7 @@ namespace Jaldefen.Fennonia.RunMap
 		{
             get
             {
-                return Globals.LibPaths;
+                return coreConfig.LibPaths;
             }
 			set
 			{

@@ -69,10 +69,6 @@ namespace Jaldefen.Fennonia.RunMap
                     }
 
 
-                    // Pokud aplikace neobsahuje zadne aktivni formulare, tak ji ukoncime
-                    if (Globals.FormsHost.ActiveFormsCount == 0)
-                        ((Form)Globals.FormsHost).Close();
-
                     Console.WriteLine("-------------------------------------------------------------------------------");
                 }
 
@@ -86,6 +82,12 @@ namespace Jaldefen.Fennonia.RunMap
                 Globals.experimentLog.ExportXML(DateTime.Now.ToString("yyyyMMddHHmmss") + "_log.xml");
 
                 RunMapCfg.SetAppSettingsEntry("ShowRunningTime", runtime.DisplayModuleRunningTime);
+
+                // Pokud aplikace neobsahuje zadne aktivni formulare, tak ji ukoncime
+                while (Globals.FormsHost == null)
+                    Thread.Sleep(10);
+                if (Globals.FormsHost.ActiveFormsCount == 0)
+                    ((Form)Globals.FormsHost).Close();
 
                 Console.WriteLine("Waiting for forms...");
                 thr.Join();
