@@ -5,6 +5,7 @@ using Jaldefen.Fennonia.Visualization;
 using System.Xml;
 using System.Globalization;
 using Microsoft.DirectX.Direct3D;
+using LightType = Jaldefen.Graphics.D3DUT.LightType;
 
 namespace Jaldefen.Fennonia.UnstrGridRendering
 {

@@ -33,6 +33,10 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         private bool showBoundingBox;
         private float pointSize;
         private RenderElements render;
+        /// <summary>
+        /// Frame (time step) of an animation the object belongs to; -1 for all frames.
+        /// </summary>
+        public int frame = -1;
 
         public string Name
         {
@@ -295,6 +299,14 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             UpdateModificationTime();
         }
 
+
+        /// <summary>
+        /// Sets the frame (time step) of an animation the object belongs to.
+        /// </summary>
+        public void SetFrame(int frame)
+        {
+            this.frame = frame;
+        }
 
         public override string ToString()
         {

@@ -10,13 +10,13 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 	public class D3DUTInfoText
 	{
 		Font font;
-		Runtime runtime;
+		Jaldefen.Graphics.D3DUT.Runtime runtime;
 
 		/// <summary>
 		/// Default constructor.
 		/// </summary>
 		/// <param name="runtime">D3DUT runtime.</param>
-		public D3DUTInfoText(Runtime runtime)
+		public D3DUTInfoText(Jaldefen.Graphics.D3DUT.Runtime runtime)
 		{
 			this.runtime = runtime;
 		}

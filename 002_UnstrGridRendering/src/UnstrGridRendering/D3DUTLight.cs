@@ -1,7 +1,7 @@
 using System;
 using Jaldefen.Fennonia.Numerics;
 using d3dut = Jaldefen.Graphics.D3DUT;
-using lights = Jaldefen.Fennonia.Visualization;
+using lights = Jaldefen.Fennonia.UnstrGridRendering;
 
 namespace Jaldefen.Fennonia.UnstrGridRendering
 {

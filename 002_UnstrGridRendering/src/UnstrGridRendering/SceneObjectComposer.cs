@@ -309,7 +309,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 			sceneObject = new SceneObject();
 		}
 
-		private void SceneObjectComposer_PortDisconnecting(object source, InPort portTo, out bool allowed)
+		private void SceneObjectComposer_PortDisconnecting(object source, OutPort portFrom, InPort portTo, out bool allowed)
 		{
 			allowed = true;
 			if (portTo.Name == "inMaterial")

@@ -165,6 +165,13 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 			rendererParameters.BackgroundColor = Color.LightGray;
 			rendererParameters.UseInternalCamera = true;
 			rendererParameters.UseInternalVirtualTrackball = true;
+
+			ModuleExecutionAborted += new ModuleExecutionAbortedEventHandler(SceneRenderer_ModuleExecutionAborted);
+		}
+
+		void SceneRenderer_ModuleExecutionAborted(object source, bool abortImmediately)
+		{
+			if (renderer != null) renderer.Stop();
 		}
 
 		/// <summary>

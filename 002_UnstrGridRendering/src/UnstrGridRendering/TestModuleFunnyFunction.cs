@@ -90,7 +90,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 		/// </summary>
 		public override void Execute()
 		{
-			if (Environment.TickCount - lastTime > updateDelay)
+			if (triangleMesh == null || Environment.TickCount - lastTime > updateDelay)
 			{
 				lastTime = Environment.TickCount;
 				// previous computation might be still working

@@ -1,5 +1,4 @@
 using Jaldefen.Fennonia.Core;
-using Jaldefen.Fennonia.Core.Collections;
 using Jaldefen.Fennonia.Visualization;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;

@@ -5,7 +5,6 @@ using Microsoft.DirectX;
 
 using Jaldefen.Fennonia;
 using Jaldefen.Fennonia.Core;
-using Jaldefen.Fennonia.Core.Collections;
 using Jaldefen.Fennonia.Visualization;
 
 namespace Jaldefen.Fennonia.UnstrGridRendering

@@ -2,7 +2,6 @@ using System.Windows.Forms;
 
 using Jaldefen.Fennonia;
 using Jaldefen.Fennonia.Core;
-using Jaldefen.Fennonia.Core.Collections;
 using Jaldefen.Fennonia.Visualization;
 
 using D3D = Microsoft.DirectX.Direct3D;

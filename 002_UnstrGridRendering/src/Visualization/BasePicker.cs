@@ -5,6 +5,8 @@ using Microsoft.DirectX.Direct3D;
 using Jaldefen.Fennonia.Core;
 using Jaldefen.Fennonia.Numerics;
 using System.Xml;
+using DataObject = Jaldefen.Fennonia.Core.DataObject;
+using IDataObject = Jaldefen.Fennonia.Core.IDataObject;
 namespace Jaldefen.Fennonia.UnstrGridRendering {
     public class BasePicker : DataObject {
         public event KeyEventHandler KeyUp;

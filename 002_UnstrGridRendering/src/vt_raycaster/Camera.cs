@@ -3,7 +3,6 @@ using System.Xml;
 using System.Globalization;
 using System.Text;
 using Jaldefen.Fennonia.Core;
-using Jaldefen.Fennonia.Base;
 using Jaldefen.Fennonia.Visualization;
 using Jaldefen.Fennonia.Numerics;
 

@@ -80,9 +80,10 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 						d3dutSceneObjects[i] = new D3DUTSceneObject();
 				}
 
+				int j = 0;
 				for (int i=0; i<scene.SceneObjects.Count; i++)
 					if (scene.SceneObjects[i] != null) 
-						d3dutSceneObjects[i].Update(device, (SceneObject)scene.SceneObjects[i]);
+						d3dutSceneObjects[j++].Update(device, (SceneObject)scene.SceneObjects[i]);
 			}
 				
 			if (scene.Lights != null)
@@ -98,9 +99,10 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 						d3dutLights[i] = new D3DUTLight();
 				}
 
+				int j = 0;
 				for (int i=0; i<scene.Lights.Count; i++)
 					if (scene.Lights[i] != null)
-						d3dutLights[i].Update(device, (Light)scene.Lights[i]);
+						d3dutLights[j++].Update(device, (Light)scene.Lights[i]);
 			}
 
 			if (scene.ShowSceneOrigin) d3dutSceneOrigin.Update(device, scene.SceneOriginSize);
@@ -133,7 +135,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 			int visibleSceneObjectsCount = 0;
 			foreach (SceneObject so in this.scene.SceneObjects)
 			{
-				if (so.ShowSceneObject && so.UnstructuredGrid.Points != null)
+				if (so != null && so.ShowSceneObject && so.UnstructuredGrid.Points != null)
 				{
 					Point3D p = new Point3D((float)so.UnstructuredGrid.BoundingBox.MinPoint[0], (float)so.UnstructuredGrid.BoundingBox.MinPoint[1], (float)so.UnstructuredGrid.BoundingBox.MinPoint[2]);
 					p = so.UnstructuredGrid.Transform.Transform(p);
@@ -150,7 +152,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 					visibleSceneObjectsCount++;
 				}
 			}
-			midPoint /= visibleSceneObjectsCount;
+			if (visibleSceneObjectsCount > 0) midPoint /= visibleSceneObjectsCount;
 		}
 
 		public void Dispose()

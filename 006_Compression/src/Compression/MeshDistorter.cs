@@ -117,7 +117,7 @@ namespace Jaldefen.Fennonia.Compression
 			
 			for(int i=0;i<input.Points.Count;i++)
 			{
-				Point3D p = (Point3D)input.Points[i];
+				Point3D p = (Point3D)output.Points[i];
 
 				switch (distortionType)
 				{
@@ -133,14 +133,14 @@ namespace Jaldefen.Fennonia.Compression
 						switch (axis)
 						{
 							case 0: 
-								p.X += (amount * Math.Sin(p.X * normX));
 								p.Y += (amount * Math.Sin(p.X * normX));
 								p.Z += (amount * Math.Sin(p.X * normX));
+								p.X += (amount * Math.Sin(p.X * normX));
 								break;
 							case 1: 
 								p.X += (amount * Math.Sin(p.Y * normY));
-								p.Y += (amount * Math.Sin(p.Y * normY));
 								p.Z += (amount * Math.Sin(p.Y * normY));
+								p.Y += (amount * Math.Sin(p.Y * normY));
 								break;
 							case 2: 
 								p.X += (amount * Math.Sin(p.Z * normZ));

@@ -169,7 +169,7 @@ namespace Jaldefen.Fennonia.Compression
                 return;
             }
 
-            UniformDataArray input = (UniformDataArray)GetInput("Input animation");
+            UniformDataArray input = (UniformDataArray)GetInput("Input animation").DeepCopy();
             int frames = input.Count;
             UniformDataArray output = new UniformDataArray(input.ElemType, input.Count);
 
@@ -472,6 +472,7 @@ namespace Jaldefen.Fennonia.Compression
                     break;
             }
             SetOutput("Output animation", output, false);
+            paramsChanged = false;
             WriteLog("Distortion", distortion);
             WriteLog("Amount", amount);
         }

@@ -4,7 +4,7 @@ using Jaldefen.Fennonia.Visualization;
 
 namespace Jaldefen.Fennonia.Compression
 {
-    [PortInfo("KGError", "KG Error value")]
+    [PortInfo("MSE", "MSE value")]
     [PortInfo("AnimationB", "Second input animation")]
     [PortInfo("AnimationA", "First input animation")]
     class AnimationComparerMSE: Module

@@ -232,6 +232,7 @@ namespace Jaldefen.Fennonia.Compression
                 }
                 line = sr.ReadLine();
             }
+            sr.Close();
             
             Triangle[] trs = tris.ToArray();
             UniformDataArray _tris = UniformDataArray.FromArray(trs);

@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using System.Xml;
 using Jaldefen.Fennonia.Core;
 using Jaldefen.Fennonia.OfficeWrapper;
+using DataObject = System.Windows.Forms.DataObject;
 
 namespace Jaldefen.Fennonia.MapEditor
 {
@@ -84,6 +85,7 @@ namespace Jaldefen.Fennonia.MapEditor
                 components.Dispose();
             }
 
+            Globals.experimentLog.Changed -= experimentLog_Changed;
             base.Dispose(disposing);
         }
 

@@ -755,6 +755,10 @@ namespace Jaldefen.Fennonia.MapEditor
 						}
 						break;
 						
+					case DialogResult.No:
+						this.Stop(this.mapEditor.StopTimeoutMS);
+						break;
+
 					case DialogResult.Cancel:
 						evn.Cancel = true;
 						this.mapEditor.CancelClose = true;
@@ -971,7 +975,7 @@ namespace Jaldefen.Fennonia.MapEditor
 						mapEditor.ModuleView.SelectedModuleType);	
 				}
 				gModule.Location = this.PointToClient(new Point(evn.X, evn.Y)) -
-					(Size)this.AutoScrollPosition - new Size(gModule.Size.Width / 2, gModule.Size.Height/ 4);
+					new Size(gModule.Size.Width / 2, gModule.Size.Height/ 4);
 				gModule.Module.Position = gModule.Location - (Size)this.AutoScrollPosition;
 				selectedGroup.UnselectAll();
 				selectedGroup.SelectModule(gModule);
@@ -1102,7 +1106,7 @@ namespace Jaldefen.Fennonia.MapEditor
 			}
 			try
 			{
-				GControlPoint point = this.AddControlPoint(editConnection, partEditConnection, mouseLocation);
+				GControlPoint point = this.AddControlPoint(editConnection, partEditConnection, mouseLocation - (Size)this.AutoScrollPosition);
 				selectedGroup.SelectControlPoint(point);
 				this.Refresh();
 			}

@@ -80,7 +80,7 @@ public abstract class XmlBaseEntity {
             XmlNode members = doc.DocumentElement.SelectSingleNode("members");
             string selectString = "T:" + type.FullName;
             foreach (XmlElement member in members.SelectNodes("member")) {
-                if (member.GetAttribute("name").StartsWith(selectString)) {
+                if (member.GetAttribute("name").Equals(selectString)) {
                     return member.SelectSingleNode("summary");
                 }
             }

@@ -16,7 +16,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
-using Jaldefen.Fennonia.Visualization.Renderer;
+using Module = Jaldefen.Fennonia.Core.Module;
 using System.Runtime.CompilerServices;
 using Microsoft.Xna.Framework.Design;
 

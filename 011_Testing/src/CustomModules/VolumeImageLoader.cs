@@ -101,7 +101,7 @@ namespace Jaldefen.Fennonia.Testing
             bmp.Dispose();
             for (int i = startIndex; i <= endIndex; i++)
             {
-              ProgressInfo((float)i / (endIndex - startIndex));
+              ProgressInfo((float)(i - startIndex) / (endIndex - startIndex + 1));
 
               try { bmp = new Bitmap(prefix + i + suffix); }
               catch (Exception ex) { throw new FennoniaException(this, "Loading of bitmap failed. Message:" + ex.Message); }
@@ -119,7 +119,7 @@ namespace Jaldefen.Fennonia.Testing
             bmp.Dispose();
             for (int i = startIndex; i <= endIndex; i++)
             {
-              ProgressInfo((float)i / (endIndex - startIndex));
+              ProgressInfo((float)(i - startIndex) / (endIndex - startIndex + 1));
 
               try { bmp = new Bitmap(prefix + i + suffix); }
               catch (Exception ex) { throw new FennoniaException(this, "Loading of bitmap failed. Message:" + ex.Message); }
@@ -137,7 +137,7 @@ namespace Jaldefen.Fennonia.Testing
             bmp.Dispose();
             for (int i = startIndex; i <= endIndex; i++)
             {
-              ProgressInfo((float)i / (endIndex - startIndex));
+              ProgressInfo((float)(i - startIndex) / (endIndex - startIndex + 1));
 
               try { bmp = new Bitmap(prefix + i + suffix); }
               catch (Exception ex) { throw new FennoniaException(this, "Loading of bitmap failed. Message:" + ex.Message); }
@@ -155,7 +155,7 @@ namespace Jaldefen.Fennonia.Testing
             bmp.Dispose();
             for (int i = startIndex; i <= endIndex; i++)
             {
-              ProgressInfo((float)i / (endIndex - startIndex));
+              ProgressInfo((float)(i - startIndex) / (endIndex - startIndex + 1));
 
               try { bmp = new Bitmap(prefix + i + suffix); }
               catch (Exception ex) { throw new FennoniaException(this, "Loading of bitmap failed. Message:" + ex.Message); }
@@ -173,7 +173,7 @@ namespace Jaldefen.Fennonia.Testing
             bmp.Dispose();
             for (int i = startIndex; i <= endIndex; i++)
             {
-              ProgressInfo((float)i / (endIndex - startIndex));
+              ProgressInfo((float)(i - startIndex) / (endIndex - startIndex + 1));
 
               try { bmp = new Bitmap(prefix + i + suffix); }
               catch (Exception ex) { throw new FennoniaException(this, "Loading of bitmap failed. Message:" + ex.Message); }
@@ -191,7 +191,7 @@ namespace Jaldefen.Fennonia.Testing
             bmp.Dispose();
             for (int i = startIndex; i <= endIndex;  i++)
             {
-              ProgressInfo((float)i / (endIndex - startIndex));
+              ProgressInfo((float)(i - startIndex) / (endIndex - startIndex + 1));
 
               try { bmp = new Bitmap(prefix + i + suffix); }
               catch (Exception ex) { throw new FennoniaException(this, "Loading of bitmap failed. Message:" + ex.Message); }
@@ -209,7 +209,7 @@ namespace Jaldefen.Fennonia.Testing
             bmp.Dispose();
             for (int i = startIndex; i <= endIndex; i++)
             {
-              ProgressInfo((float)i / (endIndex - startIndex));
+              ProgressInfo((float)(i - startIndex) / (endIndex - startIndex + 1));
 
               try { bmp = new Bitmap(prefix + i + suffix); }
               catch (Exception ex) { throw new FennoniaException(this, "Loading of bitmap failed. Message:" + ex.Message); }

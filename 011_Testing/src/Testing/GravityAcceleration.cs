@@ -25,9 +25,8 @@ namespace Jaldefen.Fennonia.Testing {
             double weight2 = ((Scalar)GetInput("weight2")).Value;
             Vector2D position1 = (Vector2D)GetInput("pos1");
             Vector2D position2 = (Vector2D)GetInput("pos2");
-            Scalar oc = (Scalar)GetInput("oveckin");
-
-            oveckin = oc.Value;
+            if (GetInPort("oveckin").Link != null)
+                oveckin = ((Scalar)GetInput("oveckin")).Value;
 
             double deltaX = position1.X - position2.X;
             double deltaY = position1.Y - position2.Y;

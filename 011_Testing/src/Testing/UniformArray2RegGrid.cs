@@ -29,7 +29,7 @@ namespace Jaldefen.Fennonia.Testing {
         public override void Execute() {
             if (!IsDataSame("Input array") || output == null || paramsChanged) {
                 UniformDataArray2D inputArray = (UniformDataArray2D)GetInput("Input array");
-                output = new RegGrid2D(inputArray.Height, inputArray.Width);
+                output = new RegGrid2D(inputArray.Width, inputArray.Height);
                 output.AddCellAttrs(attrName, inputArray);
 
                 SetOutput("Output grid", output);

@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
-using VLight = Jaldefen.Fennonia.Visualization.Scene.Light;
+using VLight = Jaldefen.Fennonia.UnstrGridRendering.Light;
 
 namespace Jaldefen.Fennonia.UnstrGridRendering
 {
@@ -46,7 +46,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
         public void SetLight(Device device, int id)
         {
-            device.Lights[id].Type = light.Type;
+            device.Lights[id].Type = (Microsoft.DirectX.Direct3D.LightType)light.Type;
             device.Lights[id].Ambient = ambient;
             device.Lights[id].Diffuse = diffuse;
             device.Lights[id].Specular = specular;
@@ -67,7 +67,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
                 device.VertexFormat = CustomVertex.PositionColored.Format;
                 device.SetStreamSource(0, vertexBuffer, 0);
                 device.DrawPrimitives(PrimitiveType.PointList, 0, 1);
-                if (light.Type != Microsoft.DirectX.Direct3D.LightType.Point)
+                if ((Microsoft.DirectX.Direct3D.LightType)light.Type != Microsoft.DirectX.Direct3D.LightType.Point)
                 {
                     device.DrawPrimitives(PrimitiveType.LineList, 0, 1);
                 }

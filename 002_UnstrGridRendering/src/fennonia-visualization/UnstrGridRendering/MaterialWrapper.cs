@@ -5,14 +5,14 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 {
   public class MaterialWrapper
   {
-    private Jaldefen.Fennonia.Visualization.Material material;
+    private Jaldefen.Fennonia.UnstrGridRendering.Material material;
     private Microsoft.DirectX.Direct3D.Material d3dutMaterial;
 
     private long lmtMaterial = 0;
 
     public MaterialWrapper() { }
 
-    public void Update(Jaldefen.Fennonia.Visualization.Material material, bool materialEnable )
+    public void Update(Jaldefen.Fennonia.UnstrGridRendering.Material material, bool materialEnable )
     {
       if (material != null && lmtMaterial != material.ModificationTime)
       {

@@ -2,8 +2,6 @@ using System.Xml;
 using Jaldefen.Fennonia.Visualization;
 using Jaldefen.Fennonia.Numerics;
 using Jaldefen.Fennonia.Core;
-using Jaldefen.Fennonia.Base;
-using Jaldefen.Fennonia.Common;
 using System.ComponentModel;
 using System.Globalization;
 using System.Diagnostics;

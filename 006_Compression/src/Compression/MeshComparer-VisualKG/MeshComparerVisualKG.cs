@@ -57,7 +57,7 @@ namespace Jaldefen.Fennonia.Compression
 		{
 			if (_done && IsAllDataSame() && IsAllUserSettingsSame())
 			{
-				SetOutput("VisualKGError", _res, true);
+				SetOutput("OutVisualKGError", _res, true);
 				return;
 			}
 

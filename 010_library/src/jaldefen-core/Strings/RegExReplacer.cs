@@ -44,8 +44,7 @@ namespace Jaldefen.Fennonia.Strings
 				_regex=tmp;
 				_inPat=value;
 			}catch(System.ArgumentException){
-				MessageBox.Show("The specified match pattern cannot be compiled!",Name,
-				                MessageBoxButtons.OK,MessageBoxIcon.Error);
+				WriteConsole("The specified match pattern cannot be compiled!");
 			}
 		}
 		

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Xml;
 using Jaldefen.Fennonia.Core;
+using DataObjectAttribute = Jaldefen.Fennonia.Core.DataObjectAttribute;
 
 namespace Jaldefen.Fennonia.Strings
 {

@@ -6,6 +6,8 @@ using Microsoft.DirectX.Direct3D;
 
 namespace Jaldefen.Fennonia.UnstrGridRendering.Legend
 {
+    using Graphics = System.Drawing.Graphics;
+
     /// <summary>
     /// Base class for all legend.
     /// </summary>

@@ -5,6 +5,9 @@ using Jaldefen.Fennonia.Visualization;
 
 namespace Jaldefen.Fennonia.UnstrGridRendering.Legend
 {
+    using Graphics = System.Drawing.Graphics;
+    using Font = System.Drawing.Font;
+
     class VolumeCutLegend : BaseLegend
     {
 

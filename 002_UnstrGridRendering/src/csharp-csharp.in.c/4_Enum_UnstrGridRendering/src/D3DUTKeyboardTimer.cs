@@ -62,6 +62,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
                     pressedKeys.Add(new KeyInfo(pressedKeys[i].KeyCode, pressedKeys[i].Time + delay));
                     pressedKeys.Remove(pressedKeys[i]);
+                    i--;
                 }
             }
         }

@@ -94,28 +94,28 @@ namespace Jaldefen.Fennonia.MMDoc
 							break;
 						case "-html":
 						case "-htm":
-							opt.DocumentationType = OutTypes.Html;
+							opt.DocumentationType = OutTypes.html;
 							break;
 						case "-chm":
-							opt.DocumentationType = OutTypes.Chm;
+							opt.DocumentationType = OutTypes.chm;
 							break;
 						case "-mht":
-							opt.DocumentationType = OutTypes.Mht;
+							opt.DocumentationType = OutTypes.mht;
 							break;
 						case "-hhc":
-							opt.DocumentationType = OutTypes.Hhp;
+							opt.DocumentationType = OutTypes.hhc;
 							break;
 						case "-xml":
-							opt.DocumentationType = OutTypes.Xml;
+							opt.DocumentationType = OutTypes.xml;
 							break;
 						case "-lhtml":
-							opt.DocumentationType = OutTypes.SingleFileHtml;
+							opt.DocumentationType = OutTypes.lhtml;
 							break;
 						case "-doc":
-							opt.DocumentationType = OutTypes.Word;
+							opt.DocumentationType = OutTypes.doc;
 							break;
 						case "-rtf":
-							opt.DocumentationType = OutTypes.Rtf;
+							opt.DocumentationType = OutTypes.rtf;
 							break;
 					}
 				}

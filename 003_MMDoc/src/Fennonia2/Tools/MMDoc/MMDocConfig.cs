@@ -26,7 +26,7 @@ namespace Jaldefen.Fennonia.MMDoc
 		/// </summary>
 		protected override void Init()
 		{
-			outType = OutTypes.Html;
+			outType = OutTypes.html;
 		}
 
 		/// <summary>

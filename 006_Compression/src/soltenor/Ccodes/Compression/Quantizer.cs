@@ -25,6 +25,7 @@ namespace Jaldefen.Fennonia.Compression
         {
             BinaryReader br = new BinaryReader(s);
             delta = br.ReadDouble();
+            invDelta = 1.0/delta;
         }
         public int Quantize(double v)
         {

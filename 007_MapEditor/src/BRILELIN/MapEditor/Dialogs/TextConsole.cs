@@ -167,7 +167,11 @@ namespace Jaldefen.Fennonia.MapEditor {
     protected override void OnClosing(CancelEventArgs evn) {
       evn.Cancel = true;
 
-      item.PerformClick();
+      if (item != null) {
+        item.PerformClick();
+      } else {
+        Hide();
+      }
     }
 
     private void toolBar_ButtonClick(

@@ -15,7 +15,7 @@ namespace Jaldefen.Fennonia.MMDocCore
 	public class ChmCompiler
 	{
 		private string outFile;
-		private string compiler = @"hhc.exe";
+		private string compiler = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "hhc.exe");
 
 		#region CONSTRUCTOR
 

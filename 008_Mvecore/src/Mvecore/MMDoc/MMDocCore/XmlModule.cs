@@ -7,6 +7,7 @@ using System.Collections;
 using System.ComponentModel;
 
 using Jaldefen.Fennonia.Core;
+using Module = Jaldefen.Fennonia.Core.Module;
 
 namespace Jaldefen.Fennonia.MMDocCore
 {

@@ -22,7 +22,7 @@ namespace Examples
             allowed = true;
             switch (portFrom.PortType.Name)
             {
-                case "ScalarNumber":
+                case "Scalar":
                     if (ContainsOutPort("output")) RemoveOutPort("output");
                     AddOutPort("output", typeof(Scalar));
                     break;

@@ -7,7 +7,7 @@ namespace Examples
     /// Generates 2D graph from input scalar value. Sample module
     /// demonstrating min and max ports, bubbling and bubble cycle found.
     /// </summary>
-    [PortInfo("x", "Output indepenedent variable.")]
+    [PortInfo("Sample number", "Output indepenedent variable.")]
     [PortInfo("y", "Input dependent variable.")]
     [PortInfo("graph", "Output generated graph.")]
     public class GenerateGraph : Module

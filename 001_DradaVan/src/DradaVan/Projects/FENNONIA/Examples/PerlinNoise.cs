@@ -60,7 +60,7 @@ namespace Examples
             int[] hex_array = new int[position.Length];
             for (int i = 0; i < dim; i++)
             {
-                hex_array[i] = (int)(position[i] / (1.0 / resolutions[i]));
+                hex_array[i] = Math.Min((int)(position[i] / (1.0 / resolutions[i])), resolutions[i] - 1);
             }
    
             // pole nasobicu bitove masky
@@ -97,7 +97,7 @@ namespace Examples
 
         // Konstruktor- predpokladame, ze rozlisení a omezeni ma stejnou dimenzi
         // (coz pokud uzivatel nevyplni predane parametry, zarucujeme metodami generatoru)
-        public PerlinNoise(int[] resolutions,double[] limits)
+        public PerlinNoise(int[] resolutions,double[] limits, Random generator)
         {
             this.resolutions = (int[])resolutions.Clone();
             this.limits = (double[])limits.Clone();
@@ -109,14 +109,14 @@ namespace Examples
                 multipliers[i]=1;
                 for (int j = 0; j < i; j++)
                 {
-                    multipliers[i] *= resolutions[j];
+                    multipliers[i] *= resolutions[j] + 1;
                 }
             }
 
             int pointsCoord = 1;
             for (int i = 0; i < resolutions.Length; i++)
             {
-                pointsCoord *= resolutions[i];
+                pointsCoord *= resolutions[i] + 1;
             }
 
             array = new double[resolutions.Length][];
@@ -126,8 +126,6 @@ namespace Examples
             {
                 array[i] = new double[pointsCoord];
             }
-            
-            Random generator = new Random();
             
             for (int i = 0; i < resolutions.Length; i++)
             {

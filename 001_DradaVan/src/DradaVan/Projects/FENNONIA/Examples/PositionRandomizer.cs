@@ -22,6 +22,7 @@ namespace Examples
         private int[] resolutions = new int[] { 25, 25, 25, 25 };
 
         UnstrGrid result;
+        Random random;
 
         public int FrequencyCount
         {
@@ -80,11 +81,11 @@ namespace Examples
             {
                 if (seed == 0)
                 {
-                    new Random();
+                    random = new Random();
                 }
                 else
                 {
-                    new Random(seed);
+                    random = new Random(seed);
                 }
 
                 UnstrGrid unstrGrid = (UnstrGrid)GetInput("Input mesh");
@@ -123,7 +124,7 @@ namespace Examples
 
                 for (int i = 0; i < freqCount; i++)
                 {
-                    generators[i] = new PerlinNoise(resols, lims);
+                    generators[i] = new PerlinNoise(resols, lims, random);
                     for (int j = 0; j < resolutions.Length; j++)
                     {
                         lims[j] = lims[j] * decayConst;

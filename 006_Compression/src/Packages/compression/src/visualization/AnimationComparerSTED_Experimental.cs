@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Jaldefen.Fennonia.Numerics;
-using Vec4Mat4 = Jaldefen.Fennonia.Visualization.Vec4Mat4;
 using Jaldefen.Fennonia.Core;
 using Jaldefen.Fennonia.Visualization;
 
@@ -222,7 +221,7 @@ namespace Jaldefen.Fennonia.Compression
 				
 				//normalize errors
 				spatialError /= pointCount * frameCount;
-				temporalError /= pointCount * frameCount;
+				temporalError /= pointCount * (frameCount - 1);
 
 				double error = Math.Sqrt(spatialError * spatialError + weightingConstant * weightingConstant * temporalError * temporalError);
 				WriteLog("Spatial error", spatialError);

@@ -242,14 +242,14 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
                 runtime.Stop();
         }
 
-        private void runtime_DeviceCreated(Runtime sender, Device newDevice)
+        private void runtime_DeviceCreated(Jaldefen.Graphics.D3DUT.Runtime sender, Device newDevice)
         {
             device = newDevice;            
             infoText.CreateFont(device);
 
         }
 
-        private void runtime_Paint(Runtime sender)
+        private void runtime_Paint(Jaldefen.Graphics.D3DUT.Runtime sender)
         {
             long tick = DateTime.Now.Ticks;
 
@@ -296,7 +296,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             device.Present();
         }
 
-        private void runtime_Idle(Runtime sender)
+        private void runtime_Idle(Jaldefen.Graphics.D3DUT.Runtime sender)
         {
             // User defined
             if (Idle != null)
@@ -383,12 +383,12 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             camera.UpdatePosition(mouseX, mouseY, cameraDistance);
         }      
 
-        private void runtime_KeyUp(Runtime sender, KeyEventArgs e)
+        private void runtime_KeyUp(Jaldefen.Graphics.D3DUT.Runtime sender, KeyEventArgs e)
         {
             keyboardTimer.KeyUp(e.KeyCode);
         }
 
-        private void runtime_KeyDown(Runtime sender, KeyEventArgs e)
+        private void runtime_KeyDown(Jaldefen.Graphics.D3DUT.Runtime sender, KeyEventArgs e)
         {
             switch (e.KeyCode)
             {
@@ -417,7 +417,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             }
         }
 
-        private void runtime_MouseUp(Runtime sender, MouseEventArgs e)
+        private void runtime_MouseUp(Jaldefen.Graphics.D3DUT.Runtime sender, MouseEventArgs e)
         {
             if (e.Button == MouseButton.Left)
             {
@@ -426,7 +426,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             }
         }
 
-        private void runtime_MouseMove(Runtime sender, MouseEventArgs e)
+        private void runtime_MouseMove(Jaldefen.Graphics.D3DUT.Runtime sender, MouseEventArgs e)
         {
             if (mouseCapture)
             {
@@ -453,7 +453,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             }
         }
 
-        private void runtime_MouseDown(Runtime sender, MouseEventArgs e)
+        private void runtime_MouseDown(Jaldefen.Graphics.D3DUT.Runtime sender, MouseEventArgs e)
         {
             if (e.Button == MouseButton.Left)
             {

@@ -1,0 +1,15 @@
+<?xml version="1.0" encoding="utf-8"?>
+<!-- One module's settings: the properties its dialog shows. -->
+<xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform">
+	<xsl:import href="res:module.xslt"/>
+
+	<xsl:template match="/">
+		<xsl:for-each select="$module">
+			<xsl:call-template name="page">
+				<xsl:with-param name="heading" select="concat('Settings of ', @shortname)"/>
+			</xsl:call-template>
+		</xsl:for-each>
+	</xsl:template>
+
+	<xsl:template match="module"><xsl:apply-templates select="." mode="dialog"/></xsl:template>
+</xsl:stylesheet>

@@ -1,0 +1,180 @@
+// Stand-in for Managed DirectX's D3DX part (Microsoft.DirectX.Direct3D): fonts, sprites, effects, texture/surface loaders and exceptions; nothing is drawn or saved.
+using System;
+using System.Drawing;
+using System.IO;
+
+namespace Microsoft.DirectX.Direct3D
+{
+	/// <summary>D3DX text font: draws nothing.</summary>
+	public class Font : IDisposable
+	{
+		public Font(Device device, int height, int width, FontWeight weight, int miplevels, bool italic, CharacterSet charset, Precision outputPrecision, FontQuality quality, PitchAndFamily pitchFamily, string faceName)
+		{
+		}
+
+		public bool Disposed { get; private set; }
+
+		/// <summary>Draws nothing; returns the text height, 0.</summary>
+		public int DrawText(Sprite sprite, string text, int x, int y, Color color)
+		{
+			return 0;
+		}
+
+		public void OnLostDevice()
+		{
+		}
+
+		public void OnResetDevice()
+		{
+		}
+
+		public void Dispose()
+		{
+			Disposed = true;
+		}
+	}
+
+	/// <summary>D3DX sprite: draws nothing.</summary>
+	public class Sprite : IDisposable
+	{
+		public Sprite(Device device)
+		{
+		}
+
+		public bool Disposed { get; private set; }
+
+		public void Begin(SpriteFlags flags)
+		{
+		}
+
+		public void Draw2D(Texture srcTexture, Rectangle srcRectangle, SizeF destinationSize, PointF position, Color color)
+		{
+		}
+
+		public void End()
+		{
+		}
+
+		public void OnLostDevice()
+		{
+		}
+
+		public void OnResetDevice()
+		{
+		}
+
+		public void Dispose()
+		{
+			Disposed = true;
+		}
+	}
+
+	/// <summary>D3DX effect: any source "compiles"; one pass, drawing nothing.</summary>
+	public class Effect
+	{
+		private Effect()
+		{
+		}
+
+		public static Effect FromString(Device device, string sourceData, Include includeFile, string skipConstants, ShaderFlags flags, EffectPool pool)
+		{
+			return new Effect();
+		}
+
+		public string Technique { get; set; }
+
+		public void SetValue(string parameter, BaseTexture texture)
+		{
+		}
+
+		public void SetValue(string parameter, int value)
+		{
+		}
+
+		public void CommitChanges()
+		{
+		}
+
+		/// <summary>Returns the number of passes, 1.</summary>
+		public int Begin(FX flags)
+		{
+			return 1;
+		}
+
+		public void BeginPass(int pass)
+		{
+		}
+
+		public void EndPass()
+		{
+		}
+
+		public void End()
+		{
+		}
+
+		public void OnLostDevice()
+		{
+		}
+
+		public void OnResetDevice()
+		{
+		}
+	}
+
+	/// <summary>Include handler of effect compilation (callers pass null).</summary>
+	public abstract class Include
+	{
+	}
+
+	/// <summary>Pool of shared effect parameters (callers pass null).</summary>
+	public sealed class EffectPool
+	{
+		private EffectPool()
+		{
+		}
+	}
+
+	/// <summary>Texture loading and saving.</summary>
+	public static class TextureLoader
+	{
+		/// <summary>A texture of the requested size (any size from the image file is not read); a missing file throws.</summary>
+		public static Texture FromFile(Device device, string srcFile, int width, int height, int mipLevels, Usage usage, Format format, Pool pool, Filter filter, Filter mipFilter, int colorKey)
+		{
+			if (!File.Exists(srcFile))
+			{
+				throw new FileNotFoundException("Texture file not found.", srcFile);
+			}
+			return new Texture(device, width, height, mipLevels, usage, format, pool);
+		}
+
+		/// <summary>Saves nothing.</summary>
+		public static void Save(string destFile, ImageFileFormat destFormat, BaseTexture srcTexture)
+		{
+		}
+	}
+
+	/// <summary>Surface saving.</summary>
+	public static class SurfaceLoader
+	{
+		/// <summary>Saves nothing.</summary>
+		public static void Save(string destFile, ImageFileFormat destFormat, Surface srcSurface)
+		{
+		}
+	}
+
+	/// <summary>The device was lost.</summary>
+	public class DeviceLostException : Exception
+	{
+	}
+
+	/// <summary>Out of video memory.</summary>
+	public class OutOfVideoMemoryException : Exception
+	{
+	}
+
+	/// <summary>Invalid call.</summary>
+	public class InvalidCallException : Exception
+	{
+	}
+}

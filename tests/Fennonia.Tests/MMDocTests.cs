@@ -1,0 +1,159 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Jaldefen.Fennonia.Core;
+using Xunit;
+
+namespace Jaldefen.Fennonia.Tests
+{
+	/// <summary>MMDoc.exe documenting the Numerics library, run in bin/ as its user runs it.</summary>
+	public class MMDocTests
+	{
+		static string Root()
+		{
+			string dir = AppDomain.CurrentDomain.BaseDirectory;
+			while (!File.Exists(Path.Combine(dir, "Fennonia.sln")))
+				dir = Path.GetDirectoryName(dir);
+			return dir;
+		}
+
+		static string Bin => Path.Combine(Root(), "bin");
+
+		static string Run(string file, string args, string dir, out int exitCode)
+		{
+			var start = new ProcessStartInfo(file, args);
+			start.UseShellExecute = false;
+			start.RedirectStandardOutput = true;
+			start.RedirectStandardError = true;
+			start.WorkingDirectory = dir;
+			using (var process = Process.Start(start))
+			{
+				string output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
+				Assert.True(process.WaitForExit(120000));
+				exitCode = process.ExitCode;
+				return output;
+			}
+		}
+
+		static string MMDoc(string args, out int exitCode)
+		{
+			return Run("mono", "MMDoc.exe " + args, Bin, out exitCode);
+		}
+
+		static string NewDir()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "mmdoc-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			return dir;
+		}
+
+		/// <summary>Every module of Numerics is named with the descriptions (or names) of its ports.</summary>
+		static void AssertNamesModulesAndPorts(string text)
+		{
+			foreach (Type t in typeof(Jaldefen.Fennonia.Numerics.ScalarSum).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(Module)) && !t.IsAbstract))
+			{
+				Assert.Contains(t.Name, text);
+				Module module = (Module)Activator.CreateInstance(t);
+				foreach (Port port in module.InPorts.Cast<Port>().Concat(module.OutPorts))
+					Assert.Contains(PortInfoAttribute.GetDescriptionByName(t, port.Name) ?? port.Name, text);
+			}
+		}
+
+		[Theory]
+		[InlineData("-html", "doc/index.html;doc/*.html")]
+		[InlineData("-xml", "index.xml")]
+		[InlineData("-lhtml", "doc/linear-doc.html")]
+		[InlineData("-hhc", "doc/toc.hhc;doc/project.hhp;doc/index.hhk;doc/*.html")]
+		[InlineData("-chm", "doc.chm")]
+		[InlineData("-mht", "doc/linear-doc.mht")]
+		[InlineData("-doc", "doc/linear-doc.doc")]
+		[InlineData("-rtf", "doc/linear-doc.rtf")]
+		public void EachOutputTypeDocumentsTheModulesAndTheirPorts(string type, string files)
+		{
+			string dir = NewDir();
+			int exitCode;
+			string output = MMDoc("-l Numerics " + type + " -name " + Path.Combine(dir, "doc"), out exitCode);
+			Assert.Equal(0, exitCode);
+			Assert.Contains("Documentation was successfully generated.", output);
+			StringBuilder text = new StringBuilder();
+			foreach (string pattern in files.Split(';'))
+			{
+				string[] found = Directory.GetFiles(Path.Combine(dir, Path.GetDirectoryName(pattern)), Path.GetFileName(pattern));
+				Assert.NotEmpty(found);
+				foreach (string file in found)
+					text.Append(File.ReadAllText(file));
+			}
+			if (type == "-chm")
+			{
+				Assert.False(Directory.Exists(Path.Combine(dir, "doc")));
+				Run("chmls", "extractall doc.chm chm", dir, out exitCode);
+				text.Clear();
+				foreach (string file in Directory.GetFiles(Path.Combine(dir, "chm"), "*.html"))
+					text.Append(File.ReadAllText(file));
+			}
+			if (type == "-mht")
+				Assert.Contains("Content-Type: multipart/related", text.ToString());
+			if (type == "-rtf")
+				Assert.StartsWith("{\\rtf1", text.ToString());
+			AssertNamesModulesAndPorts(text.ToString());
+			Directory.Delete(dir, true);
+		}
+
+		[Fact]
+		public void WithoutArgumentsItPrintsHelpAndReturns1()
+		{
+			int exitCode;
+			Assert.Contains("Run: mmdoc.exe -l name_of_library", MMDoc("", out exitCode));
+			Assert.Equal(1, exitCode);
+		}
+
+		[Fact]
+		public void ALibraryWithoutItsXmlFileIsReported()
+		{
+			string dir = NewDir();
+			File.Copy(Path.Combine(Bin, "Numerics.dll"), Path.Combine(dir, "Numerics.dll"));
+			int exitCode;
+			string output = MMDoc("-l " + Path.Combine(dir, "Numerics") + " -xml -name " + Path.Combine(dir, "doc"), out exitCode);
+			Assert.Contains("FennoniaException: Could not find file", output);
+			Assert.Contains(Path.Combine(dir, "Numerics.xml"), output);
+			Assert.NotEqual(0, exitCode);
+			Directory.Delete(dir, true);
+		}
+
+		[Fact]
+		public void NoProtectedLeavesOutTheProtectedMembers()
+		{
+			string dir = NewDir();
+			int exitCode;
+			MMDoc("-l Numerics -xml -name " + Path.Combine(dir, "all", "doc"), out exitCode);
+			MMDoc("-l Numerics -xml -noprotected -name " + Path.Combine(dir, "public", "doc"), out exitCode);
+			Assert.Contains("right=\"Protected\"", File.ReadAllText(Path.Combine(dir, "all", "index.xml")));
+			Assert.DoesNotContain("right=\"Protected\"", File.ReadAllText(Path.Combine(dir, "public", "index.xml")));
+			Directory.Delete(dir, true);
+		}
+
+		[Fact]
+		public void WShowsTheWarningsAboutMissingComments()
+		{
+			string dir = NewDir();
+			int exitCode;
+			Assert.DoesNotContain("WARNING", MMDoc("-l Numerics -xml -name " + Path.Combine(dir, "doc"), out exitCode));
+			Assert.Contains("WARNING: Module Jaldefen.Fennonia.Numerics.FileCount has no description.", MMDoc("-l Numerics -xml -w -name " + Path.Combine(dir, "doc"), out exitCode));
+			Directory.Delete(dir, true);
+		}
+
+		[Fact]
+		public void TheChosenOutputTypeIsRememberedForTheNextRun()
+		{
+			string dir = NewDir();
+			int exitCode;
+			MMDoc("-l Numerics -lhtml -name " + Path.Combine(dir, "first"), out exitCode);
+			Assert.Contains("key=\"out-type\" value=\"lhtml\"", File.ReadAllText(Path.Combine(Bin, "MMDoc.exe.config")));
+			MMDoc("-l Numerics -name " + Path.Combine(dir, "second"), out exitCode);
+			Assert.True(File.Exists(Path.Combine(dir, "second", "linear-second.html")));
+			Directory.Delete(dir, true);
+		}
+	}
+}
