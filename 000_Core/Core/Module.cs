@@ -286,13 +286,18 @@ namespace Jaldefen.Fennonia.Core
 				OnDataReady(port);
 		}
 
-		/// <summary>Runs <see cref="Execute"/> and remembers the inputs and settings it has seen.</summary>
+		/// <summary>
+		/// Runs <see cref="Execute"/> and remembers the inputs and settings it has seen: the data its inputs held
+		/// when it started (a module that feeds its own input sees that data next time), and what it pulled.
+		/// </summary>
 		internal void ExecuteModule()
 		{
-			Execute();
-			foreach (InPort port in inPorts)
-				port.seenVersion = port.version;
+			List<InPort> ports = new List<InPort>(inPorts);
+			long[] versions = ports.ConvertAll(p => p.version).ToArray();
 			settingsSeen = SettingsText();
+			Execute();
+			for (int i = 0; i < ports.Count; i++)
+				ports[i].seenVersion = ports[i].autoUpdate ? versions[i] : ports[i].version;
 		}
 
 		#endregion

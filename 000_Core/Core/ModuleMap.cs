@@ -180,11 +180,13 @@ namespace Jaldefen.Fennonia.Core
 
 		#region XML
 
-		/// <summary>Loads the map file, adding its modules and connections to this map.</summary>
+		/// <summary>Loads the map file in place of what the map holds.</summary>
 		public void LoadFromXML(string file)
 		{
 			XmlDocument doc = new XmlDocument();
 			doc.Load(file);
+			modules.Clear();
+			program.Clear();
 			XmlElement root = doc.DocumentElement;
 			if (root.HasAttribute("nruns"))
 				nRuns = int.Parse(root.GetAttribute("nruns"), Globals.nfi);

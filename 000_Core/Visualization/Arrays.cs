@@ -204,9 +204,15 @@ namespace Jaldefen.Fennonia.Visualization
 			return true;
 		}
 
+		/// <summary>e.g. "UniformDataArray of Scalar [3]: 1; 2; 3", the first index running fastest; at most 16 elements, then "...".</summary>
 		public override string ToString()
 		{
-			return GetType().Name + " of " + elemType.Name + " [" + string.Join(",", Array.ConvertAll(lengths, l => l.ToString(Globals.nfi))) + "]";
+			StringBuilder sb = new StringBuilder(GetType().Name + " of " + elemType.Name + " [" + XmlData.Join(lengths) + "]");
+			for (int i = 0; i < array.Length && i < 16; i++)
+				sb.Append(i == 0 ? ": " : "; ").Append(array.GetValue(i));
+			if (array.Length > 16)
+				sb.Append("; ...");
+			return sb.ToString();
 		}
 	}
 

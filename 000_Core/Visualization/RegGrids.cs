@@ -105,7 +105,10 @@ namespace Jaldefen.Fennonia.Visualization
 
 		public override string ToString()
 		{
-			return "RegGrid2D " + width + "x" + height + " (" + string.Join(", ", new List<string>(cellAttrs.Keys).ToArray()) + ")";
+			string text = "RegGrid2D " + width + "x" + height;
+			foreach (KeyValuePair<string, UniformDataArray2D> kv in cellAttrs)
+				text += "; " + kv.Key + ": " + kv.Value;
+			return text;
 		}
 	}
 

@@ -82,6 +82,7 @@ namespace Jaldefen.Fennonia.Tests
 			map.SaveIntoXML(file);
 			var loaded = new ModuleMap();
 			loaded.LoadFromXML(file);
+			loaded.LoadFromXML(file);
 			File.Delete(file);
 
 			Assert.Equal(4, loaded.NRuns);
@@ -95,6 +96,16 @@ namespace Jaldefen.Fennonia.Tests
 			Assert.Same(loaded.GetModule("S").GetOutPort("Number"), port.Link);
 			Assert.Equal(new[] { 10, 30 }, port.Path.ConvertAll(p => p.X));
 			Assert.Equal(new[] { 20, 40 }, port.Path.ConvertAll(p => p.Y));
+		}
+
+		[Fact]
+		public void ASumFeedingItsOwnInputAccumulatesOverTheRuns()
+		{
+			var map = MapRunner.Run("<map>" +
+				"<module type='Jaldefen.Fennonia.Numerics.ScalarSource' name='S'><config number='2' random='False'/></module>" +
+				"<module type='Jaldefen.Fennonia.Numerics.ScalarSum' name='Sum'/>" +
+				"<connection from='S' out='Number' to='Sum' in='A'/><connection from='Sum' out='Sum' to='Sum' in='B'/></map>", 4);
+			Assert.Equal(8.0, ((Scalar)MapRunner.Output(map, "Sum", "Sum")).Value);
 		}
 
 		[Fact]

@@ -32,6 +32,8 @@ namespace Jaldefen.Fennonia.RunMap
             Thread thr = new Thread(ts);
             thr.SetApartmentState(ApartmentState.STA);
             thr.Start();
+            while (Globals.FormsHost == null)
+                Thread.Sleep(10);
 
             Runtime runtime = new Runtime();
 
@@ -84,8 +86,6 @@ namespace Jaldefen.Fennonia.RunMap
                 RunMapCfg.SetAppSettingsEntry("ShowRunningTime", runtime.DisplayModuleRunningTime);
 
                 // Pokud aplikace neobsahuje zadne aktivni formulare, tak ji ukoncime
-                while (Globals.FormsHost == null)
-                    Thread.Sleep(10);
                 if (Globals.FormsHost.ActiveFormsCount == 0)
                     ((Form)Globals.FormsHost).Close();
 

@@ -125,7 +125,6 @@ namespace Jaldefen.Fennonia.DorbeVan.SimpleXNARenderer
 				timer.Start();
 				Application.Run(window);
 			}
-			new Thread(delegate() { for (int k = 0; k < 6; k++) { Thread.Sleep(500); foreach (Form f in Application.OpenForms) Console.WriteLine("DIAG " + f.GetType().Name + " visible=" + f.Visible + " disposed=" + f.IsDisposed); Console.WriteLine("DIAG --"); } }).Start();
 		}
 
 		/// <summary>One step of the animation: the frame the controls ask for, the screenshots, the end.</summary>

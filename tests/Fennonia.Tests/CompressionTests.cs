@@ -1,0 +1,489 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Jaldefen.Fennonia.Compression;
+using Jaldefen.Fennonia.Core;
+using Jaldefen.Fennonia.Numerics;
+using Jaldefen.Fennonia.Visualization;
+using Xunit;
+
+namespace Jaldefen.Fennonia.Tests
+{
+	/// <summary>
+	/// A small animation made for the tests: frames of a closed sphere (18 points, 32 triangles) or of an open
+	/// 4 x 4 grid, each frame moved by Move * frame along (1, 0.5, 0) and waved by Wave along z.
+	/// </summary>
+	public class AnimationSource : Module
+	{
+		public int Frames { get; set; } = 2;
+		public bool Open { get; set; }
+		public double Move { get; set; }
+		public double Wave { get; set; }
+
+		public AnimationSource()
+		{
+			AddOutPort("Animation", typeof(UniformDataArray));
+			AddOutPort("First", typeof(TriangleMesh));
+			AddOutPort("Last", typeof(TriangleMesh));
+		}
+
+		/// <summary>The points and triangles of the sphere (octahedron split once) or of the grid.</summary>
+		public static void Shape(bool open, out List<double[]> points, out List<int[]> triangles)
+		{
+			points = new List<double[]>();
+			triangles = new List<int[]>();
+			if (open)
+			{
+				for (int i = 0; i < 16; i++)
+					points.Add(new double[] { i % 4, i / 4, 0 });
+				for (int i = 0; i < 3; i++)
+					for (int j = 0; j < 3; j++)
+					{
+						int a = i * 4 + j;
+						triangles.Add(new[] { a, a + 1, a + 5 });
+						triangles.Add(new[] { a, a + 5, a + 4 });
+					}
+				return;
+			}
+			for (int k = 0; k < 6; k++)
+				points.Add(new double[] { k == 0 ? 1 : k == 1 ? -1 : 0, k == 2 ? 1 : k == 3 ? -1 : 0, k == 4 ? 1 : k == 5 ? -1 : 0 });
+			var mids = new Dictionary<long, int>();
+			var pts = points;
+			Func<int, int, int> mid = (a, b) =>
+			{
+				long key = Math.Min(a, b) * 100L + Math.Max(a, b);
+				if (!mids.ContainsKey(key))
+				{
+					double[] m = { pts[a][0] + pts[b][0], pts[a][1] + pts[b][1], pts[a][2] + pts[b][2] };
+					double l = Math.Sqrt(m.Sum(c => c * c));
+					pts.Add(m.Select(c => c / l).ToArray());
+					mids[key] = pts.Count - 1;
+				}
+				return mids[key];
+			};
+			int[][] faces = { new[] { 0, 2, 4 }, new[] { 2, 1, 4 }, new[] { 1, 3, 4 }, new[] { 3, 0, 4 }, new[] { 2, 0, 5 }, new[] { 1, 2, 5 }, new[] { 3, 1, 5 }, new[] { 0, 3, 5 } };
+			foreach (int[] f in faces)
+			{
+				int ab = mid(f[0], f[1]), bc = mid(f[1], f[2]), ca = mid(f[2], f[0]);
+				triangles.AddRange(new[] { new[] { f[0], ab, ca }, new[] { ab, f[1], bc }, new[] { ca, bc, f[2] }, new[] { ab, bc, ca } });
+			}
+		}
+
+		public TriangleMesh Frame(int f)
+		{
+			List<double[]> points;
+			List<int[]> triangles;
+			Shape(Open, out points, out triangles);
+			var mesh = new TriangleMesh();
+			mesh.Points = UniformDataArray.FromArray(points.Select(p => new Point3D(p[0] + Move * f, p[1] + Move * f / 2, p[2] + Wave * Math.Sin(f + 3 * p[0]))).ToArray());
+			mesh.AddCells("triangles", UniformDataArray.FromArray(triangles.Select(t => new Triangle(t[0], t[1], t[2])).ToArray()));
+			return mesh;
+		}
+
+		public override void Execute()
+		{
+			SetOutput("Animation", UniformDataArray.FromArray(Enumerable.Range(0, Frames).Select(Frame).ToArray()));
+			SetOutput("First", Frame(0));
+			SetOutput("Last", Frame(Frames - 1));
+		}
+	}
+
+	/// <summary>A grey palette made for the tests: 0 is black, 1 is white.</summary>
+	public class GreyPalette : Module
+	{
+		public GreyPalette()
+		{
+			AddInPort("Value", typeof(Scalar));
+			AddOutPort("Color", typeof(ColorRGBA));
+		}
+
+		public override void Execute()
+		{
+			float v = (float)((Scalar)GetInput("Value")).Value;
+			SetOutput("Color", new ColorRGBA(v, v, v));
+		}
+	}
+
+	/// <summary>The compression modules (006), each run from a map, and the codecs they rest on.</summary>
+	public class CompressionTests
+	{
+		static string Module(string type, string name, string properties = "")
+		{
+			string ns = type.Contains(".") ? "Jaldefen.Fennonia." : "Jaldefen.Fennonia.Compression.";
+			return "<module type='" + ns + type + "' name='" + name + "'><config><Properties>" + properties + "</Properties></config></module>";
+		}
+
+		static string P(string name, object value)
+		{
+			string type = value is bool ? "System.Boolean" : value is int ? "System.Int32" : value is double ? "System.Double" : value is string ? "System.String" : value.GetType().FullName;
+			return "<" + name + " type='" + type + "'>" + Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture) + "</" + name + ">";
+		}
+
+		static string Link(string from, string outPort, string to, string inPort)
+		{
+			return "<connection from='" + from + "' out='" + outPort + "' to='" + to + "' in='" + inPort + "'/>";
+		}
+
+		static string Source(int frames, bool open = false, double move = 0, double wave = 0)
+		{
+			return Module("Tests.AnimationSource", "Source", P("Frames", frames) + P("Open", open) + P("Move", move) + P("Wave", wave));
+		}
+
+		static T Out<T>(ModuleMap map, string module, string port)
+		{
+			return (T)MapRunner.Output(map, module, port);
+		}
+
+		static double Value(ModuleMap map, string module, string port)
+		{
+			return Out<Scalar>(map, module, port).Value;
+		}
+
+		static Point3D[] Points(IDataObject frame)
+		{
+			return (Point3D[])((UnstrGrid)frame).Points.Array;
+		}
+
+		static void AssertSameAnimation(UniformDataArray expected, UniformDataArray actual, double tolerance = 0)
+		{
+			Assert.Equal(expected.Count, actual.Count);
+			for (int f = 0; f < expected.Count; f++)
+			{
+				Assert.All(Points(expected[f]).Zip(Points(actual[f]), (a, b) => (a - b).Abs()), d => Assert.InRange(d, 0, tolerance));
+				Func<IDataObject, IEnumerable<string>> tris = g => ((UnstrGrid)g).GetCells(typeof(Triangle))[0].Cast<Triangle>().Select(t => t.ToString());
+				Assert.Equal(tris(expected[f]), tris(actual[f]));
+			}
+		}
+
+		#region Files
+
+		void AssertSavedFileLoadsBack(string saver, string saverProperties, string loader, double tolerance)
+		{
+			string file = Path.GetTempFileName();
+			var saved = MapRunner.Run("<map>" + Source(3, false, 0.2, 0.1) + Module(saver, "Saver", P("FileName", file) + saverProperties) +
+				Link("Source", "Animation", "Saver", "Animation") + "</map>");
+			var loaded = MapRunner.Run("<map>" + Module(loader, "Loader", P("FileName", file)) + "</map>");
+			AssertSameAnimation(Out<UniformDataArray>(saved, "Source", "Animation"), Out<UniformDataArray>(loaded, "Loader", "Animation"), tolerance);
+			File.Delete(file);
+		}
+
+		[Fact]
+		public void VrmlSavedAnimationLoadsBackEqual()
+		{
+			AssertSavedFileLoadsBack("AnimationVRMLSaver", P("Optimize", false), "AnimationVRMLLoader", 0);
+		}
+
+		[Fact]
+		public void BinarySavedAnimationLoadsBackEqualInFloats()
+		{
+			AssertSavedFileLoadsBack("AnimationBinarySaver", P("IncludeNormals", false), "AnimationBinaryLoader", 1e-6);
+		}
+
+		#endregion
+
+		#region CODDYAC
+
+		[Fact]
+		public void CoddyacFileDecompressesToTheCompressorsReconstruction()
+		{
+			string file = Path.GetTempFileName();
+			var compressed = MapRunner.Run("<map>" + Source(6, false, 0.05, 0.1) +
+				Module("CompressorCoddyac", "Compressor", P("FileName", file) + P("BaseSize", 6) + P("QuantizationBits", 8.0)) +
+				Module("AnimationComparerMSE", "MSE") + Link("Source", "Animation", "Compressor", "AnimationIn") +
+				Link("Source", "Animation", "MSE", "AnimationA") + Link("Compressor", "AnimationOut", "MSE", "AnimationB") + "</map>");
+			var decompressed = MapRunner.Run("<map>" + Source(6, false, 0.05, 0.1) + Module("DummyCompressor", "Renumber") +
+				Module("DecompressorCoddyac", "Decompressor", P("FileName", file)) + Module("AnimationComparerMSE", "MSE") +
+				Link("Source", "Animation", "Renumber", "InAnimation") + Link("Renumber", "OutAnimation", "MSE", "AnimationA") +
+				Link("Decompressor", "Animation", "MSE", "AnimationB") + "</map>");
+			double error = Value(compressed, "MSE", "MSE");
+			Assert.InRange(error, 1e-6, 0.01);
+			Assert.Equal(error, Value(decompressed, "MSE", "MSE"), 9);
+			Assert.Equal(8.0 * new FileInfo(file).Length / (18 * 6), Value(compressed, "Compressor", "bpfv"), 9);
+			File.Delete(file);
+		}
+
+		[Fact]
+		public void DummyCompressorRenumbersPointsAndTrianglesTogether()
+		{
+			var map = MapRunner.Run("<map>" + Source(2, true, 0.3, 0.2) + Module("DummyCompressor", "Renumber") +
+				Link("Source", "Animation", "Renumber", "InAnimation") + "</map>");
+			var input = Out<UniformDataArray>(map, "Source", "Animation");
+			var output = Out<UniformDataArray>(map, "Renumber", "OutAnimation");
+			for (int f = 0; f < 2; f++)
+			{
+				Func<IDataObject, IEnumerable<string>> surface = g => ((UnstrGrid)g).GetCells(typeof(Triangle))[0].Cast<Triangle>()
+					.Select(t => string.Join(" ", new[] { t.V1, t.V2, t.V3 }.Select(v => Points(g)[v].ToString()).OrderBy(s => s))).OrderBy(s => s);
+				Assert.Equal(Points(input[f]).Select(p => p.ToString()).OrderBy(s => s), Points(output[f]).Select(p => p.ToString()).OrderBy(s => s));
+				Assert.Equal(surface(input[f]), surface(output[f]));
+			}
+		}
+
+		#endregion
+
+		#region Distorters, curvature, length
+
+		[Fact]
+		public void AnimationDistorterAddsNoiseOfTheAmountAndLeavesItsInputAlone()
+		{
+			var map = MapRunner.Run("<map>" + Source(4) + Module("AnimationDistorter", "Distorter", P("Amount", 0.01)) +
+				Link("Source", "Animation", "Distorter", "Input animation") + "</map>");
+			var input = Out<UniformDataArray>(map, "Source", "Animation");
+			var output = Out<UniformDataArray>(map, "Distorter", "Output animation");
+			var source = new AnimationSource();
+			var diffs = new List<double>();
+			for (int f = 0; f < 4; f++)
+			{
+				Assert.Equal(Points(source.Frame(f)).Select(p => p.ToString()), Points(input[f]).Select(p => p.ToString()));
+				foreach (var d in Points(input[f]).Zip(Points(output[f]), (a, b) => b - a))
+					diffs.AddRange(new[] { d.X, d.Y, d.Z });
+			}
+			Assert.InRange(Math.Sqrt(diffs.Average(d => d * d)), 0.007, 0.013);
+		}
+
+		[Fact]
+		public void MeshDistorterSineMovesEachPointByTheSineOfItsUnchangedCoordinate()
+		{
+			var map = MapRunner.Run("<map>" + Source(1) + Module("MeshDistorter", "Distorter", P("Amount", 0.1) + P("Axis", 0) +
+				P("DistortionType1", "Sine")) + Link("Source", "First", "Distorter", "InMesh") + "</map>");
+			Point3D[] input = Points(Out<UnstrGrid>(map, "Source", "First"));
+			Point3D[] output = Points(Out<UnstrGrid>(map, "Distorter", "OutMesh"));
+			for (int i = 0; i < input.Length; i++)
+			{
+				double s = 0.1 * Math.Sin(input[i].X * Math.PI);
+				Assert.Equal(new Point3D(input[i].X + s, input[i].Y + s, input[i].Z + s).ToString(), output[i].ToString());
+			}
+			Assert.Equal(Points(new AnimationSource().Frame(0)).Select(p => p.ToString()), input.Select(p => p.ToString()));
+		}
+
+		[Fact]
+		public void GaussCurvatureOfAClosedMeshSumsToFourPi()
+		{
+			var map = MapRunner.Run("<map>" + Source(1) + Module("GaussCurvature", "Curvature", P("NormalizeArea", false)) +
+				Link("Source", "First", "Curvature", "Input") + "</map>");
+			var gc = Out<UnstrGrid>(map, "Curvature", "Output").GetPointAttrs("GC");
+			Assert.Equal(4 * Math.PI, gc.Cast<Scalar>().Sum(s => s.Value), 9);
+		}
+
+		[Fact]
+		public void ArrayLengthCountsTheFrames()
+		{
+			var map = MapRunner.Run("<map>" + Source(5) + Module("ArrayLength", "Length") + Link("Source", "Animation", "Length", "Array") + "</map>");
+			Assert.Equal(5, Out<Integer>(map, "Length", "Length").Value);
+		}
+
+		#endregion
+
+		#region Comparers and painters of a still animation whose second frame is shifted by (a, a, a)
+
+		const double A = 0.001;
+
+		static ModuleMap Shifted(string modules, string links)
+		{
+			return MapRunner.Run("<map>" + Source(2) + Module("AnimationDistorter", "Shift", P("Amount", A) + P("Freq", 0.5) + P("Distortion", "SinTemp")) +
+				modules + Link("Source", "Animation", "Shift", "Input animation") + links + "</map>");
+		}
+
+		static ModuleMap Compared(string comparer)
+		{
+			return Shifted(Module(comparer, "Comparer"), Link("Source", "Animation", "Comparer", "AnimationA") + Link("Shift", "Output animation", "Comparer", "AnimationB"));
+		}
+
+		/// <summary>The temporal error of a point of the shifted frame: its speed change over the speed of the still original.</summary>
+		static double TemporalError()
+		{
+			double dt = 3e-4, d = Math.Sqrt(3) * A / (2 * Math.Sqrt(3)); // shift over the diagonal of the box of the sphere
+			return (Math.Sqrt(d * d + dt * dt) - dt) / dt;
+		}
+
+		[Fact]
+		public void AnimationComparerMSEAveragesThePointDistances()
+		{
+			Assert.Equal(Math.Sqrt(3) * A / 2, Value(Compared("AnimationComparerMSE"), "Comparer", "MSE"), 12);
+		}
+
+		[Fact]
+		public void AnimationComparerKGRelatesTheErrorToTheSpreadAroundTheFrameMeans()
+		{
+			Assert.Equal(100 * Math.Sqrt(18 * 3 * A * A) / Math.Sqrt(2 * 18), Value(Compared("AnimationComparerKG"), "Comparer", "KGError"), 9);
+		}
+
+		[Fact]
+		public void AnimationComparerSTEDSeesOnlyTheTemporalErrorOfAShift()
+		{
+			Assert.Equal(0.00009144 * TemporalError(), Value(Compared("AnimationComparerSTED"), "Comparer", "Error"), 12);
+		}
+
+		[Fact]
+		public void AnimationComparerSTEDExperimentalAveragesSquaredTemporalErrorsOverFramePairs()
+		{
+			Assert.Equal(9.144e-5 * Math.Pow(TemporalError(), 2), Value(Compared("AnimationComparerSTED_Experimental"), "Comparer", "Error"), 12);
+		}
+
+		[Fact]
+		public void PaintersAddTheSquaredAndThePlainDistances()
+		{
+			var map = Shifted(Module("AnimationSqrDistPainter", "Sqr") + Module("AnimationDistancePainter", "Plain"),
+				Link("Source", "Animation", "Sqr", "Original") + Link("Shift", "Output animation", "Sqr", "Distorted") +
+				Link("Source", "Animation", "Plain", "Original") + Link("Shift", "Output animation", "Plain", "Distorted"));
+			Func<string, string, int, double[]> attr = (m, name, f) => ((UnstrGrid)Out<UniformDataArray>(map, m, "Painted")[f]).GetPointAttrs(name).Cast<Scalar>().Select(s => s.Value).ToArray();
+			Assert.All(attr("Sqr", "SqrError", 0).Concat(attr("Plain", "distortion", 0)), v => Assert.Equal(0, v));
+			Assert.All(attr("Sqr", "SqrError", 1), v => Assert.Equal(3 * A * A, v, 15));
+			Assert.All(attr("Plain", "distortion", 1), v => Assert.Equal(Math.Sqrt(3) * A, v, 15));
+		}
+
+		[Fact]
+		public void AnimationColorMappingTakesItsColoursFromThePalette()
+		{
+			var map = Shifted(Module("AnimationSqrDistPainter", "Sqr") + Module("AnimationColorMapping", "Mapping", P("InputAttribute", "SqrError") +
+				P("OutputAttribute", "Colour")) + Module("Tests.GreyPalette", "Palette"),
+				Link("Source", "Animation", "Sqr", "Original") + Link("Shift", "Output animation", "Sqr", "Distorted") +
+				Link("Sqr", "Painted", "Mapping", "InAnimation") + Link("Mapping", "OutValue", "Palette", "Value") + Link("Palette", "Color", "Mapping", "InColor"));
+			var frames = Out<UniformDataArray>(map, "Mapping", "OutAnimation");
+			Assert.All(((UnstrGrid)frames[0]).GetPointAttrs("Colour").Cast<ColorRGBA>(), c => Assert.Equal(0, c.Red));
+			Assert.All(((UnstrGrid)frames[1]).GetPointAttrs("Colour").Cast<ColorRGBA>(), c => Assert.Equal(255, c.Red));
+		}
+
+		static ModuleMap MeshCompared(string comparer, string properties)
+		{
+			return MapRunner.Run("<map>" + Source(2, false, 0.2) + Module(comparer, "Comparer", properties) +
+				Link("Source", "First", "Comparer", "InMeshOriginal") + Link("Source", "Last", "Comparer", "InMeshDistorted") + "</map>");
+		}
+
+		[Fact]
+		public void MeshComparerMSEOfAMovedMeshIsTheSquaredMove()
+		{
+			Assert.Equal(0.2 * 0.2 * 1.25, Value(MeshCompared("MeshComparerMSE", P("Normalize", false)), "Comparer", "OutMSE"), 12);
+		}
+
+		[Fact]
+		public void MeshComparerVisualKGOfAMovedMeshIsHalfTheMove()
+		{
+			Assert.Equal(0.2 * Math.Sqrt(1.25) / 2, Value(MeshCompared("MeshComparerVisualKG", ""), "Comparer", "OutVisualKGError"), 12);
+		}
+
+		#endregion
+
+		[Theory]
+		[InlineData("LinearMulti")]
+		[InlineData("LinearSingle")]
+		[InlineData("ExpMulti")]
+		[InlineData("ExpMulti2")]
+		public void PESFindsTheParametersOfTheTargetRate(string algorithm)
+		{
+			// rate = p0 + p1, distortion = 1/p0 + 1/p1: rate 6 at equal slopes is p0 = p1 = 3
+			string name = "PES" + algorithm;
+			MapRunner.Run("<map>" + Module("PES", name, "<Algorithm type='Jaldefen.Fennonia.Compression.PES+PESAlgorithm'>" + algorithm + "</Algorithm>" +
+				P("TargetValue", 6.0) + P("InitialValues", "1;2") + P("InitialSteps", "0.5;0.5") + P("MinimalValues", "0.1;0.1") + P("MaximalValues", "20;20")) +
+				"<module type='Jaldefen.Fennonia.Numerics.ScalarSource' name='One'><config number='1' random='False'/></module>" +
+				Module("Numerics.ScalarSum", "Rate") + Module("Numerics.ScalarDiv", "D0") + Module("Numerics.ScalarDiv", "D1") + Module("Numerics.ScalarSum", "Distortion") +
+				Link(name, "OutParam0", "Rate", "A") + Link(name, "OutParam1", "Rate", "B") + Link("One", "Number", "D0", "A") + Link(name, "OutParam0", "D0", "B") +
+				Link("One", "Number", "D1", "A") + Link(name, "OutParam1", "D1", "B") + Link("D0", "Result", "Distortion", "A") + Link("D1", "Result", "Distortion", "B") +
+				Link("Rate", "Sum", name, "InRate") + Link("Distortion", "Sum", name, "InDistortion") + "</map>");
+			lock (Globals.experimentLog.Experiments)
+			{
+				var log = Globals.experimentLog.Experiments.Last(e => e.Items.ContainsKey(name)).Items[name];
+				Assert.InRange((double)log["Bitrate"].Item, 5.9, 6.1);
+				Assert.InRange((double)log["Parameter0"].Item, 2.8, 3.2);
+				Assert.InRange((double)log["Parameter1"].Item, 2.8, 3.2);
+			}
+		}
+
+		#region Codecs
+
+		[Fact]
+		public void ArithCoderDecodesExactlyWhatItEncodedInBothForms()
+		{
+			var random = new Random(7);
+			int[] small = Enumerable.Range(0, 3000).Select(i => random.Next(5)).ToArray();
+			int[] wide = Enumerable.Range(0, 3000).Select(i => i % 7 == 0 ? random.Next(int.MinValue, int.MaxValue) : (int)(random.NextDouble() * random.NextDouble() * 200) - 100).ToArray();
+			var stream = new MemoryStream();
+			ArithCoder.encode(small, stream);
+			new ArithCoder(stream, 3, 2, 5, 3).Encode(wide);
+			ArithCoder.encode(new int[0], stream);
+			stream.WriteByte(42);
+			stream.Position = 0;
+			Assert.Equal(small, ArithCoder.decode(stream));
+			Assert.Equal(wide, new ArithCoder(stream, 3, 2, 5, 3).Decode());
+			Assert.Empty(ArithCoder.decode(stream));
+			Assert.Equal(42, stream.ReadByte());
+		}
+
+		[Theory]
+		[InlineData(1)]
+		[InlineData(2)]
+		public void HuffmanCoderDecodesWhatItEncoded(int contexts)
+		{
+			var random = new Random(5);
+			int[] data = Enumerable.Range(0, 600).Select(i => (int)(random.NextDouble() * random.NextDouble() * 40) - 8).ToArray();
+			var stream = new MemoryStream();
+			HuffmanCoder.encode(data, stream, contexts, true);
+			stream.Position = 0;
+			Assert.Equal(data, HuffmanCoder.decode(stream));
+		}
+
+		[Fact]
+		public void QuantizerReadBackQuantizesAndRestoresLikeTheWrittenOne()
+		{
+			var written = new UniformQuantizer(0.37);
+			var stream = new MemoryStream();
+			written.Serialize(stream);
+			stream.Position = 0;
+			var read = new UniformQuantizer(1);
+			read.Deserialize(stream);
+			foreach (double v in new[] { -3.3, 0.1, 5.0, 123.4 })
+			{
+				Assert.Equal(written.Quantize(v), read.Quantize(v));
+				Assert.Equal(written.Restore(written.Quantize(v)), read.Restore(read.Quantize(v)));
+				Assert.InRange(read.Restore(read.Quantize(v)) - v, -0.185, 0.185);
+			}
+		}
+
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void EdgebreakerDecompressesTheTopologyItCompressed(bool open)
+		{
+			TriangleMesh mesh = new AnimationSource { Open = open }.Frame(0);
+			var triangles = mesh.GetCells(typeof(Triangle))[0];
+			var order = new List<int>();
+			var stream = new MemoryStream();
+			var compressor = new EdgebreakerCompressor { OutputStream = stream };
+			compressor.firstTriangleEventHandler += (s, e) => order.AddRange(new[] { ((TopologyEventData)e).LeftCornerVertexIndex, ((TopologyEventData)e).RightCornerVertexIndex, ((TopologyEventData)e).CornerVertexIndex });
+			compressor.newVectorEventHandler += (s, e) => order.Add(((TopologyEventData)e).CornerVertexIndex);
+			compressor.Run(triangles, mesh.Points.Count);
+
+			var original = new int[mesh.Points.Count];
+			int next = 0;
+			stream.Position = 0;
+			var decompressor = new EdgebreakerDecompressor { InputStream = stream };
+			decompressor.firstTriangleEventHandler += (s, e) => { var d = (TopologyEventData)e; original[d.LeftCornerVertexIndex] = order[next++]; original[d.RightCornerVertexIndex] = order[next++]; original[d.CornerVertexIndex] = order[next++]; };
+			decompressor.newVectorEventHandler += (s, e) => original[((TopologyEventData)e).CornerVertexIndex] = order[next++];
+			var decoded = decompressor.Run();
+
+			Assert.Equal(order.Count, next); // the decompressor replays the vertex events of the compressor
+			Func<IEnumerable<Triangle>, Func<int, int>, IEnumerable<string>> faces = (ts, map) => ts.Select(t => string.Join(" ", new[] { map(t.V1), map(t.V2), map(t.V3) }.OrderBy(v => v))).OrderBy(f => f);
+			Assert.Equal(faces(triangles.Cast<Triangle>(), v => v), faces(decoded.Cast<Triangle>(), v => original[v]));
+		}
+
+		[Fact]
+		public void PcaBasisReconstructsTheData()
+		{
+			// 40 samples of length 6 in a plane through (3, ..., 3): two components rebuild them
+			var random = new Random(3);
+			double[][] data = Enumerable.Range(0, 40).Select(i =>
+			{
+				double a = random.NextDouble(), b = random.NextDouble();
+				return Enumerable.Range(0, 6).Select(j => 3 + a * Math.Sin(j) + b * Math.Cos(2 * j)).ToArray();
+			}).ToArray();
+			var pca = new PCA(PCA.PCAMethod.EVD, true);
+			pca.Data = data;
+			pca.ComputeBasis();
+			Assert.True(pca.EigenValues[1] > 1e6 * Math.Abs(pca.EigenValues[2]));
+			foreach (double[] sample in data)
+				Assert.All(pca.Decode(pca.GetCoefs(sample, 2)).Zip(sample, (r, s) => r - s), d => Assert.InRange(d, -1e-9, 1e-9));
+		}
+
+		#endregion
+	}
+}
