@@ -60,7 +60,18 @@ namespace Jaldefen.Fennonia.Core
 		public virtual void Save()
 		{
 			lock (fileLock)
-				doc.Save(file);
+				Write();
+		}
+
+		/// <summary>Writes the document through a new file, so that other programs never read half of it.</summary>
+		private void Write()
+		{
+			string temp = file + "." + System.Diagnostics.Process.GetCurrentProcess().Id + ".tmp";
+			doc.Save(temp);
+			if (File.Exists(file))
+				File.Replace(temp, file, null);
+			else
+				File.Move(temp, file);
 		}
 
 		/// <summary>The value of the appSettings key, or null.</summary>
@@ -104,7 +115,7 @@ namespace Jaldefen.Fennonia.Core
 				sectionElement.AppendChild(add);
 			}
 			add.SetAttribute("value", value);
-			doc.Save(file);
+			Write();
 		}
 	}
 

@@ -20,6 +20,8 @@ namespace Jaldefen.Fennonia.MapEditor
 		private ToolStripMenuItem itemLineAntialiasing, itemAlignToNeighbour, itemAlignToNearPoint;
 		private ToolStripMenuItem itemModuleView, itemConsole, itemDebug;
 		private ToolStripStatusLabel statusLabel;
+		/// <summary>Shows the state of the active map in the status bar.</summary>
+		private Timer statusTimer;
 		private ModuleLibraryView moduleView;
 		private Splitter splitter;
 		private TextConsole console;
@@ -39,6 +41,10 @@ namespace Jaldefen.Fennonia.MapEditor
 			console.Item = itemConsole;
 			debug = new TextConsole(this, "Debug", "Debug");
 			debug.Item = itemDebug;
+			console.Size = meConfig.GetWindowSize("Console", console.Size);
+			console.Location = meConfig.GetWindowPosition("Console", new Point(Right, Top));
+			debug.Size = meConfig.GetWindowSize("Debug", debug.Size);
+			debug.Location = meConfig.GetWindowPosition("Debug", new Point(Right, console.Bottom));
 			ActivateMapItems(false, false);
 		}
 
@@ -79,6 +85,10 @@ namespace Jaldefen.Fennonia.MapEditor
 			StatusStrip statusStrip = new StatusStrip();
 			statusLabel = new ToolStripStatusLabel();
 			statusStrip.Items.Add(statusLabel);
+			statusTimer = new Timer();
+			statusTimer.Interval = 250;
+			statusTimer.Tick += delegate { UpdateStatus(); };
+			statusTimer.Start();
 
 			moduleView = new ModuleLibraryView();
 			moduleView.Dock = DockStyle.Left;
@@ -188,9 +198,6 @@ namespace Jaldefen.Fennonia.MapEditor
 		private GMap ShowMap(GMap gMap)
 		{
 			gMap.MdiParent = this;
-			gMap.ModifiedChanged += new EventHandler(gMap_Changed);
-			gMap.StateChanged += new EventHandler(gMap_Changed);
-			gMap.StepChanged += new EventHandler(gMap_Changed);
 			gMap.Show();
 			return gMap;
 		}
@@ -234,20 +241,13 @@ namespace Jaldefen.Fennonia.MapEditor
 			if (disposing)
 			{
 				ModuleMap.ModuleTypeNotFound -= new ModuleMap.ModuleNotFoundEventHandler(moduleMap_ModuleTypeNotFound);
+				statusTimer.Dispose();
 				if (experimentLogView != null)
 				{
 					experimentLogView.Dispose();
 				}
 			}
 			base.Dispose(disposing);
-		}
-
-		private void gMap_Changed(object sender, EventArgs e)
-		{
-			if (IsHandleCreated)
-			{
-				BeginInvoke(new MethodInvoker(UpdateStatus));
-			}
 		}
 
 		private void moduleMap_ModuleTypeNotFound(ModuleMap map, string moduleType)
@@ -439,7 +439,7 @@ namespace Jaldefen.Fennonia.MapEditor
 		/// <summary>How long a stopped map may take to end before its thread is aborted.</summary>
 		internal int StopTimeoutMS
 		{
-			get { return 3000; }
+			get { return 2000; }
 		}
 
 		internal bool AutoExperimentIncrement

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.CompilerServices;
-using System.Threading;
 using System.Windows.Forms;
 
 using Jaldefen.Fennonia.Core;
@@ -17,16 +16,8 @@ namespace Jaldefen.Fennonia.MapEditor
 		[STAThread]
 		static void Main(string[] args)
 		{
-			// The windows of modules live on the thread of the forms host, as in RunMap.
-			Thread formsThread = new Thread(delegate()
-			{
-				Globals.FormsHost = new FormsHost();
-				Application.Run((Form)Globals.FormsHost);
-			});
-			formsThread.IsBackground = true;
-			formsThread.SetApartmentState(ApartmentState.STA);
-			formsThread.Start();
-
+			// The windows of modules are shown on the thread of the editor.
+			Globals.FormsHost = new FormsHost();
 			MapEditor mapEditor = new MapEditor(args.Length > 0 ? args[0] : null);
 			mapEditor.ConnectProgram();
 			Application.Run(mapEditor);

@@ -68,13 +68,11 @@ namespace Jaldefen.Fennonia.MapEditor
 		protected override void OnItemDrag(ItemDragEventArgs e)
 		{
 			TreeNode node = (TreeNode)e.Item;
-Console.Error.WriteLine("DBG ItemDrag " + node.Text);
 			if (node.Tag is Type)
 			{
 				selectedModuleType = (Type)node.Tag;
 				selectedModuleName = node.Text;
-				DragDropEffects r = DoDragDrop(node.Name, DragDropEffects.Move);
-Console.Error.WriteLine("DBG done " + r);
+				DoDragDrop(node.Name, DragDropEffects.Move);
 			}
 		}
 

@@ -102,7 +102,6 @@ namespace Jaldefen.Fennonia.Compression
 						if (Math.Abs(vert.Z) > maxPos) { maxPos = Math.Abs(vert.Z); }
 					}
 				}
-				this.mult = 100.0 / (double)maxPos;
 
 				// Save data into the file; save relative positions (original pos. * mult. factor)
 				for (int i = 0; i < animation.Count; ++i)
@@ -136,9 +135,9 @@ namespace Jaldefen.Fennonia.Compression
 						for (int j = 0; j < vertNum; ++j)
 						{
 							Point3D vert = (Point3D)((UniformDataArray)m.Points)[j];
-							w.Write((double)vert.X);
-							w.Write((double)vert.Y);
-							w.Write((double)vert.Z);
+							w.Write((double)(vert.X * this.mult));
+							w.Write((double)(vert.Y * this.mult));
+							w.Write((double)(vert.Z * this.mult));
 							if (this.saveNormals)
 							{
 								Normal3D normal = (Normal3D)((UniformDataArray)normals)[j];
