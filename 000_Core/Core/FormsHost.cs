@@ -10,7 +10,7 @@ namespace Jaldefen.Fennonia.Core
 	public class FormsHost : Form
 	{
 		private bool closeWithLastForm;
-		private Timer timer = new Timer();
+		private System.Threading.Timer timer;
 		private int seenForms;
 
 		public FormsHost()
@@ -18,10 +18,8 @@ namespace Jaldefen.Fennonia.Core
 			ShowInTaskbar = false;
 			WindowState = FormWindowState.Minimized;
 			Opacity = 0;
-			timer.Interval = 100;
-			timer.Tick += delegate { CheckForms(); };
-			timer.Start();
 			CreateHandle();
+			timer = new System.Threading.Timer(delegate { CheckForms(); }, null, 100, 100);
 		}
 
 		/// <summary>When set, the host closes once the last module window is closed.</summary>
@@ -53,8 +51,11 @@ namespace Jaldefen.Fennonia.Core
 			int count = ActiveFormsCount;
 			if (count > 0)
 				seenForms = count;
-			else if (seenForms > 0 && closeWithLastForm)
-				Close();
+			else if (seenForms > 0 && closeWithLastForm && !IsDisposed)
+			{
+				timer.Dispose();
+				BeginInvoke(new MethodInvoker(Close));
+			}
 		}
 	}
 }

@@ -294,10 +294,11 @@ namespace Jaldefen.Fennonia.Core
 		{
 			List<InPort> ports = new List<InPort>(inPorts);
 			long[] versions = ports.ConvertAll(p => p.version).ToArray();
-			settingsSeen = SettingsText();
+			string settings = SettingsText();
 			Execute();
 			for (int i = 0; i < ports.Count; i++)
 				ports[i].seenVersion = ports[i].autoUpdate ? versions[i] : ports[i].version;
+			settingsSeen = settings;
 		}
 
 		#endregion

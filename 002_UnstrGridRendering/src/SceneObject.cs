@@ -37,6 +37,10 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         /// Frame (time step) of an animation the object belongs to; -1 for all frames.
         /// </summary>
         public int frame = -1;
+        /// <summary>
+        /// Texture of the object.
+        /// </summary>
+        internal TextureObject TextureObj { get; set; }
 
         public string Name
         {

@@ -137,9 +137,9 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
       private void setRenderState(Device device)
       {
          device.RenderState.Lighting = sceneObject.Lighting;
-         device.RenderState.FillMode = sceneObject.FillMode;
-         device.RenderState.CullMode = sceneObject.Cull;
-         device.RenderState.ShadeMode = sceneObject.ShadeMode;
+         device.RenderState.FillMode = (FillMode)sceneObject.FillMode;
+         device.RenderState.CullMode = (Cull)sceneObject.Cull;
+         device.RenderState.ShadeMode = (ShadeMode)sceneObject.ShadeMode;
          device.RenderState.NormalizeNormals = sceneObject.NormalizeNormals;
          device.RenderState.ColorVertex = sceneObject.ColorVertex;
          device.RenderState.PointSize = sceneObject.PointSize;

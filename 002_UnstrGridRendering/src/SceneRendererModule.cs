@@ -279,7 +279,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             this.AddInPort("frameNumber", typeof(Integer), false, false);
             this.AddInPort("inLegendArray", typeof(UniformDataArray), false, false);
 
-            this.rendererParameters.PathSaveto = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\MVE\";
+            this.rendererParameters.PathSaveto = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "MVE") + System.IO.Path.DirectorySeparatorChar;
             this.rendererParameters.PickerEnabled = false;
             this.rendererParameters.Screen = ScreenTarget.Primary;
             this.rendererParameters.StereoMode = StereoSceneRendererModule.Mode.normal;
@@ -379,7 +379,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
                 this.UpdateInput("frameNumber");
                 this.scene.Frame = (int)((Integer)this.GetInput("frameNumber"));
             }
-            if (showLegend == true && this.IsDataSame("inLegendArray"))
+            if (showLegend == true && !this.IsDataSame("inLegendArray"))
             {
                 this.UpdateInput("inLegendArray");
                 this.legends = (UniformDataArray)this.GetInput("inLegendArray");
@@ -451,6 +451,11 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             savetextureFps.SetAttribute("type", this.rendererParameters.SavetextureFPS.GetType().FullName);
             savetextureFps.InnerText = this.rendererParameters.SavetextureFPS.ToString();
             properties.AppendChild(savetextureFps);
+
+            XmlElement pathSaveto = config.OwnerDocument.CreateElement("PathSaveto");
+            pathSaveto.SetAttribute("type", this.Path.GetType().FullName);
+            pathSaveto.InnerText = this.Path;
+            properties.AppendChild(pathSaveto);
             
             config.AppendChild(properties);
 

@@ -1,4 +1,4 @@
-// Stand-in for Managed DirectX's D3DX part (Microsoft.DirectX.Direct3D): fonts, sprites, effects, texture/surface loaders and exceptions; nothing is drawn or saved.
+// Stand-in for Managed DirectX's D3DX part (Microsoft.DirectX.Direct3D): fonts, sprites, effects, texture/surface loaders and exceptions; nothing is drawn, a saved surface is a blank picture.
 using System;
 using System.Drawing;
 using System.IO;
@@ -138,12 +138,17 @@ namespace Microsoft.DirectX.Direct3D
 	/// <summary>Texture loading and saving.</summary>
 	public static class TextureLoader
 	{
-		/// <summary>A texture of the requested size (any size from the image file is not read); a missing file throws.</summary>
+		/// <summary>A texture of the requested size, a size of 0 taken from the image file; a missing file or one that is no image throws.</summary>
 		public static Texture FromFile(Device device, string srcFile, int width, int height, int mipLevels, Usage usage, Format format, Pool pool, Filter filter, Filter mipFilter, int colorKey)
 		{
 			if (!File.Exists(srcFile))
 			{
 				throw new FileNotFoundException("Texture file not found.", srcFile);
+			}
+			using (Image image = Image.FromFile(srcFile))
+			{
+				width = width == 0 ? image.Width : width;
+				height = height == 0 ? image.Height : height;
 			}
 			return new Texture(device, width, height, mipLevels, usage, format, pool);
 		}
@@ -157,9 +162,13 @@ namespace Microsoft.DirectX.Direct3D
 	/// <summary>Surface saving.</summary>
 	public static class SurfaceLoader
 	{
-		/// <summary>Saves nothing.</summary>
+		/// <summary>Writes a PNG file of the surface's size; nothing is drawn, so the picture is blank.</summary>
 		public static void Save(string destFile, ImageFileFormat destFormat, Surface srcSurface)
 		{
+			using (Bitmap picture = new Bitmap(srcSurface.Description.Width, srcSurface.Description.Height))
+			{
+				picture.Save(destFile, System.Drawing.Imaging.ImageFormat.Png);
+			}
 		}
 	}
 

@@ -1,4 +1,4 @@
-// Stand-in for Managed DirectX (Microsoft.DirectX.Direct3D): surfaces, textures, vertex/index buffers (buffers keep typed arrays) and the CustomVertex formats.
+// Stand-in for Managed DirectX (Microsoft.DirectX.Direct3D): surfaces, textures, vertex/index buffers (buffers and locked textures keep typed arrays) and the CustomVertex formats.
 using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
@@ -39,10 +39,11 @@ namespace Microsoft.DirectX.Direct3D
 	{
 	}
 
-	/// <summary>A 2-D texture; only its size is known.</summary>
+	/// <summary>A 2-D texture; its size is known and the texels locked into it are kept.</summary>
 	public class Texture : BaseTexture
 	{
 		private readonly int width, height;
+		private Array texels;
 
 		/// <summary>A texture holding a copy of a bitmap (its size is kept).</summary>
 		public Texture(Device device, Bitmap image, Usage usage, Pool pool)
@@ -61,6 +62,20 @@ namespace Microsoft.DirectX.Direct3D
 		public Surface GetSurfaceLevel(int level)
 		{
 			return new Surface(Math.Max(1, width >> level), Math.Max(1, height >> level));
+		}
+
+		/// <summary>The texels: an array of the type and length asked for, the same one at each lock.</summary>
+		public Array LockRectangle(Type typeLock, int level, LockFlags flags, params int[] ranks)
+		{
+			if (texels == null)
+			{
+				texels = Array.CreateInstance(typeLock, ranks);
+			}
+			return texels;
+		}
+
+		public void UnlockRectangle(int level)
+		{
 		}
 	}
 

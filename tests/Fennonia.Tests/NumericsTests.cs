@@ -64,6 +64,15 @@ namespace Jaldefen.Fennonia.Tests
 			var map = MapRunner.Run("<map><module type='Jaldefen.Fennonia.Numerics.FileCount' name='Files'><config><Properties>" +
 				"<DirName type='System.String'>" + dir + "</DirName></Properties></config></module></map>");
 			Assert.Equal(3, ((Integer)MapRunner.Output(map, "Files", "FileCount")).Value);
+
+			// a changed setting is seen: the files are counted again
+			File.Delete(Path.Combine(dir, "one.txt"));
+			var runtime = new Jaldefen.Fennonia.Core.Runtime { Map = map };
+			runtime.Execute(1);
+			Assert.Equal(3, ((Integer)MapRunner.Output(map, "Files", "FileCount")).Value);
+			((FileCount)map.GetModule("Files")).DirName = dir + "/";
+			runtime.Execute(1);
+			Assert.Equal(2, ((Integer)MapRunner.Output(map, "Files", "FileCount")).Value);
 			Directory.Delete(dir, true);
 		}
 

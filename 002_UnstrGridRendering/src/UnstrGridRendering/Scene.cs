@@ -77,6 +77,11 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 		}
 
 		/// <summary>
+		/// Frame (time step) of an animation to show; scene objects of frame -1 show in every frame.
+		/// </summary>
+		public int Frame { get; set; }
+
+		/// <summary>
 		/// Default constructor
 		/// </summary>
 		public Scene() : base()

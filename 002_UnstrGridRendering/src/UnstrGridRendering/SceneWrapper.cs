@@ -82,11 +82,12 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 						d3dutSceneObjects[j] = new SceneObjectWrapper();
 					}
 				}
+				i = 0;
 				for (int j = 0; j < scene.SceneObjects.Count; j++)
 				{
 					if (scene.SceneObjects[j] != null)
 					{
-						d3dutSceneObjects[j].Update(device, (SceneObject)scene.SceneObjects[j]);
+						d3dutSceneObjects[i++].Update(device, (SceneObject)scene.SceneObjects[j]);
 					}
 				}
 			}
@@ -110,11 +111,12 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 						d3dutLights[j] = new LightWrapper();
 					}
 				}
+				i = 0;
 				for (int j = 0; j < scene.Lights.Count; j++)
 				{
 					if (scene.Lights[j] != null)
 					{
-						d3dutLights[j].Update(device, (Light)scene.Lights[j]);
+						d3dutLights[i++].Update(device, (Light)scene.Lights[j]);
 					}
 				}
 			}
@@ -166,7 +168,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 			int k = 0;
 			foreach (SceneObject so in scene.SceneObjects)
 			{
-				if (so.ShowSceneObject)
+				if (so != null && so.ShowSceneObject)
 				{
 					if (so.UnstructuredGrid != null && so.UnstructuredGrid.Points!=null)
 					{
@@ -204,7 +206,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 					}
 				}
 			}
-			midPoint = midPoint / k;
+			if (k > 0) midPoint = midPoint / k;
 		}
 
 		#region IDisposable implementation

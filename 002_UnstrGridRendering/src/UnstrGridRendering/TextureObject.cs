@@ -71,9 +71,9 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         /// <param name="sceneObject">scene object whohc should be texture to be set</param>
         public void SetTexture(Device device, SceneObject sceneObject)
         {
-            if (sceneObject.PrefferedVertexAttributes == VertexAttributes.Normal3DTextureCoord ||
-                sceneObject.PrefferedVertexAttributes == VertexAttributes.ColorRGBATextureCoord ||
-                sceneObject.PrefferedVertexAttributes == VertexAttributes.TextureCoord)
+            if (sceneObject.PrefferedVertexAttributes == VertexAttributes.Normal3DTextureUV ||
+                sceneObject.PrefferedVertexAttributes == VertexAttributes.ColorRGBATextureUV ||
+                sceneObject.PrefferedVertexAttributes == VertexAttributes.TextureUV)
             {
                 device.SetSamplerState(0, SamplerStageStates.MinFilter, (int)TextureFilter.Linear);
                 device.SetSamplerState(0, SamplerStageStates.MagFilter, (int)TextureFilter.Linear);

@@ -17,7 +17,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         float framelenght;
         public int Framelenght
         {
-            set { framelenght = 1.0f / value; }
+            set { framelenght = 1000.0f / value; }
         }
 
         public bool SnapShot

@@ -188,7 +188,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             res.R = 1;
             res.G = 1;
             res.B = 1;
-            float i = (int)(h / 60.0) % 60;
+            float i = (int)(h / 60.0) % 6;
 
             float f, l, m, n;
             f = h / 60.0f - i;

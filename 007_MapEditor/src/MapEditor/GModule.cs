@@ -170,6 +170,13 @@ namespace Jaldefen.Fennonia.MapEditor
 					}
 				}
 			}
+			// The connections stay visible beside the ports.
+			Region region = new Region(body);
+			foreach (GPort gPort in gPorts)
+			{
+				region.Union(gPort.Bounds);
+			}
+			Region = region;
 		}
 
 		/// <summary>The side of the box a port is on: 0 left, 1 top, 2 right, 3 bottom.</summary>

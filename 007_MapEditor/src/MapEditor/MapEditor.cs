@@ -162,6 +162,7 @@ namespace Jaldefen.Fennonia.MapEditor
 		internal void ActivateMapItems(bool enable, bool saved)
 		{
 			GMap gMap = ActiveMdiChild as GMap;
+			enable = enable && gMap != null;
 			itemSave.Enabled = enable && saved;
 			itemSaveAs.Enabled = enable;
 			itemClose.Enabled = gMap != null;
@@ -317,21 +318,28 @@ namespace Jaldefen.Fennonia.MapEditor
 			ActiveMdiChild.Close();
 		}
 
+		/// <summary>
+		/// Closes the maps one by one, each asking to be saved; the user's Cancel keeps the editor open.
+		/// </summary>
 		private void itemExit_Click(object sender, EventArgs e)
 		{
+			cancelClose = false;
+			foreach (Form child in MdiChildren)
+			{
+				child.Close();
+				if (cancelClose)
+				{
+					return;
+				}
+			}
 			Close();
 		}
 
 		private void itemDelete_Click(object sender, EventArgs e)
 		{
-			GMap gMap = ActiveMdiChild as GMap;
-			if (gMap == null || gMap.Blocked)
-			{
-				return;
-			}
 			try
 			{
-				gMap.SelectedGroup.RemoveSelected();
+				((GMap)ActiveMdiChild).SelectedGroup.RemoveSelected();
 			}
 			catch (FennoniaException ex)
 			{
@@ -341,11 +349,7 @@ namespace Jaldefen.Fennonia.MapEditor
 
 		private void itemRun_Click(object sender, EventArgs e)
 		{
-			GMap gMap = ActiveMdiChild as GMap;
-			if (gMap == null || gMap.Blocked)
-			{
-				return;
-			}
+			GMap gMap = (GMap)ActiveMdiChild;
 			gMap.CatchExceptions = itemCatchExceptions.Checked;
 			gMap.Start(itemShowRunningTime.Checked, itemParallelUpdates.Checked);
 			ActivateMapItems(false, gMap.MapSave);
@@ -353,22 +357,16 @@ namespace Jaldefen.Fennonia.MapEditor
 
 		private void itemStop_Click(object sender, EventArgs e)
 		{
-			GMap gMap = ActiveMdiChild as GMap;
-			if (gMap != null)
-			{
-				gMap.Stop(StopTimeoutMS);
-				ActivateMapItems(true, gMap.MapSave);
-			}
+			GMap gMap = (GMap)ActiveMdiChild;
+			gMap.Stop(StopTimeoutMS);
+			ActivateMapItems(true, gMap.MapSave);
 		}
 
 		private void itemShowMapLevels_Click(object sender, EventArgs e)
 		{
-			GMap gMap = ActiveMdiChild as GMap;
-			if (gMap != null)
-			{
-				gMap.MarkModulesLvl();
-				gMap.ShowMapLevel = true;
-			}
+			GMap gMap = (GMap)ActiveMdiChild;
+			gMap.MarkModulesLvl();
+			gMap.ShowMapLevel = true;
 		}
 
 		private void itemModuleView_Click(object sender, EventArgs e)

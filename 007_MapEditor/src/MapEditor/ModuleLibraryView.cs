@@ -52,7 +52,7 @@ namespace Jaldefen.Fennonia.MapEditor
 			}
 			foreach (Type type in types)
 			{
-				if (type == null || !type.IsPublic || type.IsAbstract || !type.IsSubclassOf(typeof(Module))
+				if (type == null || type.IsAbstract || !type.IsSubclassOf(typeof(Module))
 					|| type == typeof(ModuleGroup) || type.GetConstructor(Type.EmptyTypes) == null)
 				{
 					continue;

@@ -49,7 +49,7 @@ namespace Jaldefen.Fennonia.DorbeVan.SimpleXNARenderer
                 if (value > 0)
                     userMeshCount = value;
                 else
-                    throw new FennoniaException(this, "Mesh count for SimpleDirectXRenderer must be more than zero!");
+                    throw new FennoniaException(this, "Mesh count for SimpleXNARenderer must be more than zero!");
             }
             get
             {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
-using System.Threading;
 using System.Windows.Forms;
 
 using Jaldefen.Fennonia.Visualization;
@@ -30,11 +29,9 @@ namespace Jaldefen.Fennonia.DorbeVan.SimpleXNARenderer
 		private ControlsWindow controls;
 		private System.Windows.Forms.Timer timer;
 		private int shown = -1;
-		private ManualResetEvent closed = new ManualResetEvent(false);
 
 		/// <summary>
-		/// Opens the window of the given size and colour and the controls beside it, on the thread of the forms host
-		/// when the program runs one; the meshes come with <see cref="SetMesh"/>.
+		/// Opens the window of the given size and colour and the controls beside it; the meshes come with <see cref="SetMesh"/>.
 		/// </summary>
 		public SimpleXNARendererWindow(int meshCount, bool sameConnectivity, bool showColorAttribute, string colorAttributeName, bool showVectorAttribute, string vectorAttributeName, int width, int height, bool fullscreen, Microsoft.Xna.Framework.Graphics.Color backgroundColor, Microsoft.Xna.Framework.Graphics.MultiSampleType antialiasingType, byte antialiasingQuality)
 		{
@@ -42,29 +39,26 @@ namespace Jaldefen.Fennonia.DorbeVan.SimpleXNARenderer
 			points = new float[meshCount][];
 			triangles = new int[meshCount][];
 
-			OnForms(delegate
-			{
-				window = new Form();
-				window.Text = "Simple XNA Renderer";
-				window.StartPosition = FormStartPosition.Manual;
-				window.ClientSize = new Size(width, height);
-				window.BackColor = Color.FromArgb(backgroundColor.R, backgroundColor.G, backgroundColor.B);
-				view = new PictureBox();
-				view.Dock = DockStyle.Fill;
-				window.Controls.Add(view);
-				window.FormClosed += window_FormClosed;
-				window.Show();
+			window = new Form();
+			window.Text = "Simple XNA Renderer";
+			window.StartPosition = FormStartPosition.Manual;
+			window.ClientSize = new Size(width, height);
+			window.BackColor = Color.FromArgb(backgroundColor.R, backgroundColor.G, backgroundColor.B);
+			view = new PictureBox();
+			view.Dock = DockStyle.Fill;
+			window.Controls.Add(view);
+			window.FormClosed += window_FormClosed;
+			window.Show();
 
-				controls = new ControlsWindow();
-				controls.ctrlProperty.meshCount = meshCount;
-				controls.StartPosition = FormStartPosition.Manual;
-				controls.Location = new Point(window.Right, window.Top);
-				controls.Show();
+			controls = new ControlsWindow();
+			controls.ctrlProperty.meshCount = meshCount;
+			controls.StartPosition = FormStartPosition.Manual;
+			controls.Location = new Point(window.Right, window.Top);
+			controls.Show();
 
-				timer = new System.Windows.Forms.Timer();
-				timer.Interval = 40;
-				timer.Tick += timer_Tick;
-			});
+			timer = new System.Windows.Forms.Timer();
+			timer.Interval = 40;
+			timer.Tick += timer_Tick;
 		}
 
 		/// <summary>Centres and scales the view on the bounding box of the mesh.</summary>
@@ -115,16 +109,8 @@ namespace Jaldefen.Fennonia.DorbeVan.SimpleXNARenderer
 		/// </summary>
 		public void Run()
 		{
-			if (window.InvokeRequired)
-			{
-				window.Invoke(new MethodInvoker(timer.Start));
-				closed.WaitOne();
-			}
-			else
-			{
-				timer.Start();
-				Application.Run(window);
-			}
+			timer.Start();
+			Application.Run(window);
 		}
 
 		/// <summary>One step of the animation: the frame the controls ask for, the screenshots, the end.</summary>
@@ -165,7 +151,6 @@ namespace Jaldefen.Fennonia.DorbeVan.SimpleXNARenderer
 		{
 			timer.Stop();
 			controls.Close();
-			closed.Set();
 		}
 
 		/// <summary>Draws frame <paramref name="index"/>: the edges of its triangles, in an oblique view.</summary>
@@ -195,16 +180,6 @@ namespace Jaldefen.Fennonia.DorbeVan.SimpleXNARenderer
 			using (Bitmap bitmap = Render(index))
 				bitmap.Save(file, ImageFormat.Png);
 			return file;
-		}
-
-		/// <summary>Runs the action on the thread of the forms host, where the module windows live, or here when there is none.</summary>
-		private static void OnForms(MethodInvoker action)
-		{
-			Form host = Jaldefen.Fennonia.Core.Globals.FormsHost;
-			if (host != null && host.IsHandleCreated && !host.IsDisposed && host.InvokeRequired)
-				host.Invoke(action);
-			else
-				action();
 		}
 	}
 }

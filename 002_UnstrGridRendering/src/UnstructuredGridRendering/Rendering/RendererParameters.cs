@@ -119,7 +119,9 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
                 eyeParalax = eyeParalax,
                 backgroundColor = backgroundColor,
                 useInternalCamera = useInternalCamera,
-                useInternalVirtualTrackball = useInternalVirtualTrackball
+                useInternalVirtualTrackball = useInternalVirtualTrackball,
+                pathSaveto = pathSaveto,
+                stereoMode = stereoMode
             };
         }
 

@@ -92,7 +92,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             updatePositionOnlyVB();
           }
           break;
-        case VertexAttributes.TextureCoord:
+        case VertexAttributes.TextureUV:
           if (unstructuredGrid.ContainsPointAttrs(sceneObject.TextureAttributeName) )
             updatePositionTexturedVB();
           else
@@ -101,7 +101,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             updatePositionOnlyVB();
           }
           break;
-        case VertexAttributes.Normal3DTextureCoord:
+        case VertexAttributes.Normal3DTextureUV:
           if (unstructuredGrid.ContainsPointAttrs(sceneObject.NormalAttributeName) )
           {
             if (unstructuredGrid.ContainsPointAttrs(sceneObject.TextureAttributeName) )
@@ -123,7 +123,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             updatePositionOnlyVB();
           }
           break;
-        case VertexAttributes.ColorRGBATextureCoord:
+        case VertexAttributes.ColorRGBATextureUV:
           if (unstructuredGrid.ContainsPointAttrs(sceneObject.ColorAttributeName) )
           {
             if (unstructuredGrid.ContainsPointAttrs(sceneObject.TextureAttributeName) )

@@ -131,8 +131,8 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         private void AdvancedRenderer_WindowCreated()
         {
             _tSaver = new TextureSaver();
+            _tSaver.Framelenght = _rParams.SavetextureFPS;
             _picker = new BasePicker(_window.ClientSize, _camera);
-            this.HookEventsToPicker(_window);
             this.HookWindowEvents();            
         }
 
@@ -154,7 +154,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         private void form_MouseMove(object sender, MouseEventArgs e)
         {
             if (_enablePicker && _picker != null)
-                _picker.OnMouseUp(e);
+                _picker.OnMouseMove(e);
         }
 
         private void form_KeyUp(object sender, KeyEventArgs e)

@@ -92,7 +92,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 			ColorRGBA color = new ColorRGBA();
 			color.Alpha = 255;
 
-			float i = (int)(h / 60.0f) % 60;
+			float i = (int)(h / 60.0f) % 6;
 			float f = h / 60.0f - i;
 			float p = v * (1.0f - s);
 			float q = v * (1.0f - f * s);
@@ -147,7 +147,9 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
 		public override IDataObject DeepCopy()
 		{
-			throw new Exception("The method or operation is not implemented.");
+			ColorMappingFunction copy = new ColorMappingFunction();
+			copy.functions = functions;
+			return copy;
 		}
 
 		public override void ReadData(System.Xml.XmlTextReader xmlTextReader)

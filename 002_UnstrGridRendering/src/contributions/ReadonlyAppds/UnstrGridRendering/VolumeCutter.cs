@@ -43,7 +43,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
 				if (colorMode == ColorEnum.Extern)
 				{
-					AddInPort("ColorFunction", typeof(ColorMappingFunction));
+					if (!exterColorFce) AddInPort("ColorFunction", typeof(ColorMappingFunction));
 					exterColorFce = true;
 				}
 				else
