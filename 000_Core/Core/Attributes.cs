@@ -12,7 +12,7 @@ namespace Jaldefen.Fennonia.Core
 	public class ModuleInfoAttribute : Attribute
 	{
 		/// <summary>Resource name of the icon of modules that name none.</summary>
-		public const string DefaultIconName = "Jaldefen.Fennonia.Core.fennonia_module.ico";
+		private const string DefaultIconName = "Jaldefen.Fennonia.Core.fennonia_module.ico";
 
 		private string name = "";
 		private string desc = "";

@@ -148,17 +148,12 @@ namespace Jaldefen.Fennonia.Core
 	/// </summary>
 	public class ProgressInfoChangedEventArgs : EventArgs
 	{
+		/// <summary>The part of the whole execution done, 0 to 1.</summary>
 		public readonly double Fraction;
-		public readonly int Step;
-		public readonly int StepCount;
-		public readonly string Text;
 
-		public ProgressInfoChangedEventArgs(double fraction, int step, int stepCount, string text)
+		public ProgressInfoChangedEventArgs(double fraction)
 		{
 			Fraction = fraction;
-			Step = step;
-			StepCount = stepCount;
-			Text = text;
 		}
 	}
 

@@ -373,14 +373,14 @@ namespace Jaldefen.Fennonia.Core
 		/// <summary>Reports the progress of the current execution, 0 to 1.</summary>
 		protected void ProgressInfo(double fraction)
 		{
-			ProgressInfo(fraction, 0, 1, null);
+			if (ProgressInfoChanged != null)
+				ProgressInfoChanged(this, new ProgressInfoChangedEventArgs(fraction));
 		}
 
-		/// <summary>Reports the progress of step <paramref name="step"/> of <paramref name="stepCount"/>.</summary>
+		/// <summary>Reports the progress <paramref name="fraction"/> of step <paramref name="step"/> of <paramref name="stepCount"/>.</summary>
 		protected void ProgressInfo(double fraction, int step, int stepCount, string text)
 		{
-			if (ProgressInfoChanged != null)
-				ProgressInfoChanged(this, new ProgressInfoChangedEventArgs(fraction, step, stepCount, text));
+			ProgressInfo((step + fraction) / stepCount);
 		}
 
 		/// <summary>Writes a value into the current experiment of the experiment log.</summary>

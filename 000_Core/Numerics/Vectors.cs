@@ -1,6 +1,7 @@
 using System;
 using System.Xml;
 using Jaldefen.Fennonia.Core;
+using Jaldefen.Fennonia.Visualization;
 
 namespace Jaldefen.Fennonia.Numerics
 {
@@ -15,14 +16,14 @@ namespace Jaldefen.Fennonia.Numerics
 
 		public void WriteData(XmlTextWriter xmlTextWriter)
 		{
-			xmlTextWriter.WriteString(X.ToString("R", Globals.nfi) + " " + Y.ToString("R", Globals.nfi));
+			xmlTextWriter.WriteString(XmlData.Join(X, Y));
 		}
 
 		public void ReadData(XmlTextReader xmlTextReader)
 		{
-			string[] parts = xmlTextReader.ReadString().Trim().Split(' ');
-			X = double.Parse(parts[0], Globals.nfi);
-			Y = double.Parse(parts[1], Globals.nfi);
+			double[] v = XmlData.Doubles(xmlTextReader);
+			X = v[0];
+			Y = v[1];
 		}
 
 		public IDataObject DeepCopy()
@@ -82,15 +83,15 @@ namespace Jaldefen.Fennonia.Numerics
 
 		public override void WriteData(XmlTextWriter xmlTextWriter)
 		{
-			xmlTextWriter.WriteString(x.ToString("R", Globals.nfi) + " " + y.ToString("R", Globals.nfi) + " " + z.ToString("R", Globals.nfi));
+			xmlTextWriter.WriteString(XmlData.Join(x, y, z));
 		}
 
 		public override void ReadData(XmlTextReader xmlTextReader)
 		{
-			string[] parts = xmlTextReader.ReadString().Trim().Split(' ');
-			x = double.Parse(parts[0], Globals.nfi);
-			y = double.Parse(parts[1], Globals.nfi);
-			z = double.Parse(parts[2], Globals.nfi);
+			double[] v = XmlData.Doubles(xmlTextReader);
+			x = v[0];
+			y = v[1];
+			z = v[2];
 			UpdateModificationTime();
 		}
 
@@ -151,7 +152,6 @@ namespace Jaldefen.Fennonia.Numerics
 
 		public double this[int i]
 		{
-			get { return values[i]; }
 			set
 			{
 				values[i] = value;
@@ -161,18 +161,12 @@ namespace Jaldefen.Fennonia.Numerics
 
 		public override void WriteData(XmlTextWriter xmlTextWriter)
 		{
-			string[] parts = new string[values.Length];
-			for (int i = 0; i < values.Length; i++)
-				parts[i] = values[i].ToString("R", Globals.nfi);
-			xmlTextWriter.WriteString(string.Join(" ", parts));
+			xmlTextWriter.WriteString(XmlData.Join(values));
 		}
 
 		public override void ReadData(XmlTextReader xmlTextReader)
 		{
-			string[] parts = xmlTextReader.ReadString().Trim().Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-			values = new double[parts.Length];
-			for (int i = 0; i < parts.Length; i++)
-				values[i] = double.Parse(parts[i], Globals.nfi);
+			values = XmlData.Doubles(xmlTextReader);
 			UpdateModificationTime();
 		}
 
@@ -183,10 +177,7 @@ namespace Jaldefen.Fennonia.Numerics
 
 		public override string ToString()
 		{
-			string[] parts = new string[values.Length];
-			for (int i = 0; i < values.Length; i++)
-				parts[i] = values[i].ToString(Globals.nfi);
-			return "(" + string.Join(", ", parts) + ")";
+			return "(" + string.Join(", ", Array.ConvertAll(values, v => v.ToString(Globals.nfi))) + ")";
 		}
 	}
 }

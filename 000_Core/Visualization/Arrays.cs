@@ -29,7 +29,7 @@ namespace Jaldefen.Fennonia.Visualization
 			int count = 1;
 			foreach (int length in lengths)
 				count *= length;
-			Init(elemType, (int[])lengths.Clone(), Array.CreateInstance(elemType, count));
+			Init(elemType, lengths, Array.CreateInstance(elemType, count));
 		}
 
 		private void Init(Type elemType, int[] lengths, Array array)
@@ -101,19 +101,6 @@ namespace Jaldefen.Fennonia.Visualization
 			return offset;
 		}
 
-		/// <summary>Element at a position of the backing array.</summary>
-		protected IDataObject GetAt(int offset)
-		{
-			return (IDataObject)array.GetValue(offset);
-		}
-
-		/// <summary>Sets the element at a position of the backing array.</summary>
-		protected void SetAt(int offset, IDataObject value)
-		{
-			array.SetValue(value, offset);
-			UpdateModificationTime();
-		}
-
 		public IEnumerator GetEnumerator()
 		{
 			return array.GetEnumerator();
@@ -127,7 +114,7 @@ namespace Jaldefen.Fennonia.Visualization
 		{
 			xmlTextWriter.WriteStartElement("array");
 			xmlTextWriter.WriteAttributeString("elemtype", elemType.FullName);
-			xmlTextWriter.WriteAttributeString("lengths", string.Join(" ", Array.ConvertAll(lengths, l => l.ToString(Globals.nfi))));
+			xmlTextWriter.WriteAttributeString("lengths", XmlData.Join(lengths));
 			foreach (object o in array)
 			{
 				xmlTextWriter.WriteStartElement("e");
@@ -146,9 +133,8 @@ namespace Jaldefen.Fennonia.Visualization
 		{
 			if (!XmlData.MoveTo(xmlTextReader, "array"))
 				return;
-			Type t = XmlData.FindType(xmlTextReader.GetAttribute("elemtype"));
-			string[] parts = xmlTextReader.GetAttribute("lengths").Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-			int[] lens = Array.ConvertAll(parts, s => int.Parse(s, Globals.nfi));
+			Type t = Globals.FindType(xmlTextReader.GetAttribute("elemtype"));
+			int[] lens = XmlData.Ints(xmlTextReader.GetAttribute("lengths"));
 			int count = 1;
 			foreach (int length in lens)
 				count *= length;
@@ -167,7 +153,7 @@ namespace Jaldefen.Fennonia.Visualization
 					{
 						Type et;
 						if (!types.TryGetValue(typeName, out et))
-							types[typeName] = et = XmlData.FindType(typeName);
+							types[typeName] = et = Globals.FindType(typeName);
 						IDataObject o = (IDataObject)Activator.CreateInstance(et);
 						if (!xmlTextReader.IsEmptyElement)
 							o.ReadData(xmlTextReader);
@@ -183,7 +169,6 @@ namespace Jaldefen.Fennonia.Visualization
 		public override IDataObject DeepCopy()
 		{
 			FennoniaArray copy = (FennoniaArray)base.DeepCopy();
-			copy.lengths = (int[])lengths.Clone();
 			copy.array = Array.CreateInstance(elemType, array.Length);
 			for (int i = 0; i < array.Length; i++)
 			{
@@ -246,8 +231,12 @@ namespace Jaldefen.Fennonia.Visualization
 
 		public IDataObject this[int i]
 		{
-			get { return GetAt(i); }
-			set { SetAt(i, value); }
+			get { return (IDataObject)Array.GetValue(i); }
+			set
+			{
+				Array.SetValue(value, i);
+				UpdateModificationTime();
+			}
 		}
 	}
 
@@ -299,24 +288,9 @@ namespace Jaldefen.Fennonia.Visualization
 			return false;
 		}
 
-		public static Type FindType(string fullName)
-		{
-			Type t = Globals.FindType(fullName);
-			if (t == null)
-				throw new FennoniaException(typeof(XmlData), "Unknown data type " + fullName + ".");
-			return t;
-		}
-
 		public static string Join(params double[] values)
 		{
-			StringBuilder sb = new StringBuilder();
-			for (int i = 0; i < values.Length; i++)
-			{
-				if (i > 0)
-					sb.Append(' ');
-				sb.Append(values[i].ToString("R", Globals.nfi));
-			}
-			return sb.ToString();
+			return string.Join(" ", Array.ConvertAll(values, v => v.ToString("R", Globals.nfi)));
 		}
 
 		public static string Join(int[] values)

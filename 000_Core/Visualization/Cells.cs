@@ -91,7 +91,13 @@ namespace Jaldefen.Fennonia.Visualization
 			this.v = v;
 		}
 
-		internal int[] Indices
+		/// <summary>Number of points.</summary>
+		public int PointCount
+		{
+			get { return v.Length; }
+		}
+
+		public int[] Points
 		{
 			get { return v; }
 		}
@@ -182,7 +188,7 @@ namespace Jaldefen.Fennonia.Visualization
 		}
 
 		public Tetrahedron(int[] v)
-			: base((int[])v.Clone())
+			: base(v)
 		{
 		}
 
@@ -228,11 +234,6 @@ namespace Jaldefen.Fennonia.Visualization
 		{
 		}
 
-		public int PointCount
-		{
-			get { return v.Length; }
-		}
-
 		public int this[int i]
 		{
 			get { return v[i]; }
@@ -254,16 +255,6 @@ namespace Jaldefen.Fennonia.Visualization
 			: base(pointIndices)
 		{
 		}
-
-		public int PointCount
-		{
-			get { return v.Length; }
-		}
-
-		public int[] Points
-		{
-			get { return v; }
-		}
 	}
 
 	/// <summary>
@@ -280,16 +271,6 @@ namespace Jaldefen.Fennonia.Visualization
 		public TriangleFan(int[] pointIndices)
 			: base(pointIndices)
 		{
-		}
-
-		public int PointCount
-		{
-			get { return v.Length; }
-		}
-
-		public int[] Points
-		{
-			get { return v; }
 		}
 	}
 
@@ -321,7 +302,7 @@ namespace Jaldefen.Fennonia.Visualization
 		{
 			string[] parts = new string[polyLines.Count];
 			for (int i = 0; i < parts.Length; i++)
-				parts[i] = XmlData.Join(polyLines[i].Indices);
+				parts[i] = XmlData.Join(polyLines[i].Points);
 			xmlTextWriter.WriteString(string.Join(";", parts));
 		}
 

@@ -94,22 +94,70 @@ namespace Jaldefen.Fennonia.Visualization
 	}
 
 	/// <summary>
+	/// Three numbers, written as "x y z": the base of <see cref="Point3D"/>, <see cref="Normal3D"/> and <see cref="TextureCoord"/>.
+	/// </summary>
+	public abstract class Coords3 : IDataObject
+	{
+		protected double x, y, z;
+
+		protected Coords3()
+		{
+		}
+
+		protected Coords3(double x, double y, double z)
+		{
+			this.x = x;
+			this.y = y;
+			this.z = z;
+		}
+
+		public void WriteData(XmlTextWriter xmlTextWriter)
+		{
+			xmlTextWriter.WriteString(XmlData.Join(x, y, z));
+		}
+
+		public void ReadData(XmlTextReader xmlTextReader)
+		{
+			double[] v = XmlData.Doubles(xmlTextReader);
+			x = v[0];
+			y = v[1];
+			z = v[2];
+		}
+
+		public IDataObject DeepCopy()
+		{
+			return (IDataObject)MemberwiseClone();
+		}
+
+		public bool CheckConsistence()
+		{
+			return !double.IsNaN(x) && !double.IsNaN(y) && !double.IsNaN(z);
+		}
+
+		public string[] LibNames
+		{
+			get { return new string[] { Globals.GetLibraryName(GetType()) }; }
+		}
+
+		public override string ToString()
+		{
+			return "(" + x.ToString(Globals.nfi) + ", " + y.ToString(Globals.nfi) + ", " + z.ToString(Globals.nfi) + ")";
+		}
+	}
+
+	/// <summary>
 	/// A point (or a vector) in space, with the vector maths.
 	/// </summary>
 	[DataObject("A point in space.")]
-	public class Point3D : IPoint
+	public class Point3D : Coords3, IPoint
 	{
-		private double x, y, z;
-
 		public Point3D()
 		{
 		}
 
 		public Point3D(double x, double y, double z)
+			: base(x, y, z)
 		{
-			this.x = x;
-			this.y = y;
-			this.z = z;
 		}
 
 		public double X
@@ -216,39 +264,6 @@ namespace Jaldefen.Fennonia.Visualization
 		{
 			return new Point3D(a.x / d, a.y / d, a.z / d);
 		}
-
-		public void WriteData(XmlTextWriter xmlTextWriter)
-		{
-			xmlTextWriter.WriteString(XmlData.Join(x, y, z));
-		}
-
-		public void ReadData(XmlTextReader xmlTextReader)
-		{
-			double[] v = XmlData.Doubles(xmlTextReader);
-			x = v[0];
-			y = v[1];
-			z = v[2];
-		}
-
-		public IDataObject DeepCopy()
-		{
-			return new Point3D(x, y, z);
-		}
-
-		public bool CheckConsistence()
-		{
-			return !double.IsNaN(x) && !double.IsNaN(y) && !double.IsNaN(z);
-		}
-
-		public string[] LibNames
-		{
-			get { return new string[] { Globals.GetLibraryName(typeof(Point3D)) }; }
-		}
-
-		public override string ToString()
-		{
-			return "(" + x.ToString(Globals.nfi) + ", " + y.ToString(Globals.nfi) + ", " + z.ToString(Globals.nfi) + ")";
-		}
 	}
 
 	/// <summary>
@@ -315,67 +330,30 @@ namespace Jaldefen.Fennonia.Visualization
 	/// The normal of a surface at a point.
 	/// </summary>
 	[DataObject("The normal of a surface at a point.")]
-	public class Normal3D : IDataObject
+	public class Normal3D : Coords3
 	{
-		private double nx, ny, nz;
-
 		public Normal3D()
 		{
 		}
 
 		public Normal3D(double nx, double ny, double nz)
+			: base(nx, ny, nz)
 		{
-			this.nx = nx;
-			this.ny = ny;
-			this.nz = nz;
 		}
 
 		public double Nx
 		{
-			get { return nx; }
+			get { return x; }
 		}
 
 		public double Ny
 		{
-			get { return ny; }
+			get { return y; }
 		}
 
 		public double Nz
 		{
-			get { return nz; }
-		}
-
-		public void WriteData(XmlTextWriter xmlTextWriter)
-		{
-			xmlTextWriter.WriteString(XmlData.Join(nx, ny, nz));
-		}
-
-		public void ReadData(XmlTextReader xmlTextReader)
-		{
-			double[] v = XmlData.Doubles(xmlTextReader);
-			nx = v[0];
-			ny = v[1];
-			nz = v[2];
-		}
-
-		public IDataObject DeepCopy()
-		{
-			return new Normal3D(nx, ny, nz);
-		}
-
-		public bool CheckConsistence()
-		{
-			return !double.IsNaN(nx) && !double.IsNaN(ny) && !double.IsNaN(nz);
-		}
-
-		public string[] LibNames
-		{
-			get { return new string[] { Globals.GetLibraryName(typeof(Normal3D)) }; }
-		}
-
-		public override string ToString()
-		{
-			return "(" + nx.ToString(Globals.nfi) + ", " + ny.ToString(Globals.nfi) + ", " + nz.ToString(Globals.nfi) + ")";
+			get { return z; }
 		}
 	}
 
@@ -383,62 +361,25 @@ namespace Jaldefen.Fennonia.Visualization
 	/// Texture coordinates of a point.
 	/// </summary>
 	[DataObject("Texture coordinates of a point.")]
-	public class TextureCoord : IDataObject
+	public class TextureCoord : Coords3
 	{
-		private double u, v, w;
-
 		public TextureCoord()
 		{
 		}
 
 		public TextureCoord(double u, double v, double w)
+			: base(u, v, w)
 		{
-			this.u = u;
-			this.v = v;
-			this.w = w;
 		}
 
 		public double U
 		{
-			get { return u; }
+			get { return x; }
 		}
 
 		public double V
 		{
-			get { return v; }
-		}
-
-		public void WriteData(XmlTextWriter xmlTextWriter)
-		{
-			xmlTextWriter.WriteString(XmlData.Join(u, v, w));
-		}
-
-		public void ReadData(XmlTextReader xmlTextReader)
-		{
-			double[] c = XmlData.Doubles(xmlTextReader);
-			u = c[0];
-			v = c[1];
-			w = c[2];
-		}
-
-		public IDataObject DeepCopy()
-		{
-			return new TextureCoord(u, v, w);
-		}
-
-		public bool CheckConsistence()
-		{
-			return !double.IsNaN(u) && !double.IsNaN(v) && !double.IsNaN(w);
-		}
-
-		public string[] LibNames
-		{
-			get { return new string[] { Globals.GetLibraryName(typeof(TextureCoord)) }; }
-		}
-
-		public override string ToString()
-		{
-			return "(" + u.ToString(Globals.nfi) + ", " + v.ToString(Globals.nfi) + ", " + w.ToString(Globals.nfi) + ")";
+			get { return y; }
 		}
 	}
 }

@@ -61,11 +61,7 @@ namespace Jaldefen.Fennonia.Visualization
 		/// <summary>The cell arrays whose elements are of the type, in the order they were added.</summary>
 		public UniformDataArray[] GetCells(Type cellType)
 		{
-			List<UniformDataArray> result = new List<UniformDataArray>();
-			foreach (UniformDataArray a in cells.Values)
-				if (a.ElemType == cellType)
-					result.Add(a);
-			return result.ToArray();
+			return new List<UniformDataArray>(cells.Values).FindAll(a => a.ElemType == cellType).ToArray();
 		}
 
 		/// <summary>The ids of the cell arrays.</summary>
@@ -125,11 +121,7 @@ namespace Jaldefen.Fennonia.Visualization
 		/// <summary>The point attributes whose values are of the type, in the order they were added.</summary>
 		public UniformDataArray[] GetPointAttrs(Type elemType)
 		{
-			List<UniformDataArray> result = new List<UniformDataArray>();
-			foreach (UniformDataArray a in pointAttrs.Values)
-				if (a.ElemType == elemType)
-					result.Add(a);
-			return result.ToArray();
+			return new List<UniformDataArray>(pointAttrs.Values).FindAll(a => a.ElemType == elemType).ToArray();
 		}
 
 		/// <summary>The names of the point attributes.</summary>
@@ -199,7 +191,8 @@ namespace Jaldefen.Fennonia.Visualization
 				{
 					xmlTextWriter.WriteStartElement("cellattrs");
 					xmlTextWriter.WriteAttributeString("cells", c.Key);
-					WriteArray(xmlTextWriter, null, "name", kv.Key, kv.Value);
+					xmlTextWriter.WriteAttributeString("name", kv.Key);
+					kv.Value.WriteData(xmlTextWriter);
 					xmlTextWriter.WriteEndElement();
 				}
 			foreach (KeyValuePair<string, UniformDataArray> kv in pointAttrs)
@@ -209,13 +202,11 @@ namespace Jaldefen.Fennonia.Visualization
 
 		private static void WriteArray(XmlTextWriter writer, string element, string attr, string value, UniformDataArray array)
 		{
-			if (element != null)
-				writer.WriteStartElement(element);
+			writer.WriteStartElement(element);
 			if (attr != null)
 				writer.WriteAttributeString(attr, value);
 			array.WriteData(writer);
-			if (element != null)
-				writer.WriteEndElement();
+			writer.WriteEndElement();
 		}
 
 		/// <summary>Reads what <see cref="WriteData"/> wrote, from the next &lt;unstrgrid&gt; element on.</summary>

@@ -38,9 +38,9 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         /// </summary>
         public int frame = -1;
         /// <summary>
-        /// Texture of the object.
+        /// Texture of the object; nothing in the project sets one, so it stays null.
         /// </summary>
-        internal TextureObject TextureObj { get; set; }
+        internal TextureObject TextureObj { get; }
 
         public string Name
         {

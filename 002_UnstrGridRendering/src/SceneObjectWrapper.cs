@@ -99,7 +99,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
                // Set vertex buffer as data source and draw points.
                vertexBuffer.SetVertexBuffer();
-               if (indexBuffer.Length == 0 || sceneObject.Render == DrawMode.DrawPoints)
+               if (indexBuffer.Length == 0 || sceneObject.Render == RenderElements.Points)
                   device.DrawPrimitives(PrimitiveType.PointList, 0, vertexBuffer.Count);
                else
                   foreach (IndexBufferWrapper ibw in indexBuffer)

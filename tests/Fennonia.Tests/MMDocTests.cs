@@ -1,41 +1,17 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
 using Jaldefen.Fennonia.Core;
 using Xunit;
+using static Jaldefen.Fennonia.Tests.Programs;
 
 namespace Jaldefen.Fennonia.Tests
 {
 	/// <summary>MMDoc.exe documenting the Numerics library, run in bin/ as its user runs it.</summary>
 	public class MMDocTests
 	{
-		static string Root()
-		{
-			string dir = AppDomain.CurrentDomain.BaseDirectory;
-			while (!File.Exists(Path.Combine(dir, "Fennonia.sln")))
-				dir = Path.GetDirectoryName(dir);
-			return dir;
-		}
-
 		static string Bin => Path.Combine(Root(), "bin");
-
-		static string Run(string file, string args, string dir, out int exitCode)
-		{
-			var start = new ProcessStartInfo(file, args);
-			start.UseShellExecute = false;
-			start.RedirectStandardOutput = true;
-			start.RedirectStandardError = true;
-			start.WorkingDirectory = dir;
-			using (var process = Process.Start(start))
-			{
-				string output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
-				Assert.True(process.WaitForExit(120000));
-				exitCode = process.ExitCode;
-				return output;
-			}
-		}
 
 		static string MMDoc(string args, out int exitCode)
 		{

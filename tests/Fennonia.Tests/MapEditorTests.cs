@@ -108,20 +108,6 @@ namespace Jaldefen.Fennonia.Tests
 			return type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 		}
 
-		static string RunMap(string file)
-		{
-			var start = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RunMap.exe") + " \"" + file + "\"");
-			start.UseShellExecute = false;
-			start.RedirectStandardOutput = true;
-			start.WorkingDirectory = Path.GetTempPath();
-			using (var process = Process.Start(start))
-			{
-				string output = process.StandardOutput.ReadToEnd();
-				Assert.True(process.WaitForExit(60000));
-				return output;
-			}
-		}
-
 		/// <summary>Answers the next showing of Mono's file dialog with the file name.</summary>
 		static void Answer(FileDialog dialog, string file)
 		{
@@ -170,7 +156,7 @@ namespace Jaldefen.Fennonia.Tests
 				Assert.False(map.Modified);
 			});
 			Assert.Contains("<point x=\"150\" y=\"200\" />", File.ReadAllText(saved));
-			string output = RunMap(saved);
+			string output = Programs.RunMap("\"" + saved + "\"", Path.GetTempPath());
 			Assert.Contains("Diff.Subtraction = 1.5", output);
 		}
 

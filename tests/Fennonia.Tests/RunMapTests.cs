@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -7,33 +6,10 @@ namespace Jaldefen.Fennonia.Tests
 	/// <summary>RunMap.exe as its user starts it.</summary>
 	public class RunMapTests
 	{
-		static string RunMap(string args, string dir)
-		{
-			var start = new ProcessStartInfo("mono", Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "RunMap.exe") + " " + args);
-			start.UseShellExecute = false;
-			start.RedirectStandardOutput = true;
-			start.RedirectStandardError = true;
-			start.WorkingDirectory = dir;
-			using (var process = Process.Start(start))
-			{
-				string output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
-				Assert.True(process.WaitForExit(60000));
-				return output;
-			}
-		}
-
-		static string Root()
-		{
-			string dir = System.AppDomain.CurrentDomain.BaseDirectory;
-			while (!File.Exists(Path.Combine(dir, "Fennonia.sln")))
-				dir = Path.GetDirectoryName(dir);
-			return dir;
-		}
-
 		[Fact]
 		public void WithoutArgumentsItPrintsItsUsage()
 		{
-			Assert.Contains("Usage example", RunMap("", Path.GetTempPath()));
+			Assert.Contains("Usage example", Programs.RunMap("", Path.GetTempPath()));
 		}
 
 		[Fact]
@@ -41,9 +17,9 @@ namespace Jaldefen.Fennonia.Tests
 		{
 			string dir = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid().ToString());
 			Directory.CreateDirectory(dir);
-			string map = File.ReadAllText(Path.Combine(Root(), "examples", "numerics.xml")).Replace("examples/data", Path.Combine(Root(), "examples", "data"));
+			string map = File.ReadAllText(Path.Combine(Programs.Root(), "examples", "numerics.xml")).Replace("examples/data", Path.Combine(Programs.Root(), "examples", "data"));
 			File.WriteAllText(Path.Combine(dir, "numerics.xml"), map.Replace("number=\"7.5\"", "number=\"10\""));
-			string output = RunMap("numerics.xml", dir);
+			string output = Programs.RunMap("numerics.xml", dir);
 			Assert.Contains("Sum.Sum = 8", output);
 			Assert.Contains("Quotient.Result = -5", output);
 			Assert.Contains("IntToScalar.Scalar = 28", output);
@@ -58,7 +34,7 @@ namespace Jaldefen.Fennonia.Tests
 			string dir = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid().ToString());
 			Directory.CreateDirectory(dir);
 			File.WriteAllText(Path.Combine(dir, "missing.xml"), "<map><module type='No.Such.Module' name='X'/></map>");
-			Assert.Contains("FennoniaException: Module type No.Such.Module", RunMap("missing.xml", dir));
+			Assert.Contains("FennoniaException: Module type No.Such.Module", Programs.RunMap("missing.xml", dir));
 			Directory.Delete(dir, true);
 		}
 	}

@@ -8,6 +8,7 @@ using Jaldefen.Fennonia.Core;
 using Jaldefen.Fennonia.Numerics;
 using Jaldefen.Fennonia.Visualization;
 using Xunit;
+using static Jaldefen.Fennonia.Tests.Programs;
 
 namespace Jaldefen.Fennonia.Tests
 {
@@ -123,14 +124,6 @@ namespace Jaldefen.Fennonia.Tests
 
 		/// <summary>The probe, one level below the module Abs.</summary>
 		const string Look = "<module type='Jaldefen.Fennonia.Tests.FormsProbe' name='Look'/><connection from='Abs' out='Result' to='Look' in='After'/>";
-
-		static string Root()
-		{
-			string dir = AppDomain.CurrentDomain.BaseDirectory;
-			while (!File.Exists(Path.Combine(dir, "Fennonia.sln")))
-				dir = Path.GetDirectoryName(dir);
-			return dir;
-		}
 
 		const string Gravity = "<module type='Jaldefen.Fennonia.Testing.GravityAcceleration' name='G'/>" +
 			"<connection from='P1' out='Position' to='G' in='pos1'/><connection from='P2' out='Position' to='G' in='pos2'/>" +

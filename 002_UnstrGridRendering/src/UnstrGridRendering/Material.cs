@@ -1,4 +1,3 @@
-using System;
 using System.Text;
 using System.Xml;
 using System.Globalization;
@@ -111,20 +110,6 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 			return result;
 		}
 
-		public override bool CheckConsistence()
-		{
-			return ambient.CheckConsistence() && diffuse.CheckConsistence() && emissive.CheckConsistence() && specular.CheckConsistence();
-		}
-
-		public override string[] LibNames
-		{
-			get
-			{
-				AddLibName(typeof(ColorRGBA));
-				return base.LibNames;
-			}
-		}
-
 		/// <summary>
 		/// Reads what <see cref="WriteData"/> wrote, up to the end of &lt;material&gt;.
 		/// </summary>
@@ -137,20 +122,16 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 					switch (xmlTextReader.Name)
 					{
 						case "ambient":
-							ambient = (ColorRGBA)Activator.CreateInstance(Globals.FindType(xmlTextReader.GetAttribute("type").Trim()));
-							ambient.ReadData(xmlTextReader);
+							ambient = ReadColor(xmlTextReader);
 							break;
 						case "diffuse":
-							diffuse = (ColorRGBA)Activator.CreateInstance(Globals.FindType(xmlTextReader.GetAttribute("type").Trim()));
-							diffuse.ReadData(xmlTextReader);
+							diffuse = ReadColor(xmlTextReader);
 							break;
 						case "emissive":
-							emissive = (ColorRGBA)Activator.CreateInstance(Globals.FindType(xmlTextReader.GetAttribute("type").Trim()));
-							emissive.ReadData(xmlTextReader);
+							emissive = ReadColor(xmlTextReader);
 							break;
 						case "specular":
-							specular = (ColorRGBA)Activator.CreateInstance(Globals.FindType(xmlTextReader.GetAttribute("type").Trim()));
-							specular.ReadData(xmlTextReader);
+							specular = ReadColor(xmlTextReader);
 							break;
 						case "specularsharpness":
 							specularSharpness = FromString.GetFloat(xmlTextReader.ReadString(), 1.0f);
@@ -182,6 +163,13 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 			xmlTextWriter.WriteString(specularEnable.ToString());
 			xmlTextWriter.WriteEndElement();
 			xmlTextWriter.WriteEndElement();
+		}
+
+		private static ColorRGBA ReadColor(XmlTextReader xmlTextReader)
+		{
+			ColorRGBA color = new ColorRGBA();
+			color.ReadData(xmlTextReader);
+			return color;
 		}
 
 		private static void WriteColor(XmlTextWriter xmlTextWriter, string name, ColorRGBA color)

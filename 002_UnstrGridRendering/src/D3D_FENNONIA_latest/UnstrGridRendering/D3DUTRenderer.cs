@@ -41,13 +41,6 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         Cells = 1
     }
     /// <summary>
-    /// Render elements under the name the Direct3D scene object wrapper compares SceneObject.Render with.
-    /// </summary>
-    public static class DrawMode
-    {
-        public const RenderElements DrawPoints = RenderElements.Points;
-    }
-    /// <summary>
     /// Projection type.
     /// </summary>
     public enum ProjectionType
