@@ -1,5 +1,6 @@
 // Stand-in for the CDO (cdosys) and ADODB COM interop that LibrariesDoc uses for MHT output: it builds a real MHTML (MIME multipart/related) file from a local HTML page and the files it references.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -31,7 +32,7 @@ namespace CDO
 			StringBuilder sb = new StringBuilder();
 			sb.Append("MIME-Version: 1.0\r\nContent-Type: multipart/related; boundary=\"" + boundary + "\"; type=\"text/html\"\r\n\r\n");
 			AppendPart(sb, boundary, "text/html; charset=\"utf-8\"", new Uri(page).AbsoluteUri, Encoding.UTF8.GetBytes(html));
-			StringBuilder done = new StringBuilder("|");
+			HashSet<string> done = new HashSet<string>();
 			foreach (Match m in Regex.Matches(html, "(?:\\bsrc|<link[^>]*\\bhref)\\s*=\\s*\"([^\"#]+)\""))
 			{
 				string link = m.Groups[1].Value;
@@ -39,9 +40,8 @@ namespace CDO
 				if (link.Contains("://") && !link.StartsWith("file:"))
 					continue;
 				file = Path.Combine(Path.GetDirectoryName(page), Uri.UnescapeDataString(file));
-				if (!File.Exists(file) || done.ToString().Contains("|" + file + "|"))
+				if (!File.Exists(file) || !done.Add(file))
 					continue;
-				done.Append(file + "|");
 				AppendPart(sb, boundary, ContentType(file), new Uri(file).AbsoluteUri, File.ReadAllBytes(file));
 			}
 			sb.Append("--" + boundary + "--\r\n");

@@ -153,56 +153,33 @@ namespace Jaldefen.Graphics.D3DUT
 		public float SpecularSharpness { get; set; }
 	}
 
-	/// <summary>Vertex buffer: an array of the vertex type and count asked for.</summary>
-	public class VertexBuffer : IDisposable
+	/// <summary>Vertex buffer: the Microsoft.DirectX stand-in's, taking this library's enumerations.</summary>
+	public class VertexBuffer : DX.VertexBuffer
 	{
-		private readonly DX.VertexBuffer buffer;
-
 		public VertexBuffer(Type typeVertexType, int numVerts, Device device, Usage usage, VertexFormats vertexFormat, Pool pool)
+			: base(typeVertexType, numVerts, null, DX.Usage.WriteOnly, 0, DX.Pool.Managed)
 		{
-			buffer = new DX.VertexBuffer(typeVertexType, numVerts, null, DX.Usage.WriteOnly, 0, DX.Pool.Managed);
 		}
 
 		/// <summary>Copies an array of vertices into the buffer, starting at a byte offset.</summary>
 		public void SetData(object data, int lockAtOffset, LockFlags flags)
 		{
-			buffer.SetData(data, lockAtOffset, DX.LockFlags.None);
-		}
-
-		public void Dispose()
-		{
-			buffer.Dispose();
+			base.SetData(data, lockAtOffset, DX.LockFlags.None);
 		}
 	}
 
-	/// <summary>Index buffer: an array of ushort or int of the count asked for.</summary>
-	public class IndexBuffer : IDisposable
+	/// <summary>Index buffer: the Microsoft.DirectX stand-in's, taking this library's enumerations.</summary>
+	public class IndexBuffer : DX.IndexBuffer
 	{
-		private readonly DX.IndexBuffer buffer;
-
 		public IndexBuffer(Type typeIndexType, int numberIndices, Device device, Usage usage, Pool pool)
+			: base(typeIndexType, numberIndices, null, DX.Usage.WriteOnly, DX.Pool.Managed)
 		{
-			buffer = new DX.IndexBuffer(typeIndexType, numberIndices, null, DX.Usage.WriteOnly, DX.Pool.Managed);
-		}
-
-		/// <summary>Count times the index size (2 for ushort, 4 for int).</summary>
-		public int SizeInBytes
-		{
-			get
-			{
-				return buffer.SizeInBytes;
-			}
 		}
 
 		/// <summary>Copies an array of indices into the buffer, starting at a byte offset.</summary>
 		public void SetData(object data, int lockAtOffset, LockFlags flags)
 		{
-			buffer.SetData(data, lockAtOffset, DX.LockFlags.None);
-		}
-
-		public void Dispose()
-		{
-			buffer.Dispose();
+			base.SetData(data, lockAtOffset, DX.LockFlags.None);
 		}
 	}
 

@@ -1,7 +1,6 @@
 // Stand-in for Managed DirectX's D3DX part (Microsoft.DirectX.Direct3D): fonts, sprites, effects, texture/surface loaders and exceptions; nothing is drawn, a saved surface is a blank picture.
 using System;
 using System.Drawing;
-using System.IO;
 
 namespace Microsoft.DirectX.Direct3D
 {
@@ -76,14 +75,15 @@ namespace Microsoft.DirectX.Direct3D
 		{
 		}
 
-		public static Effect FromString(Device device, string sourceData, Include includeFile, string skipConstants, ShaderFlags flags, EffectPool pool)
+		/// <summary>The include handler and the effect pool are not modelled (callers pass null).</summary>
+		public static Effect FromString(Device device, string sourceData, object includeFile, string skipConstants, ShaderFlags flags, object pool)
 		{
 			return new Effect();
 		}
 
 		public string Technique { get; set; }
 
-		public void SetValue(string parameter, BaseTexture texture)
+		public void SetValue(string parameter, Texture texture)
 		{
 		}
 
@@ -122,29 +122,12 @@ namespace Microsoft.DirectX.Direct3D
 		}
 	}
 
-	/// <summary>Include handler of effect compilation (callers pass null).</summary>
-	public abstract class Include
-	{
-	}
-
-	/// <summary>Pool of shared effect parameters (callers pass null).</summary>
-	public sealed class EffectPool
-	{
-		private EffectPool()
-		{
-		}
-	}
-
 	/// <summary>Texture loading and saving.</summary>
 	public static class TextureLoader
 	{
 		/// <summary>A texture of the requested size, a size of 0 taken from the image file; a missing file or one that is no image throws.</summary>
 		public static Texture FromFile(Device device, string srcFile, int width, int height, int mipLevels, Usage usage, Format format, Pool pool, Filter filter, Filter mipFilter, int colorKey)
 		{
-			if (!File.Exists(srcFile))
-			{
-				throw new FileNotFoundException("Texture file not found.", srcFile);
-			}
 			using (Image image = Image.FromFile(srcFile))
 			{
 				width = width == 0 ? image.Width : width;
@@ -154,7 +137,7 @@ namespace Microsoft.DirectX.Direct3D
 		}
 
 		/// <summary>Saves nothing.</summary>
-		public static void Save(string destFile, ImageFileFormat destFormat, BaseTexture srcTexture)
+		public static void Save(string destFile, ImageFileFormat destFormat, Texture srcTexture)
 		{
 		}
 	}

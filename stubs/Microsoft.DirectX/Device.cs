@@ -98,7 +98,7 @@ namespace Microsoft.DirectX.Direct3D
 		{
 		}
 
-		public void SetTexture(int stage, BaseTexture texture)
+		public void SetTexture(int stage, Texture texture)
 		{
 		}
 

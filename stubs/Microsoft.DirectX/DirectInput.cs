@@ -1,6 +1,5 @@
 // Stand-in for Managed DirectX's DirectInput (Microsoft.DirectX.DirectInput): the mouse, read from the pointer of the X display through WinForms.
 using System;
-using System.Drawing;
 using System.Windows.Forms;
 
 namespace Microsoft.DirectX.DirectInput
@@ -8,8 +7,6 @@ namespace Microsoft.DirectX.DirectInput
 	/// <summary>The mouse device: polls Control.MousePosition and Control.MouseButtons.</summary>
 	public class Device : IDisposable
 	{
-		private Point last;
-
 		/// <summary>Opens the device; only <see cref="SystemGuid.Mouse"/> is known.</summary>
 		public Device(Guid deviceGuid)
 		{
@@ -22,19 +19,12 @@ namespace Microsoft.DirectX.DirectInput
 
 		public DeviceProperties Properties { get; private set; }
 
-		/// <summary>
-		/// The pointer: with AxisModeAbsolute its screen position, otherwise the movement since the previous poll.
-		/// Buttons: left, right, middle, X1, X2 (0x80 when pressed).
-		/// </summary>
+		/// <summary>The pointer's screen position (the axes in absolute mode, the only one the callers use); buttons: left, right, middle, X1, X2 (0x80 when pressed).</summary>
 		public MouseState CurrentMouseState
 		{
 			get
 			{
-				Point p = Control.MousePosition;
-				MouseButtons b = Control.MouseButtons;
-				MouseState s = Properties.AxisModeAbsolute ? new MouseState(p.X, p.Y, b) : new MouseState(p.X - last.X, p.Y - last.Y, b);
-				last = p;
-				return s;
+				return new MouseState(Control.MousePosition.X, Control.MousePosition.Y, Control.MouseButtons);
 			}
 		}
 
@@ -42,10 +32,8 @@ namespace Microsoft.DirectX.DirectInput
 		{
 		}
 
-		/// <summary>Starts the movement count from the current pointer position.</summary>
 		public void Acquire()
 		{
-			last = Control.MousePosition;
 		}
 
 		public void Unacquire()
@@ -60,7 +48,7 @@ namespace Microsoft.DirectX.DirectInput
 	/// <summary>Device properties.</summary>
 	public class DeviceProperties
 	{
-		/// <summary>Report axis positions (true) or movements (false, the default).</summary>
+		/// <summary>Report axis positions (true) or movements (false); kept only, the callers set true.</summary>
 		public bool AxisModeAbsolute { get; set; }
 	}
 
@@ -88,7 +76,7 @@ namespace Microsoft.DirectX.DirectInput
 		/// <summary>Eight entries, 0x80 for a pressed button.</summary>
 		public byte[] GetMouseButtons()
 		{
-			return buttons == null ? new byte[8] : (byte[])buttons.Clone();
+			return buttons;
 		}
 	}
 

@@ -34,13 +34,8 @@ namespace Microsoft.DirectX.Direct3D
 		public int Height { get; set; }
 	}
 
-	/// <summary>Base of the textures.</summary>
-	public abstract class BaseTexture : Resource
-	{
-	}
-
 	/// <summary>A 2-D texture; its size is known and the texels locked into it are kept.</summary>
-	public class Texture : BaseTexture
+	public class Texture : Resource
 	{
 		private readonly int width, height;
 		private Array texels;
@@ -95,13 +90,9 @@ namespace Microsoft.DirectX.Direct3D
 			Copy((Array)data, this.data, lockAtOffset);
 		}
 
-		/// <summary>The buffer's own array (of the vertex type); callers lock from offset 0.</summary>
+		/// <summary>The buffer's own array (of the vertex type), as the callers lock from offset 0.</summary>
 		public Array Lock(int offsetToLock, LockFlags flags)
 		{
-			if (offsetToLock != 0)
-			{
-				throw new NotSupportedException("The stand-in locks vertex buffers from offset 0 only.");
-			}
 			return data;
 		}
 

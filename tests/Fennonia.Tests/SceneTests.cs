@@ -38,10 +38,10 @@ namespace Jaldefen.Fennonia.Tests
 			return o.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 		}
 
-		/// <summary>The array a D3DUT vertex or index buffer holds (kept by the Microsoft.DirectX stand-in).</summary>
+		/// <summary>The array a D3DUT vertex or index buffer holds (kept by the Microsoft.DirectX stand-in it derives from).</summary>
 		static Array Data(object d3dutBuffer)
 		{
-			return (Array)Field(Field(d3dutBuffer, "buffer"), "data");
+			return (Array)d3dutBuffer.GetType().BaseType.GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(d3dutBuffer);
 		}
 
 		static UnstrGrid Primitives()
