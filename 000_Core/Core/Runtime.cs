@@ -111,7 +111,7 @@ namespace Jaldefen.Fennonia.Core
 			{
 				OnForms(() => modules.ForEach(m => m.OnSimulationEnding()));
 			}
-			WriteResults(modules);
+			OnForms(() => WriteResults(modules));
 		}
 
 		/// <summary>
@@ -215,12 +215,20 @@ namespace Jaldefen.Fennonia.Core
 				Console.WriteLine(module.Name + ": " + watch.ElapsedMilliseconds + " ms");
 		}
 
-		/// <summary>Runs an action on the thread of the forms host, where module windows live.</summary>
-		private static void OnForms(MethodInvoker action)
+		/// <summary>
+		/// Runs an action on the thread of the forms host, where module windows live; after a cancel the action
+		/// is only queued there, since that thread may be waiting for the run to end.
+		/// </summary>
+		private void OnForms(MethodInvoker action)
 		{
 			Form host = Globals.FormsHost;
 			if (host != null && host.IsHandleCreated && !host.IsDisposed && host.InvokeRequired)
-				host.Invoke(action);
+			{
+				if (cancelled)
+					host.BeginInvoke(action);
+				else
+					host.Invoke(action);
+			}
 			else
 				action();
 		}

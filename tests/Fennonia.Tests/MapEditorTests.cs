@@ -65,6 +65,7 @@ namespace Jaldefen.Fennonia.Tests
 			Exception failure = null;
 			var thread = new Thread(() =>
 			{
+				Globals.FormsHost = new FormsHost();
 				var editor = new Editor(null);
 				editor.Shown += delegate
 				{
@@ -74,6 +75,8 @@ namespace Jaldefen.Fennonia.Tests
 				};
 				Application.Run(editor);
 				editor.Dispose();
+				Globals.FormsHost.Dispose();
+				Globals.FormsHost = null;
 			});
 			thread.SetApartmentState(ApartmentState.STA);
 			thread.Start();
@@ -91,6 +94,13 @@ namespace Jaldefen.Fennonia.Tests
 				Application.DoEvents();
 				Thread.Sleep(10);
 			}
+		}
+
+		/// <summary>Moves and clicks the X server's pointer as a user would, while the editor handles its events.</summary>
+		static void Xdotool(string args)
+		{
+			using (var process = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false }))
+				WaitFor(() => process.HasExited);
 		}
 
 		static GModule Box(GMap map, string module)
@@ -190,28 +200,81 @@ namespace Jaldefen.Fennonia.Tests
 		{
 			WithEditor(editor =>
 			{
-				GMap map = editor.OpenMap(MapFile(100000000));
+				GMap map = editor.OpenMap(MapFile(100000000, "StopSum"));
+				editor.LogView.Show();
 				map.Start(false, false);
 				WaitFor(() => map.Step > 2);
 				Assert.Equal(MapState.Running, map.State);
 				Assert.True(map.Blocked);
-				Assert.Equal(5.5, ((Scalar)map.ModuleMap.GetModule("Sum").GetOutPort("Sum").Data).Value);
+				Assert.Equal(5.5, ((Scalar)map.ModuleMap.GetModule("StopSum").GetOutPort("Sum").Data).Value);
 
+				var watch = Stopwatch.StartNew();
 				map.Stop(5000);
+				Assert.True(watch.ElapsedMilliseconds < 1000, "Stop waited for the timeout");
 				Assert.Equal(MapState.Idle, map.State);
 				Assert.False(map.Blocked);
 				int step = map.Step;
 				Thread.Sleep(200);
 				Assert.Equal(step, map.Step);
 				Assert.True(step < 100000000);
+				WaitFor(() => Globals.experimentLog.Experiments.Exists(e => e.Items.ContainsKey("StopSum")));
 			});
 		}
 
 		[Fact]
-		public void TheExperimentLogViewExportsCsvAndXmlWithTheLoggedValues()
+		public void DoubleClickingAModuleOpensItsSetupOnceAndItsNextClickDragsIt()
+		{
+			WithEditor(editor =>
+			{
+				GMap map = editor.OpenMap(MapFile());
+				GModule a = Box(map, "A");
+				int setups = 0;
+				var closer = new System.Windows.Forms.Timer { Interval = 50 };
+				closer.Tick += delegate
+				{
+					Form setup = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Setup - A" && f.Visible);
+					if (setup != null)
+					{
+						setups++;
+						setup.Close();
+					}
+				};
+				closer.Start();
+				System.Drawing.Point at = a.PointToScreen(new System.Drawing.Point(a.Width / 2, a.Height / 2)), from = a.Location;
+				Xdotool(string.Format("mousemove {0} {1} click --repeat 2 --delay 80 1", at.X, at.Y));
+				WaitFor(() => setups == 1);
+				Xdotool(string.Format("mousedown 1 sleep 0.3 mousemove {0} {1} sleep 0.3 mousemove {2} {3} sleep 0.3 mouseup 1", at.X + 50, at.Y + 75, at.X + 100, at.Y + 150));
+				WaitFor(() => a.Location.Y > from.Y + 100);
+				closer.Stop();
+				Assert.Equal(1, setups);
+			});
+		}
+
+		[Fact]
+		public void TheConsolesKeepTheirStoredSizeAndExitDisposesThem()
+		{
+			WithEditor(editor =>
+			{
+				var console = (Form)Field(editor, typeof(Editor), "console");
+				var debug = (Form)Field(editor, typeof(Editor), "debug");
+				System.Drawing.Size stored = console.Size;
+				((ToolStripMenuItem)Field(editor, typeof(Editor), "itemConsole")).PerformClick();
+				((ToolStripMenuItem)Field(editor, typeof(Editor), "itemDebug")).PerformClick();
+				Assert.True(console.Visible && debug.Visible);
+				Assert.Equal(stored, console.Size);
+				var file = (ToolStripMenuItem)editor.MainMenuStrip.Items[0];
+				file.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "E&xit").PerformClick();
+				Assert.True(editor.IsDisposed);
+				Assert.True(console.IsDisposed && debug.IsDisposed);
+			});
+		}
+
+		[Fact]
+		public void TheExperimentLogViewExportsCsvXmlAndExcelWithTheLoggedValues()
 		{
 			string csv = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
 			string xml = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+			var written = new StringWriter();
 			WithEditor(editor =>
 			{
 				GMap map = editor.OpenMap(Write(string.Format(Map, 1, "LogSum").Replace("number='4'", "number='38.625'")));
@@ -229,7 +292,16 @@ namespace Jaldefen.Fennonia.Tests
 				((Button)Field(view, typeof(ExperimentLogView), "saveToCsvButton")).PerformClick();
 				Answer(dialog, xml);
 				((Button)Field(view, typeof(ExperimentLogView), "saveToXmlButton")).PerformClick();
+				var excel = (Button)Field(view, typeof(ExperimentLogView), "exportToExcelButton");
+				Assert.True(excel.Enabled);
+				TextWriter output = Console.Out;
+				Console.SetOut(written);
+				try { excel.PerformClick(); }
+				finally { Console.SetOut(output); }
 			});
+			string workbook = File.ReadAllText(written.ToString().Split(new[] { "Exported to Excel: " }, StringSplitOptions.None)[1].Trim());
+			Assert.Contains("<Data ss:Type=\"String\">LogSum : Sum</Data>", workbook);
+			Assert.Contains("<Data ss:Type=\"Number\">40.125</Data>", workbook);
 			string[] lines = File.ReadAllLines(csv);
 			Assert.Equal("LogSum : Sum", lines[0]);
 			Assert.Contains("40.125", lines);

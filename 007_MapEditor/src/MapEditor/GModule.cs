@@ -279,7 +279,6 @@ namespace Jaldefen.Fennonia.MapEditor
 			}
 			if (evn.Button == MouseButtons.Left && evn.Clicks > 1)
 			{
-				ShowSetup();
 				return;
 			}
 			gMap.SelectedGroup.ModifierSelection(this);
@@ -292,6 +291,18 @@ namespace Jaldefen.Fennonia.MapEditor
 			else if (evn.Button == MouseButtons.Right)
 			{
 				moduleMenu.Show(this, evn.Location);
+			}
+		}
+
+		/// <summary>
+		/// Opens the setup after the mouse-up of a double-click: a modal dialog opened in the mouse-down
+		/// would keep that mouse-up from the box under Mono, and its next click would count as a double-click again.
+		/// </summary>
+		protected override void OnMouseDoubleClick(MouseEventArgs evn)
+		{
+			if (!gMap.Blocked && evn.Button == MouseButtons.Left)
+			{
+				ShowSetup();
 			}
 		}
 

@@ -45,6 +45,9 @@ namespace Jaldefen.Fennonia.MapEditor
 			console.Location = meConfig.GetWindowPosition("Console", new Point(Right, Top));
 			debug.Size = meConfig.GetWindowSize("Debug", debug.Size);
 			debug.Location = meConfig.GetWindowPosition("Debug", new Point(Right, console.Bottom));
+			// The stored sizes are those the consoles had on screen: scaling them again for the font at each start would grow them.
+			console.AutoScale = false;
+			debug.AutoScale = false;
 			ActivateMapItems(false, false);
 		}
 
@@ -243,6 +246,8 @@ namespace Jaldefen.Fennonia.MapEditor
 			{
 				ModuleMap.ModuleTypeNotFound -= new ModuleMap.ModuleNotFoundEventHandler(moduleMap_ModuleTypeNotFound);
 				statusTimer.Dispose();
+				console.Dispose();
+				debug.Dispose();
 				if (experimentLogView != null)
 				{
 					experimentLogView.Dispose();
