@@ -131,5 +131,22 @@ namespace Jaldefen.Fennonia.Tests
 			Assert.True(File.Exists(Path.Combine(dir, "second", "linear-second.html")));
 			Directory.Delete(dir, true);
 		}
+
+		[Fact]
+		public void DirBringsThePicturesOfTheCommentsIntoTheHtmlAndTheMht()
+		{
+			string dir = NewDir();
+			File.Copy(Path.Combine(Bin, "Strings.dll"), Path.Combine(dir, "Strings.dll"));
+			File.WriteAllText(Path.Combine(dir, "Strings.xml"), File.ReadAllText(Path.Combine(Bin, "Strings.xml")).Replace("StringSource.Value\"/>.", "StringSource.Value\"/>. <img src=\"pics/logo.png\"/>"));
+			Directory.CreateDirectory(Path.Combine(dir, "res", "pics"));
+			new System.Drawing.Bitmap(2, 2).Save(Path.Combine(dir, "res", "pics", "logo.png"));
+			int exitCode;
+			MMDoc("-l " + Path.Combine(dir, "Strings") + " -html -name " + Path.Combine(dir, "html") + " -dir " + Path.Combine(dir, "res"), out exitCode);
+			Assert.Contains("<img src=\"pics/logo.png\"", File.ReadAllText(Path.Combine(dir, "html", "Jaldefen.Fennonia.Strings.StringSource.html")));
+			Assert.True(File.Exists(Path.Combine(dir, "html", "pics", "logo.png")));
+			MMDoc("-l " + Path.Combine(dir, "Strings") + " -mht -name " + Path.Combine(dir, "mht") + " -dir " + Path.Combine(dir, "res"), out exitCode);
+			Assert.Contains("Content-Location: file://" + Path.Combine(dir, "mht", "pics", "logo.png"), File.ReadAllText(Path.Combine(dir, "mht", "linear-mht.mht")));
+			Directory.Delete(dir, true);
+		}
 	}
 }

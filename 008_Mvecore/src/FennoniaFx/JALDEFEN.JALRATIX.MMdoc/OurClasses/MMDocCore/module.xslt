@@ -107,4 +107,5 @@
 	<xsl:template match="c|code"><code><xsl:apply-templates/></code></xsl:template>
 	<xsl:template match="see|seealso"><code><xsl:value-of select="substring-after(@cref, ':')"/><xsl:value-of select="@langword"/></code></xsl:template>
 	<xsl:template match="paramref|typeparamref"><i><xsl:value-of select="@name"/></i></xsl:template>
+	<xsl:template match="img"><img src="{@src}"/></xsl:template>
 </xsl:stylesheet>
