@@ -50,6 +50,20 @@ namespace Jaldefen.Fennonia.Tests
 		}
 	}
 
+	/// <summary>Makes WinForms throw, while the map runs, when a window is used from a thread that is not its own (as under a debugger).</summary>
+	public class CrossThreadCheck : Module
+	{
+		public CrossThreadCheck()
+		{
+			SimulationEnding += delegate { Control.CheckForIllegalCrossThreadCalls = false; };
+		}
+
+		public override void Execute()
+		{
+			Control.CheckForIllegalCrossThreadCalls = true;
+		}
+	}
+
 	/// <summary>Looks at the module windows while the map runs: their titles and a picture of them.</summary>
 	public class FormsProbe : Module
 	{
@@ -159,6 +173,31 @@ namespace Jaldefen.Fennonia.Tests
 			Assert.InRange(red.X - w * 0.5, -1.5, 1.5);
 			Assert.InRange(red.Y - h * 0.5, -1.5, 1.5);
 			Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f.Text == "Position Renderer Window");
+		}
+
+		/// <summary>Runs the map in RunMap.exe, whose module windows live on the thread of its forms host, with CrossThreadCheck.</summary>
+		static void RunMapChecked(string map)
+		{
+			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+			Directory.CreateDirectory(dir);
+			File.WriteAllText(Path.Combine(dir, "map.xml"), map.Replace("</map>", "<module type='Jaldefen.Fennonia.Tests.CrossThreadCheck' name='Check'/></map>"));
+			string output = Programs.RunMap("map.xml", dir);
+			Assert.DoesNotContain("Exception", output);
+			Assert.Contains("Waiting for forms", output);
+			Directory.Delete(dir, true);
+		}
+
+		[Fact]
+		public void PendulumRepaintsOnTheThreadOfItsWindowInRunMap()
+		{
+			RunMapChecked(File.ReadAllText(Path.Combine(Root(), "examples", "pendulum.xml")).Replace("nruns=\"150\"", "nruns=\"3\""));
+		}
+
+		[Fact]
+		public void PositionRendererRepaintsOnTheThreadOfItsWindowInRunMap()
+		{
+			RunMapChecked("<map nruns='3'>" + Point("P1", 0.5, 0) + Point("P2", -0.5, 0.5) + "<module type='Jaldefen.Fennonia.Testing.PositionRenderer' name='R'/>" +
+				"<connection from='P1' out='Position' to='R' in='pos1'/><connection from='P2' out='Position' to='R' in='pos2'/></map>");
 		}
 
 		[Fact]

@@ -25,7 +25,7 @@ namespace Jaldefen.Fennonia.Testing {
 			pos1 = (Vector2D)GetInput("pos1");
 			pos2 = (Vector2D)GetInput("pos2");
 			if(! panel.IsDisposed)
-				panel.Refresh();
+				panel.Invoke(new MethodInvoker(panel.Refresh));
 		}
 		
 		public void SimStart(object source) {
