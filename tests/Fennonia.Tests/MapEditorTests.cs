@@ -200,7 +200,10 @@ namespace Jaldefen.Fennonia.Tests
 		{
 			WithEditor(editor =>
 			{
-				GMap map = editor.OpenMap(MapFile(100000000, "StopSum"));
+				// PositionRenderer repaints its window, on the editor's thread, at each run.
+				GMap map = editor.OpenMap(Write(string.Format(Map, 100000000, "StopSum").Replace("</map>",
+					"<module type='Jaldefen.Fennonia.Tests.Vector2DSource' name='P' /><module type='Jaldefen.Fennonia.Testing.PositionRenderer' name='R' />" +
+					"<connection from='P' out='Position' to='R' in='pos1' /><connection from='P' out='Position' to='R' in='pos2' /></map>")));
 				editor.LogView.Show();
 				map.Start(false, false);
 				WaitFor(() => map.Step > 2);

@@ -19,7 +19,7 @@ namespace Jaldefen.Fennonia.Testing {
         public override void Execute() {
             pendulumPosition = ((Scalar)GetInput("pendulumPosition")).Value;
             if(! panel.IsDisposed)
-                panel.Invoke(new System.Windows.Forms.MethodInvoker(panel.Refresh));
+                panel.BeginInvoke(new System.Windows.Forms.MethodInvoker(panel.Refresh));
             System.Threading.Thread.Sleep(25);
         }
 

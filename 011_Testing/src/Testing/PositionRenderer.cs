@@ -11,6 +11,7 @@ namespace Jaldefen.Fennonia.Testing {
 	public class PositionRenderer : Module {
 		internal Vector2D pos1, pos2;
 		PositionRendererPanel panel;
+		volatile bool refreshPending;
 
 		public PositionRenderer() {
 			SimulationStarted += SimStart;
@@ -24,8 +25,10 @@ namespace Jaldefen.Fennonia.Testing {
 		public override void Execute() {
 			pos1 = (Vector2D)GetInput("pos1");
 			pos2 = (Vector2D)GetInput("pos2");
-			if(! panel.IsDisposed)
-				panel.Invoke(new MethodInvoker(panel.Refresh));
+			if(! panel.IsDisposed && ! refreshPending) {
+				refreshPending = true;
+				panel.BeginInvoke(new MethodInvoker(delegate { refreshPending = false; panel.Refresh(); }));
+			}
 		}
 		
 		public void SimStart(object source) {
