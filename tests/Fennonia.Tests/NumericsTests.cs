@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using Jaldefen.Fennonia.Core;
 using Jaldefen.Fennonia.Numerics;
 using Xunit;
 
@@ -27,6 +29,22 @@ namespace Jaldefen.Fennonia.Tests
 		{
 			var map = MapRunner.Run(Binary(type, a, b));
 			Assert.Equal(expected, ((Scalar)MapRunner.Output(map, "Op", outPort)).Value);
+		}
+
+		[Fact]
+		public void NumberSourceSetupKeepsTheDialogOpenOnTextThatIsNoNumber()
+		{
+			var map = MapRunner.Load("<map>" + Sources + "</map>");
+			var setup = map.GetModule("A").InvokeSetup();
+			var box = setup.Controls.OfType<System.Windows.Forms.TextBox>().Single();
+			box.Text = "abc";
+			Assert.False(setup.OnOkClick());
+			new Runtime { Map = map }.Execute(1);
+			Assert.Equal(7.5, ((Scalar)MapRunner.Output(map, "A", "Number")).Value);
+			box.Text = "2.5";
+			Assert.True(setup.OnOkClick());
+			new Runtime { Map = map }.Execute(1);
+			Assert.Equal(2.5, ((Scalar)MapRunner.Output(map, "A", "Number")).Value);
 		}
 
 		[Fact]

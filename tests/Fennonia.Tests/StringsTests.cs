@@ -127,5 +127,14 @@ namespace Jaldefen.Fennonia.Tests
 			}
 			Directory.Delete(dir, true);
 		}
+
+		[Fact]
+		public void FennoniaStringsAreEqualByTheirValueAndANullOnlyToANull()
+		{
+			FennoniaString none = null;
+			Assert.True(none == null);
+			Assert.False(new FennoniaString("a") == null);
+			Assert.True(new FennoniaString("a") == "a");
+		}
 	}
 }

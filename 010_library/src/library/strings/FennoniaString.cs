@@ -91,11 +91,11 @@ namespace Jaldefen.Fennonia.Strings
 		/// </summary>
 		/// <param name="a">First object to be compared</param>
 		/// <param name="b">Object to compare with</param>
-		/// <returns>True if both objects are of type FennoniaString and the the string encapsulated in the objects is
+		/// <returns>True if both objects are null, or of type FennoniaString and the the string encapsulated in the objects is
 		/// the same, false otherwise</returns>
 		public static bool Equals(Object a, Object b)
 		{
-			return a is FennoniaString && b is FennoniaString
+			return a == b || a is FennoniaString && b is FennoniaString
 				&& (a as FennoniaString).Value == (b as FennoniaString).Value;
 		}
 

@@ -80,13 +80,16 @@ namespace Jaldefen.Fennonia.Numerics {
 		/// Sets parameters of the ScalarSource module.
 		/// </summary>
 		public override bool OnOkClick() {
+			double number;
+			if(!Double.TryParse(textBox1.Text, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, Globals.nfi, out number))
+				return false;
 			if(this.checkBox.Checked) {
 				scalarSource.random = new Random();
 			}
 			else {
 				scalarSource.random = null;
 			}
-			scalarSource.number = Double.Parse(textBox1.Text, Globals.nfi);
+			scalarSource.number = number;
 			return true;
 		}
 

@@ -77,7 +77,7 @@ namespace Examples
         // Module execute
         public override void Execute()
         {
-            if (paramsChanged || seed == 0)
+            if (paramsChanged || seed == 0 || !IsDataSame("Input mesh"))
             {
                 if (seed == 0)
                 {
@@ -114,9 +114,9 @@ namespace Examples
 
                 PerlinNoise[] generators = new PerlinNoise[freqCount];
 
-                int[] resols = new int[resolutions.Length];
-                double[] lims = new double[limits.Length];
-                for (int i = 0; i < resolutions.Length; i++)
+                int[] resols = new int[dim];
+                double[] lims = new double[dim];
+                for (int i = 0; i < dim; i++)
                 {
                     resols[i] = resolutions[i];
                     lims[i] = limits[i];
@@ -125,7 +125,7 @@ namespace Examples
                 for (int i = 0; i < freqCount; i++)
                 {
                     generators[i] = new PerlinNoise(resols, lims, random);
-                    for (int j = 0; j < resolutions.Length; j++)
+                    for (int j = 0; j < dim; j++)
                     {
                         lims[j] = lims[j] * decayConst;
                         resols[j] *= 2;

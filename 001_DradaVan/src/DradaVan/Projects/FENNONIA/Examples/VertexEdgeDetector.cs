@@ -89,7 +89,8 @@ namespace Examples
                 }
                 else
                 {
-                    triangles = tm.GetCells(typeof(Triangle))[0];
+                    UniformDataArray[] found = tm.GetCells(typeof(Triangle));
+                    triangles = found.Length > 0 ? found[0] : null;
                 }
                 if (triangles == null)
                 {
