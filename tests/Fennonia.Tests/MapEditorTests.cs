@@ -29,6 +29,20 @@ namespace Jaldefen.Fennonia.Tests
 		}
 	}
 
+	/// <summary>A module with six inputs.</summary>
+	public class SixInputs : Module
+	{
+		public SixInputs()
+		{
+			for (int i = 0; i < 6; i++)
+				AddInPort("In" + i, typeof(Scalar));
+		}
+
+		public override void Execute()
+		{
+		}
+	}
+
 	/// <summary>The editor runs a message loop of its own: its tests run alone, not beside other windows.</summary>
 	[CollectionDefinition("MapEditor", DisableParallelization = true)]
 	public class MapEditorCollection
@@ -334,6 +348,30 @@ namespace Jaldefen.Fennonia.Tests
 				Assert.Empty(map.GConnections);
 				Assert.Empty(map.ModuleMap.GetModule("A").GetOutPort("Number").LinkList);
 			});
+		}
+
+		static PlanModuleInfo Placed(GMapPlan plan, Module module)
+		{
+			return ((System.Collections.Generic.Dictionary<Module, PlanModuleInfo>)Field(plan, typeof(GMapPlan), "placedModules"))[module];
+		}
+
+		[Fact]
+		public void AutoPlacementPutsAModuleFeedingTheSecondInputLeftOfItAndGoesOnWithoutItsDebugFolder()
+		{
+			ModuleMap map = MapRunner.Load(string.Format(Map, 1, "Sum"));
+			var plan = new GMapPlan();
+			plan.PlaceModuleToCenter(map.GetModule("Sum"));
+			plan.PlaceModule(map.GetModule("B"));
+			Assert.True(Placed(plan, map.GetModule("B")).x < Placed(plan, map.GetModule("Sum")).x);
+		}
+
+		[Fact]
+		public void AutoPlacementCentersAModuleWithSixInputs()
+		{
+			var plan = new GMapPlan();
+			var module = new SixInputs();
+			plan.PlaceModuleToCenter(module);
+			Assert.Equal(5, Placed(plan, module).y);
 		}
 
 		[Fact]

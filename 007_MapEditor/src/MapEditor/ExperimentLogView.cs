@@ -319,11 +319,11 @@ namespace Jaldefen.Fennonia.MapEditor
                     {
                         if (row == -1)
                         {
-                            writer.Write(dataGridView.Columns[col].HeaderText);
+                            writer.Write(CsvField(dataGridView.Columns[col].HeaderText));
                         }
                         else
                         {
-                            writer.Write(dataGridView.Rows[row].Cells[col].FormattedValue);
+                            writer.Write(CsvField(dataGridView.Rows[row].Cells[col].FormattedValue));
                         }
 
                         if (col != dataGridView.ColumnCount - 1)
@@ -337,6 +337,13 @@ namespace Jaldefen.Fennonia.MapEditor
                     }
                 }
             }
+        }
+
+        /// <summary>The value as a CSV field: quoted when it holds the separator, a quote or a line break.</summary>
+        private static string CsvField(object value)
+        {
+            string text = Convert.ToString(value);
+            return text.IndexOfAny(new char[] { ';', '"', '\r', '\n' }) < 0 ? text : "\"" + text.Replace("\"", "\"\"") + "\"";
         }
 
         private void saveToXmlButton_Click(object sender, EventArgs e)

@@ -229,6 +229,7 @@ namespace Jaldefen.Fennonia.MapEditor
             foreach (Module placedModule in conectedModules)
             {
                 PlanModuleInfo pmi = placedModules[placedModule];
+                int side = MODULE_HEIGHT;
                 foreach (InPort inPort in placedModule.InPorts)
                 {
                     if (inPort.Link != null)
@@ -236,16 +237,12 @@ namespace Jaldefen.Fennonia.MapEditor
                         Module moduleOwner = inPort.Link.Owner;
                         if (moduleOwner == module)
                         {
-                            x += pmi.x - MODULE_HEIGHT;
-                            break;
-                        }
-                        else
-                        {
-                            x += pmi.x + MODULE_HEIGHT;
+                            side = -MODULE_HEIGHT;
                             break;
                         }
                     }
                 }
+                x += pmi.x + side;
                 y += pmi.y;
             }
             int prumerX = x / connectedModulesCount;
@@ -540,6 +537,11 @@ namespace Jaldefen.Fennonia.MapEditor
 
         public void PlaceModuleToCenter(Module centerModule)
         {
+            int width = GetModuleWidth(centerModule);
+            if (SIZE / 2 + width > planMaxY)
+            {
+                AddSpaceToPlan(new int[] { SIZE / 2, SIZE / 2 }, 0, SIZE / 2 + width - planMaxY);
+            }
             PlcMod(centerModule, SIZE / 2, SIZE / 2);
         }
 
@@ -568,11 +570,13 @@ namespace Jaldefen.Fennonia.MapEditor
 
         public void PrintToFile(String header)
         {
-            FileStream stream = new FileStream("c:/out/tmp" + tmpFile++ + ".txt", FileMode.Create);
-            StreamWriter streamWriter = new StreamWriter(stream, Encoding.UTF8);
+            FileStream stream = null;
+            StreamWriter streamWriter = null;
 
             try
             {
+                stream = new FileStream("c:/out/tmp" + tmpFile++ + ".txt", FileMode.Create);
+                streamWriter = new StreamWriter(stream, Encoding.UTF8);
                 streamWriter.WriteLine(header);
                 for (int i = 0; i < planMaxY; i++)
                 {
@@ -588,7 +592,7 @@ namespace Jaldefen.Fennonia.MapEditor
                 }
             }
             catch (Exception) { }
-            finally { streamWriter.Close(); stream.Close(); }
+            finally { if (streamWriter != null) streamWriter.Close(); if (stream != null) stream.Close(); }
         }
     }
 }

@@ -46,6 +46,9 @@ namespace Jaldefen.Fennonia.MapEditor {
     protected override void OnOrientationChanged(
         int moduleOrientation) {
 
+      if (image != null) {
+        image.Dispose();
+      }
       image = (Bitmap) defaultImage.Clone();
 
       int position = (int) port.Position;
