@@ -77,8 +77,11 @@ namespace Jaldefen.Fennonia.Core
 		/// <summary>The value of the appSettings key, or null.</summary>
 		public string GetAppSettingsEntry(string key)
 		{
-			XmlElement add = (XmlElement)doc.SelectSingleNode("/configuration/appSettings/add[@key='" + key + "']");
-			return add == null ? null : add.GetAttribute("value");
+			lock (fileLock)
+			{
+				XmlElement add = (XmlElement)doc.SelectSingleNode("/configuration/appSettings/add[@key='" + key + "']");
+				return add == null ? null : add.GetAttribute("value");
+			}
 		}
 
 		public bool GetAppSettingsBoolValue(string key, bool defaultValue)

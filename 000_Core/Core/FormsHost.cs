@@ -10,7 +10,7 @@ namespace Jaldefen.Fennonia.Core
 	public class FormsHost : Form
 	{
 		private bool closeWithLastForm;
-		private System.Threading.Timer timer;
+		private Timer timer;
 		private int seenForms;
 
 		public FormsHost()
@@ -19,7 +19,10 @@ namespace Jaldefen.Fennonia.Core
 			WindowState = FormWindowState.Minimized;
 			Opacity = 0;
 			CreateHandle();
-			timer = new System.Threading.Timer(delegate { CheckForms(); }, null, 100, 100);
+			timer = new Timer();
+			timer.Interval = 100;
+			timer.Tick += delegate { CheckForms(); };
+			timer.Start();
 		}
 
 		/// <summary>When set, the host closes once the last module window is closed.</summary>

@@ -509,6 +509,14 @@ namespace Jaldefen.Fennonia.Core
 			copy.runningThreads = new List<Thread>();
 			copy.group = null;
 			copy.runtime = null;
+			foreach (FieldInfo field in typeof(Module).GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
+				if (typeof(Delegate).IsAssignableFrom(field.FieldType) && field.GetValue(this) != null)
+				{
+					Delegate handlers = null;
+					foreach (Delegate handler in ((Delegate)field.GetValue(this)).GetInvocationList())
+						handlers = Delegate.Combine(handlers, handler.Target == this ? Delegate.CreateDelegate(field.FieldType, copy, handler.Method) : handler);
+					field.SetValue(copy, handlers);
+				}
 			return copy;
 		}
 
@@ -593,9 +601,9 @@ namespace Jaldefen.Fennonia.Core
 				return text;
 			if (type.IsArray)
 			{
-				string[] parts = text.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-				Array array = Array.CreateInstance(type.GetElementType(), parts.Length);
-				for (int i = 0; i < parts.Length; i++)
+				string[] parts = text.Split(';');
+				Array array = Array.CreateInstance(type.GetElementType(), text.Length == 0 || text.EndsWith(";") ? parts.Length - 1 : parts.Length);
+				for (int i = 0; i < array.Length; i++)
 					array.SetValue(FromText(type.GetElementType(), parts[i]), i);
 				return array;
 			}

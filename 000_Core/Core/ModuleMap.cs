@@ -248,7 +248,7 @@ namespace Jaldefen.Fennonia.Core
 			}
 			Module module = (Module)Activator.CreateInstance(type);
 			module.Name = e.GetAttribute("name");
-			module.Position = new Point(int.Parse("0" + e.GetAttribute("x"), Globals.nfi), int.Parse("0" + e.GetAttribute("y"), Globals.nfi));
+			module.Position = new Point(int.Parse(e.GetAttribute("x").PadLeft(1, '0'), Globals.nfi), int.Parse(e.GetAttribute("y").PadLeft(1, '0'), Globals.nfi));
 			XmlElement config = (XmlElement)e.SelectSingleNode("config");
 			if (config != null)
 			{

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -98,7 +99,16 @@ namespace Jaldefen.Fennonia.Core
 							j++;
 						List<Module> level = modules.GetRange(i, j - i).FindAll(m => m.executedStep != stamp);
 						if (performParallelUpdates && level.Count > 1)
-							Parallel.ForEach(level, Run);
+						{
+							try
+							{
+								Parallel.ForEach(level, Run);
+							}
+							catch (AggregateException e)
+							{
+								ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+							}
+						}
 						else
 							level.ForEach(Run);
 						i = j;

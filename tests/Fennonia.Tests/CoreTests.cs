@@ -40,6 +40,24 @@ namespace Jaldefen.Fennonia.Tests
 		}
 	}
 
+	/// <summary>A module that counts, through a handler of its own, the simulations it sees; its runs fail when told.</summary>
+	public class Starts : Module
+	{
+		public int Started;
+		public bool Fail { get; set; }
+
+		public Starts()
+		{
+			SimulationStarted += delegate { Started++; };
+		}
+
+		public override void Execute()
+		{
+			if (Fail)
+				throw new InvalidOperationException("failed");
+		}
+	}
+
 	/// <summary>The rules of the core that every job rests on.</summary>
 	public class CoreTests
 	{
@@ -152,6 +170,34 @@ namespace Jaldefen.Fennonia.Tests
 			Assert.False(map.IsConnectable(files, arg));
 			Assert.Throws<FennoniaException>(() => map.AddConnection(files, arg));
 			Assert.False(map.IsConnectable(number, probe.GetInPort("In")));
+		}
+
+		[Fact]
+		public void ACopyOfAModuleHandlesItsOwnEvents()
+		{
+			var original = new Starts();
+			var copy = (Starts)original.DeepCopy();
+			var map = new ModuleMap();
+			map.AddModule(copy);
+			new Runtime { Map = map }.Execute(1);
+			Assert.Equal(1, copy.Started);
+			Assert.Equal(0, original.Started);
+		}
+
+		[Fact]
+		public void AModuleAtANegativePositionLoads()
+		{
+			var map = MapRunner.Load("<map><module type='Jaldefen.Fennonia.Tests.Starts' name='A' x='-20' y='-5'/></map>");
+			Assert.Equal(new System.Drawing.Point(-20, -5), map.GetModule("A").Position);
+		}
+
+		[Fact]
+		public void AFailingModuleOfAParallelLevelFailsWithAFennoniaException()
+		{
+			var map = MapRunner.Load("<map><module type='Jaldefen.Fennonia.Tests.Starts' name='A'/><module type='Jaldefen.Fennonia.Tests.Starts' name='B'>" +
+				"<config><Properties><Fail type='System.Boolean'>True</Fail></Properties></config></module></map>");
+			var e = Assert.Throws<FennoniaException>(() => new Runtime { Map = map, PerformParallelUpdates = true }.Execute(1));
+			Assert.Contains("B: failed", e.Message);
 		}
 
 		[Fact]

@@ -86,8 +86,12 @@ namespace Jaldefen.Fennonia.RunMap
                 RunMapCfg.SetAppSettingsEntry("ShowRunningTime", runtime.DisplayModuleRunningTime);
 
                 // Pokud aplikace neobsahuje zadne aktivni formulare, tak ji ukoncime
-                if (Globals.FormsHost.ActiveFormsCount == 0)
-                    ((Form)Globals.FormsHost).Close();
+                if (Globals.FormsHost.IsHandleCreated)
+                    Globals.FormsHost.BeginInvoke(new MethodInvoker(delegate
+                    {
+                        if (Globals.FormsHost.ActiveFormsCount == 0)
+                            ((Form)Globals.FormsHost).Close();
+                    }));
 
                 Console.WriteLine("Waiting for forms...");
                 thr.Join();
