@@ -38,6 +38,22 @@ namespace Jaldefen.Fennonia.Tests
 		}
 	}
 
+	/// <summary>One picker of a 200 x 100 window, the same at each run, made for the tests: only a renderer window gives one.</summary>
+	public class PickerSource : Module
+	{
+		private readonly BasePicker picker = new BasePicker(new Size(200, 100), new Camera());
+
+		public PickerSource()
+		{
+			AddOutPort("Picker", typeof(BasePicker));
+		}
+
+		public override void Execute()
+		{
+			SetOutput("Picker", picker, true);
+		}
+	}
+
 	/// <summary>The Managed DirectX renderers, legends, volume cut, textures and mouse (002, part 2), each run from a map, and the rules they rest on.</summary>
 	public class RendererTests
 	{
@@ -307,9 +323,10 @@ namespace Jaldefen.Fennonia.Tests
 			var camera = new Camera { Position = new Vector3D(5, 0, 0), Target = new Vector3D(0, 0, 0), UpVector = new Vector3D(0, 1, 0), ProjectionTransform = projection };
 			var picker = new BasePicker(new Size(200, 100), camera);
 			picker.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, 150, 75, 0));
-			// (0.5, 0.5) on the screen, looking along -x with +z to the right, then the inverse projection
+			// (0.5, -0.5) on the screen (right of and below its middle), through the inverse projection, then out of the view:
+			// ahead along -x, +z to the right, +y up
 			Vector3D line = picker.SelectionLine;
-			Assert.Equal(new[] { 0.5, 0.125, -0.5 }, new[] { line.X, line.Y, line.Z });
+			Assert.Equal(new[] { -1, -0.125, 0.25 }, new[] { line.X, line.Y, line.Z });
 		}
 
 		[Fact]
@@ -389,6 +406,153 @@ namespace Jaldefen.Fennonia.Tests
 			Assert.Single(cut.InPorts, p => p.Name == "ColorFunction");
 			cut.ColorMode = ColorEnum.GreyScale;
 			Assert.DoesNotContain(cut.InPorts, p => p.Name == "ColorFunction");
+		}
+
+		[Fact]
+		public void MouseInteractorGivesThePressedButtonsInItsVectorAlone()
+		{
+			var map = MapRunner.Load("<map>" + Module("MouseInteractor", "M", "<outVector>True</outVector>") + "</map>");
+			// the buttons that Mono's forms hold for the pointer of the X display
+			FieldInfo buttons = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUIX11").GetField("MouseState", BindingFlags.NonPublic | BindingFlags.Static);
+			buttons.SetValue(null, MouseButtons.Left);
+			try
+			{
+				new Jaldefen.Fennonia.Core.Runtime { Map = map }.Execute(1);
+			}
+			finally
+			{
+				buttons.SetValue(null, MouseButtons.None);
+			}
+			Assert.Equal(1.0, ((Vector3D)MapRunner.Output(map, "M", "outVector")).Z);
+		}
+
+		[Fact]
+		public void SceneRendererModuleForAMissingSecondScreenGoesFullScreenOnTheFirst()
+		{
+			RunWindow("<map>" + SceneOfPrimitives + Renderer("SceneRendererModule", "Second screen", "<Screen>Secondary</Screen>") + "</map>", "Second screen", (window, renderer, m) =>
+			{
+				Press(window, Keys.F);
+				var present = (D3D.PresentParameters[])Get(Get(renderer, "_runtime"), "presentParams");
+				Until(() => !present[0].Windowed);
+			});
+		}
+
+		[Fact]
+		public void VolumeCutterTakesTheKeysRightAfterARestart()
+		{
+			var map = MapRunner.Load("<map>" + Module("Jaldefen.Fennonia.Tests.VolumeSource", "V") + Module("Jaldefen.Fennonia.Tests.PickerSource", "P") +
+				Module("VolumeCutter", "Cut") + Link("V", "Volume", "Cut", "data") + Link("P", "Picker", "Cut", "picker") + "</map>");
+			var runtime = new Jaldefen.Fennonia.Core.Runtime { Map = map };
+			runtime.Execute(1);
+			var picker = (BasePicker)MapRunner.Output(map, "P", "Picker");
+			// the restart drops the cut's texture until the cut runs again
+			runtime.StepChanged += (sender, e) => picker.OnKeyDown(new KeyEventArgs(Keys.Down));
+			runtime.Execute(1);
+			Assert.Equal(-0.2f, (float)((Point3D)((UnstrGrid)MapRunner.Output(map, "Cut", "quad")).Points[0]).Z, 5);
+		}
+
+		static UnstrGrid Primitives()
+		{
+			return (UnstrGrid)MapRunner.Output(MapRunner.Run("<map><module type='Jaldefen.Fennonia.UnstrGridRendering.TestModulePrimitives' name='P'/></map>"), "P", "outUnstrGrid");
+		}
+
+		static SceneWrapper SceneOf(UnstrGrid grid)
+		{
+			return new SceneWrapper(new Scene { SceneObjects = UniformDataArray.FromArray(new[] { new SceneObject { UnstructuredGrid = grid } }) });
+		}
+
+		[Fact]
+		public void InternalCameraKeepsTheFarPlaneOfTheCamera()
+		{
+			var camera = new CameraWrapper(new Camera(), SceneOf(Primitives()), new RendererParameters { UseInternalCamera = true });
+			camera.Update(new Size(200, 100));
+			D3D.Device device = Device();
+			camera.SetCamera(device);
+			// the far plane of a perspective projection is M43 / (1 - M33): the camera's 100
+			Microsoft.DirectX.Matrix projection = device.Transform.Projection;
+			Assert.InRange(projection.M43 / (1 - projection.M33), 99f, 101f);
+		}
+
+		[Fact]
+		public void SceneWrapperCentresOnTheTransformedGrid()
+		{
+			UnstrGrid grid = Primitives();
+			using (var reader = new XmlTextReader(new StringReader("<t>1 0 0 10 0 1 0 0 0 0 1 0 0 0 0 1</t>")))
+			{
+				reader.Read();
+				grid.Transform.ReadData(reader);
+			}
+			Assert.Equal(10.0, SceneOf(grid).MidPoint.X, 6);
+		}
+
+		[Fact]
+		public void LightWrapperRebuildsTheLightsMarkerOnlyWhenTheLightChanges()
+		{
+			D3D.Device device = Device();
+			var light = new Light();
+			var wrapper = new LightWrapper();
+			wrapper.Update(device, light);
+			var marker = (D3D.VertexBuffer)Get(wrapper, "vertexBuffer");
+			wrapper.Update(device, light);
+			Assert.Same(marker, Get(wrapper, "vertexBuffer"));
+			light.Range = 5;
+			wrapper.Update(device, light);
+			Assert.NotSame(marker, Get(wrapper, "vertexBuffer"));
+			Assert.True(marker.Disposed);
+		}
+
+		[Fact]
+		public void VertexBufferWrapperIsRebuiltForNewPointsAndNewAttributes()
+		{
+			UnstrGrid grid = Primitives();
+			var so = new SceneObject { UnstructuredGrid = grid, PrefferedVertexAttributes = VertexAttributes.ColorRGBA };
+			var vertices = new VertexBufferWrapper();
+			vertices.Update(Device(), so);
+			var colored = (D3D.VertexBuffer)Get(vertices, "vertexBuffer");
+			grid.Points[0] = grid.Points[0];
+			vertices.Update(Device(), so);
+			Assert.True(colored.Disposed);
+			so.PrefferedVertexAttributes = VertexAttributes.None;
+			vertices.Update(Device(), so);
+			Assert.IsType<D3D.CustomVertex.PositionOnly[]>(Get(Get(vertices, "vertexBuffer"), "data"));
+		}
+
+		[Fact]
+		public void IndexBufferWrapperDisposesItsOldBuffersWhenTheCellsChange()
+		{
+			UnstrGrid grid = Primitives();
+			var vertices = new VertexBufferWrapper();
+			vertices.Update(Device(), new SceneObject { UnstructuredGrid = grid });
+			UniformDataArray cells = grid.GetCells("Slice");
+			var indices = new IndexBufferWrapper();
+			indices.Update(Device(), cells, vertices);
+			var old = (D3D.IndexBuffer[])Get(indices, "indexBuffer");
+			cells[0] = cells[0];
+			indices.Update(Device(), cells, vertices);
+			Assert.All(old, b => Assert.True(b.Disposed));
+		}
+
+		[Fact]
+		public void MaterialWrapperFollowsItsEnableSwitch()
+		{
+			var material = new Jaldefen.Fennonia.UnstrGridRendering.Material { Diffuse = new ColorRGBA(10, 20, 30, 255) };
+			var wrapper = new MaterialWrapper();
+			D3D.Device device = Device();
+			Func<bool, int> green = enable =>
+			{
+				wrapper.Update(material, enable);
+				wrapper.SetMaterial(device);
+				return device.Material.Diffuse.G;
+			};
+			Assert.Equal(new[] { 20, 0, 20 }, new[] { green(true), green(false), green(true) });
+		}
+
+		[Fact]
+		public void LegendRendererLeavesTheDeviceWhenDisposed()
+		{
+			D3D.Device device = Device();
+			new LegendRenderer(device).Dispose();
+			Assert.Null(Record.Exception(() => device.Reset(new D3D.PresentParameters())));
 		}
 	}
 }

@@ -399,5 +399,80 @@ namespace Jaldefen.Fennonia.Tests
 			Assert.Equal(4f, camera.Scale);
 			Assert.Equal(50f, camera.ZFarPlane);
 		}
+
+		[Fact]
+		public void InternalCameraKeepsTheFarPlaneOfTheCamera()
+		{
+			var camera = new Camera { ZFarPlane = 1000 };
+			var scene = new D3DUTScene(new Scene { SceneObjects = UniformDataArray.FromArray(new[] { ObjectOf(Primitives(), VertexAttributes.None) }) });
+			var runtime = new D3DUT.Runtime(200, 100, "far plane");
+			D3DUT.Device device = null;
+			runtime.DeviceCreated += (sender, d) => device = d;
+			runtime.CreateDevice();
+			var d3dutCamera = new D3DUTCamera(camera, scene, new D3DUTRendererParameters { UseInternalCamera = true });
+			d3dutCamera.Update(runtime);
+			d3dutCamera.SetCamera(device);
+			runtime.Dispose();
+			// the far plane of a perspective projection is M43 / (1 - M33)
+			D3DUT.Matrix projection = device.Transform.Projection;
+			Assert.InRange(projection.M43 / (1 - projection.M33), 990f, 1010f);
+		}
+
+		[Fact]
+		public void CameraCopyHasAProjectionOfItsOwn()
+		{
+			var camera = new Camera();
+			var copy = (Camera)camera.DeepCopy();
+			using (var reader = new XmlTextReader(new StringReader("<p>2 0 0 0 0 2 0 0 0 0 1 0 0 0 0 1</p>")))
+			{
+				reader.Read();
+				copy.ProjectionTransform.ReadData(reader);
+			}
+			Assert.Equal(new[] { 1f, 2f }, new[] { camera.ProjectionTransform[0, 0], copy.ProjectionTransform[0, 0] });
+		}
+
+		[Fact]
+		public void VertexBufferIsRebuiltForNewPointsAndNewAttributes()
+		{
+			UnstrGrid grid = Primitives();
+			var so = ObjectOf(grid, VertexAttributes.ColorRGBA);
+			var buffer = new D3DUTVertexBuffer();
+			buffer.Update(null, so);
+			var colored = (D3DUT.VertexBuffer)Field(buffer, "vertexBuffer");
+			grid.Points[0] = grid.Points[0];
+			buffer.Update(null, so);
+			Assert.True(colored.Disposed);
+			so.PrefferedVertexAttributes = VertexAttributes.None;
+			buffer.Update(null, so);
+			Assert.IsType<D3DUT.CustomVertex.PositionOnly[]>(Data(Field(buffer, "vertexBuffer")));
+		}
+
+		[Fact]
+		public void IndexBufferDisposesItsOldBuffersWhenTheCellsChange()
+		{
+			UnstrGrid grid = Primitives();
+			var vertices = new D3DUTVertexBuffer();
+			vertices.Update(null, ObjectOf(grid, VertexAttributes.None));
+			UniformDataArray cells = grid.GetCells("Slice");
+			var indices = new D3DUTIndexBuffer();
+			indices.Update(null, cells, vertices);
+			var old = (D3DUT.IndexBuffer[])Field(indices, "indexBuffer");
+			cells[0] = cells[0];
+			indices.Update(null, cells, vertices);
+			Assert.All(old, b => Assert.True(b.Disposed));
+		}
+
+		[Fact]
+		public void MaterialFollowsItsEnableSwitch()
+		{
+			var material = new Jaldefen.Fennonia.UnstrGridRendering.Material { Diffuse = new ColorRGBA(10, 20, 30, 255) };
+			var d3dutMaterial = new D3DUTMaterial();
+			Func<bool, int> green = enable =>
+			{
+				d3dutMaterial.Update(material, enable);
+				return ((D3DUT.Material)Field(d3dutMaterial, "d3dutMaterial")).Diffuse.G;
+			};
+			Assert.Equal(new[] { 20, 0, 20 }, new[] { green(true), green(false), green(true) });
+		}
 	}
 }

@@ -167,7 +167,8 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
         private void updatePositionOnlyVB()
         {
-            if (lmtPoints != unstructuredGrid.Points.ModificationTime)
+            if (lmtPoints != unstructuredGrid.Points.ModificationTime ||
+                vertexFormat != D3DUT.CustomVertex.PositionOnly.Format)
             {
                 this.createPositionOnlyVB();
 
@@ -179,6 +180,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         private void createPositionOnlyVB()
         {
             this.vertexFormat = D3DUT.CustomVertex.PositionOnly.Format;
+            if (this.vertexBuffer != null) this.vertexBuffer.Dispose();
             this.vertexBuffer = new D3DUT.VertexBuffer(typeof(D3DUT.CustomVertex.PositionOnly), Count, device, D3DUT.Usage.WriteOnly, vertexFormat, D3DUT.Pool.Managed);
 
             D3DUT.CustomVertex.PositionOnly[] vertD3DArr = new D3DUT.CustomVertex.PositionOnly[Count];
@@ -198,7 +200,8 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             Visualization.UniformDataArray colors = unstructuredGrid.GetPointAttrs(sceneObject.ColorAttributeName);
 
             if (lmtPoints != unstructuredGrid.Points.ModificationTime ||
-                lmtColor != colors.ModificationTime)
+                lmtColor != colors.ModificationTime ||
+                vertexFormat != D3DUT.CustomVertex.PositionColored.Format)
             {
                 this.createPositionColoredVB();
 
@@ -211,6 +214,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         private void createPositionColoredVB()
         {
             this.vertexFormat = D3DUT.CustomVertex.PositionColored.Format;
+            if (this.vertexBuffer != null) this.vertexBuffer.Dispose();
             this.vertexBuffer = new D3DUT.VertexBuffer(typeof(D3DUT.CustomVertex.PositionColored), Count, device, D3DUT.Usage.WriteOnly, vertexFormat, D3DUT.Pool.Managed);
 
             D3DUT.CustomVertex.PositionColored[] vertD3DArr = new D3DUT.CustomVertex.PositionColored[Count];
@@ -233,7 +237,8 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             Visualization.UniformDataArray normals = unstructuredGrid.GetPointAttrs(sceneObject.NormalAttributeName);
 
             if (lmtPoints != unstructuredGrid.Points.ModificationTime ||
-                lmtNormal != normals.ModificationTime)
+                lmtNormal != normals.ModificationTime ||
+                vertexFormat != D3DUT.CustomVertex.PositionNormal.Format)
             {
                 this.createPositionNormalVB();
 
@@ -246,6 +251,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         private void createPositionNormalVB()
         {
             this.vertexFormat = D3DUT.CustomVertex.PositionNormal.Format;
+            if (this.vertexBuffer != null) this.vertexBuffer.Dispose();
             this.vertexBuffer = new D3DUT.VertexBuffer(typeof(D3DUT.CustomVertex.PositionNormal), Count, device, D3DUT.Usage.WriteOnly, vertexFormat, D3DUT.Pool.Managed);
 
             D3DUT.CustomVertex.PositionNormal[] vertD3DArr = new D3DUT.CustomVertex.PositionNormal[Count];
@@ -270,7 +276,8 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
             if (lmtPoints != unstructuredGrid.Points.ModificationTime ||
                 lmtNormal != normals.ModificationTime ||
-                lmtColor != colors.ModificationTime)
+                lmtColor != colors.ModificationTime ||
+                vertexFormat != D3DUT.CustomVertex.PositionNormalColored.Format)
             {
                 this.createPositionNormalColoredVB();
 
@@ -284,6 +291,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         private void createPositionNormalColoredVB()
         {
             this.vertexFormat = D3DUT.CustomVertex.PositionNormalColored.Format;
+            if (this.vertexBuffer != null) this.vertexBuffer.Dispose();
             this.vertexBuffer = new D3DUT.VertexBuffer(typeof(D3DUT.CustomVertex.PositionNormalColored), Count, device, D3DUT.Usage.WriteOnly, vertexFormat, D3DUT.Pool.Managed);
 
             D3DUT.CustomVertex.PositionNormalColored[] vertD3DArr = new D3DUT.CustomVertex.PositionNormalColored[Count];
@@ -308,7 +316,8 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             Visualization.UniformDataArray texCoordinates = unstructuredGrid.GetPointAttrs(sceneObject.TextureAttributeName);
 
             if (lmtPoints != unstructuredGrid.Points.ModificationTime ||
-                lmtTextureCoords != texCoordinates.ModificationTime)
+                lmtTextureCoords != texCoordinates.ModificationTime ||
+                vertexFormat != D3DUT.CustomVertex.PositionTextured.Format)
             {
                 this.createPositionTexturedVB();
 
@@ -321,6 +330,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         private void createPositionTexturedVB()
         {
             this.vertexFormat = D3DUT.CustomVertex.PositionTextured.Format;
+            if (this.vertexBuffer != null) this.vertexBuffer.Dispose();
             this.vertexBuffer = new D3DUT.VertexBuffer(typeof(D3DUT.CustomVertex.PositionTextured), Count, device, D3DUT.Usage.WriteOnly, vertexFormat, D3DUT.Pool.Managed);
 
             D3DUT.CustomVertex.PositionTextured[] vertD3DArr = new D3DUT.CustomVertex.PositionTextured[Count];
@@ -345,7 +355,8 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
             if (lmtPoints != unstructuredGrid.Points.ModificationTime ||
                 lmtNormal != normals.ModificationTime ||
-                lmtTextureCoords != texCoordinates.ModificationTime)
+                lmtTextureCoords != texCoordinates.ModificationTime ||
+                vertexFormat != D3DUT.CustomVertex.PositionNormalTextured.Format)
             {
                 this.createPositionNormalTexturedVB();
 
@@ -359,6 +370,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         private void createPositionNormalTexturedVB()
         {
             this.vertexFormat = D3DUT.CustomVertex.PositionNormalTextured.Format;
+            if (this.vertexBuffer != null) this.vertexBuffer.Dispose();
             this.vertexBuffer = new D3DUT.VertexBuffer(typeof(D3DUT.CustomVertex.PositionNormalTextured), Count, device, D3DUT.Usage.WriteOnly, vertexFormat, D3DUT.Pool.Managed);
 
             D3DUT.CustomVertex.PositionNormalTextured[] vertD3DArr = new D3DUT.CustomVertex.PositionNormalTextured[Count];
@@ -385,7 +397,8 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
             if (lmtPoints != unstructuredGrid.Points.ModificationTime ||
                 lmtColor != colors.ModificationTime ||
-                lmtTextureCoords != texCoordinates.ModificationTime)
+                lmtTextureCoords != texCoordinates.ModificationTime ||
+                vertexFormat != D3DUT.CustomVertex.PositionColoredTextured.Format)
             {
                 this.createPositionColoredTexturedVB();
 
@@ -399,6 +412,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         private void createPositionColoredTexturedVB()
         {
             this.vertexFormat = D3DUT.CustomVertex.PositionColoredTextured.Format;
+            if (this.vertexBuffer != null) this.vertexBuffer.Dispose();
             this.vertexBuffer = new D3DUT.VertexBuffer(typeof(D3DUT.CustomVertex.PositionColoredTextured), Count, device, D3DUT.Usage.WriteOnly, vertexFormat, D3DUT.Pool.Managed);
 
             D3DUT.CustomVertex.PositionColoredTextured[] vertD3DArr = new D3DUT.CustomVertex.PositionColoredTextured[Count];

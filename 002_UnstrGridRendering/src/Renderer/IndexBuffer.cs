@@ -32,6 +32,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
 			if (lmtCells != cells.ModificationTime)
 			{
+				Dispose();
 				createIndexBuffer();
 				lmtCells = cells.ModificationTime;
 			}

@@ -183,7 +183,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 			if (minZFarPlane > camera.ZFarPlane)
 				zFarPlane = minZFarPlane;
 			else
-				zFarPlane = 100.0f;
+				zFarPlane = camera.ZFarPlane;
 		}
 
 	}

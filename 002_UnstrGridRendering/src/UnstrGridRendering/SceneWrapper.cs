@@ -202,6 +202,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 						}
 						//compute center
 						tempPoint = new Point3D((float)so.UnstructuredGrid.BoundingBox.MidPoint[0], (float)so.UnstructuredGrid.BoundingBox.MidPoint[1], (float)so.UnstructuredGrid.BoundingBox.MidPoint[2]);
+						tempPoint = so.UnstructuredGrid.Transform.Transform(tempPoint);
 						midPoint = midPoint + tempPoint; k++;
 					}
 				}

@@ -46,15 +46,16 @@ namespace Jaldefen.Fennonia.UnstrGridRendering {
             float x = (float)_mX / (float)_w;
             float y = (float)_mY / (float)_h;
             x = 2.0f * x - 1.0f;
-            y = 2.0f * y - 1.0f;
+            y = 1.0f - 2.0f * y;
             Microsoft.DirectX.Vector4 v = new Microsoft.DirectX.Vector4(x, y, 1.0f, 0.0f);
             Microsoft.DirectX.Matrix view;
             Vector3D pos = _camera.Position;
             view = Microsoft.DirectX.Matrix.LookAtLH(new Microsoft.DirectX.Vector3((float)pos.X, (float)_camera.Position.Y, (float)_camera.Position.Z),
                                                      new Microsoft.DirectX.Vector3((float)_camera.Target.X, (float)_camera.Target.Y, (float)_camera.Target.Z),
                                                      new Microsoft.DirectX.Vector3((float)_camera.UpVector.X, (float)_camera.UpVector.Y, (float)_camera.UpVector.Z));
-            v.Transform(view);
             v.Transform(proj);
+            view.Invert();
+            v.Transform(view);
             _sLine = new Vector3D((double)v.X, (double)v.Y, (double)v.Z);
         }        
         public void OnKeyUp(KeyEventArgs e) {

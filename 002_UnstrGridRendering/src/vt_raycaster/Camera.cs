@@ -232,7 +232,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 			newCamera.projectionType = this.projectionType;
 			newCamera.fov = this.fov;
 			newCamera.scale = this.scale;
-			newCamera.projectionTransform =  this.projectionTransform;
+			newCamera.projectionTransform = (Transform3D)this.projectionTransform.DeepCopy();
 			return newCamera;
 		}
 

@@ -41,6 +41,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             {
                 this.device = device;
                 createVertexBuffer();
+                lmtLight = light.ModificationTime;
             }
         }
 
@@ -83,6 +84,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
         private void createVertexBuffer()
         {
+            if (vertexBuffer != null) vertexBuffer.Dispose();
             vertexBuffer = new VertexBuffer(typeof(CustomVertex.PositionColored),
                                             2, device, Usage.WriteOnly, CustomVertex.PositionColored.Format,
                                             Pool.Managed);

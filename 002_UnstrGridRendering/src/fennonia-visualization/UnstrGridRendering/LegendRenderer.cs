@@ -86,6 +86,11 @@ namespace Jaldefen.Fennonia.UnstrGridRendering.Legend
       {
         _sprite.Dispose();
       }
+      if (_device != null)
+      {
+        _device.DeviceReset -= new System.EventHandler(device_DeviceReset);
+        _device.DeviceLost -= new System.EventHandler(device_DeviceLost);
+      }
       _sprite = null;
       _device = null;
     }

@@ -14,7 +14,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
     public void Update(Jaldefen.Fennonia.UnstrGridRendering.Material material, bool materialEnable )
     {
-      if (material != null && lmtMaterial != material.ModificationTime)
+      if (material != null && (lmtMaterial != material.ModificationTime || !materialEnable))
       {
         this.material = material;    
 
@@ -50,6 +50,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         else
         {
           d3dutMaterial = new Microsoft.DirectX.Direct3D.Material();
+          lmtMaterial = 0;
         }
       }
     }

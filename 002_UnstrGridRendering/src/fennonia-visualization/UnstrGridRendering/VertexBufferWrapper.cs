@@ -156,7 +156,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
     private void updatePositionOnlyVB()
     {
-      if (lmtPoints != unstructuredGrid.Points.ModificationTime)
+      if (lmtPoints != unstructuredGrid.Points.ModificationTime || vertexFormat != VertexFormats.Position)
       {
         createPositionOnlyVB();
         lmtPoints = unstructuredGrid.Points.ModificationTime;
@@ -166,6 +166,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
     private void createPositionOnlyVB()
     {
       vertexFormat = VertexFormats.Position;
+      if (vertexBuffer != null) vertexBuffer.Dispose();
       vertexBuffer = new VertexBuffer(
         typeof( CustomVertex.PositionOnly ), Count, device,
         Usage.WriteOnly, vertexFormat,
@@ -189,7 +190,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
     {
       UniformDataArray colors = unstructuredGrid.GetPointAttrs(sceneObject.ColorAttributeName);
 
-      if (lmtPoints != unstructuredGrid.Points.ModificationTime || lmtColor != colors.ModificationTime)
+      if (lmtPoints != unstructuredGrid.Points.ModificationTime || lmtColor != colors.ModificationTime || vertexFormat != (VertexFormats.Position | VertexFormats.Diffuse))
       {
         createPositionColoredVB();
         lmtPoints = unstructuredGrid.Points.ModificationTime;
@@ -200,6 +201,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
     private void createPositionColoredVB()
     {
       vertexFormat = VertexFormats.Position | VertexFormats.Diffuse;
+      if (vertexBuffer != null) vertexBuffer.Dispose();
       vertexBuffer = new VertexBuffer(
         typeof( CustomVertex.PositionColored ), Count, device,
         Usage.WriteOnly, vertexFormat,
@@ -226,7 +228,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
     {
       UniformDataArray normals = unstructuredGrid.GetPointAttrs(sceneObject.NormalAttributeName);
 
-      if (lmtPoints != unstructuredGrid.Points.ModificationTime || lmtNormal != normals.ModificationTime)
+      if (lmtPoints != unstructuredGrid.Points.ModificationTime || lmtNormal != normals.ModificationTime || vertexFormat != (VertexFormats.Position | VertexFormats.Normal))
       {
         createPositionNormalVB();
         lmtPoints = unstructuredGrid.Points.ModificationTime;
@@ -238,6 +240,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
     {
       vertexFormat = VertexFormats.Position | VertexFormats.Normal;
 
+      if (vertexBuffer != null) vertexBuffer.Dispose();
       vertexBuffer = new VertexBuffer(
         typeof( CustomVertex.PositionNormal ), Count, device,
         Usage.WriteOnly, vertexFormat,
@@ -270,7 +273,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
       if (lmtPoints!= unstructuredGrid.Points.ModificationTime || 
           lmtNormal != normals.ModificationTime || 
-          lmtColor  != colors.ModificationTime )
+          lmtColor  != colors.ModificationTime || vertexFormat != (VertexFormats.Position | VertexFormats.Diffuse | VertexFormats.Normal))
       {
         createPositionNormalColoredVB();
         lmtPoints = unstructuredGrid.Points.ModificationTime;
@@ -282,6 +285,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
     private void createPositionNormalColoredVB()
     {
       vertexFormat = VertexFormats.Position | VertexFormats.Diffuse | VertexFormats.Normal;
+      if (vertexBuffer != null) vertexBuffer.Dispose();
       vertexBuffer = new VertexBuffer(
         typeof( CustomVertex.PositionNormalColored ), Count, device,
         Usage.WriteOnly, vertexFormat,
@@ -312,7 +316,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
     private void updatePositionTexturedVB()
     {
       UniformDataArray texture = unstructuredGrid.GetPointAttrs(sceneObject.TextureAttributeName);
-      if (lmtPoints != unstructuredGrid.Points.ModificationTime || lmtTextureCoords != texture.ModificationTime)
+      if (lmtPoints != unstructuredGrid.Points.ModificationTime || lmtTextureCoords != texture.ModificationTime || vertexFormat != (VertexFormats.Position | VertexFormats.Texture1))
       {
         createPositionTexturedVB();
         lmtPoints = unstructuredGrid.Points.ModificationTime;
@@ -324,6 +328,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
     {
       vertexFormat = VertexFormats.Position | VertexFormats.Texture1;
 
+      if (vertexBuffer != null) vertexBuffer.Dispose();
       vertexBuffer = new VertexBuffer(
         typeof( CustomVertex.PositionTextured ), Count, device,
         Usage.WriteOnly, vertexFormat,
@@ -354,7 +359,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
       if (lmtPoints != unstructuredGrid.Points.ModificationTime || 
           lmtNormal != normals.ModificationTime || 
-          lmtTextureCoords != texture.ModificationTime)
+          lmtTextureCoords != texture.ModificationTime || vertexFormat != (VertexFormats.Position | VertexFormats.Normal | VertexFormats.Texture1))
       {
         createPositionNormalTexturedVB();
         lmtPoints = unstructuredGrid.Points.ModificationTime;
@@ -367,6 +372,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
     {
       vertexFormat = VertexFormats.Position | VertexFormats.Normal | VertexFormats.Texture1;
 
+      if (vertexBuffer != null) vertexBuffer.Dispose();
       vertexBuffer = new VertexBuffer(
         typeof( CustomVertex.PositionNormalTextured ), Count, device,
         Usage.WriteOnly, vertexFormat,
@@ -403,7 +409,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
       if (lmtPoints!= unstructuredGrid.Points.ModificationTime || 
           lmtColor  != colors.ModificationTime || 
-          lmtTextureCoords != texture.ModificationTime )
+          lmtTextureCoords != texture.ModificationTime || vertexFormat != (VertexFormats.Position | VertexFormats.Diffuse | VertexFormats.Texture1))
       {
         createPositionColoredTexturedVB();
         lmtPoints = unstructuredGrid.Points.ModificationTime;
@@ -415,6 +421,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
     private void createPositionColoredTexturedVB()
     {
       vertexFormat = VertexFormats.Position | VertexFormats.Diffuse | VertexFormats.Texture1;
+      if (vertexBuffer != null) vertexBuffer.Dispose();
       vertexBuffer = new VertexBuffer(
         typeof( CustomVertex.PositionColoredTextured ), Count, device,
         Usage.WriteOnly, vertexFormat,

@@ -187,7 +187,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             }
             else
             {
-                zFarPlane = 50.0f;
+                zFarPlane = camera.ZFarPlane;
             }
             zNearPlane = zFarPlane * 0.0001f;
         }

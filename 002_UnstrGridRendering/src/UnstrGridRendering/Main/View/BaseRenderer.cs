@@ -58,7 +58,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
       _wndModeChange = false;
 
       // Select screen
-      if (_rParams.Screen == ScreenTarget.Primary)
+      if (_rParams.Screen == ScreenTarget.Primary || Screen.AllScreens.Length < 2)
       {
         _screen = Screen.AllScreens[0];
       }

@@ -167,6 +167,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
 		void picker_KeyDown(object sender, KeyEventArgs e)
 		{
+			if (texture == null) return;
 			if (e.KeyCode == moveUp)
 			{
 				if (zLocation < size - 2)

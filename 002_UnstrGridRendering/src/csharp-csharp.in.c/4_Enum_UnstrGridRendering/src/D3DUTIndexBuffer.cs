@@ -41,6 +41,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
             if (lmtCells != cells.ModificationTime)
             {
+                Dispose();
                 CreateIndexBuffer();
                 lmtCells = cells.ModificationTime;
                 Debug.WriteLine(">> IB Changed..");

@@ -16,7 +16,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
         public void Update(Fennonia.UnstrGridRendering.Material material, bool materialEnable)
         {
-            if ((material != null) && (lmtMaterial != material.ModificationTime))
+            if ((material != null) && (lmtMaterial != material.ModificationTime || !materialEnable))
             {
                 this.material = material;
 
@@ -50,6 +50,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
                 else
                 {
                     d3dutMaterial = new Jaldefen.Graphics.D3DUT.Material();
+                    lmtMaterial = 0;
                 }
 
                 Debug.WriteLine(">> Material - update: " + lmtMaterial);
