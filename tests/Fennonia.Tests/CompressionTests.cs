@@ -83,9 +83,10 @@ namespace Jaldefen.Fennonia.Tests
 
 		public override void Execute()
 		{
-			SetOutput("Animation", UniformDataArray.FromArray(Enumerable.Range(0, Frames).Select(Frame).ToArray()));
-			SetOutput("First", Frame(0));
-			SetOutput("Last", Frame(Frames - 1));
+			bool same = IsAllUserSettingsSame(); // the frames follow from the settings alone
+			SetOutput("Animation", UniformDataArray.FromArray(Enumerable.Range(0, Frames).Select(Frame).ToArray()), same);
+			SetOutput("First", Frame(0), same);
+			SetOutput("Last", Frame(Frames - 1), same);
 		}
 	}
 
@@ -172,6 +173,28 @@ namespace Jaldefen.Fennonia.Tests
 		public void VrmlSavedAnimationLoadsBackEqual()
 		{
 			AssertSavedFileLoadsBack("AnimationVRMLSaver", P("Optimize", false), "AnimationVRMLLoader", 0);
+		}
+
+		const string VrmlPoints = "coord Coordinate { point [\n0 0 0,\n1 0 0,\n0 1 0,\n]\n}\ncoordIndex [\n0,1,2,-1,\n]\n";
+		const string VrmlKeyValue = "keyValue [\n0 0 0,\n1 0 0,\n0 1 0,\n0 0 1,\n1 0 1,\n0 1 1,\n]\n}\n";
+
+		[Theory]
+		[InlineData("coord Coordinate { point [ 0 0 0, 1 0 0, 0 1 0 ] }\ncoordIndex [ 0, 1, 2, -1 ]\n", 1)]
+		[InlineData(VrmlPoints + "DEF ci CoordinateInterpolator {\nkey [ 0 1 ]\n" + VrmlKeyValue, 2)]
+		[InlineData(VrmlPoints + "DEF ni NormalInterpolator {\nkey [\n0\n1\n]\nkeyValue [\n0 0 1,\n0 0 1,\n0 0 1,\n0 0 1,\n0 0 1,\n0 0 1,\n]\n}\n" +
+			"DEF ci CoordinateInterpolator {\nkey [\n0\n1\n]\n" + VrmlKeyValue, 2)]
+		public void VrmlLoaderReadsArraysOnOneLineAndNormalsBeforeCoordinates(string shape, int frames)
+		{
+			string file = Path.GetTempFileName();
+			File.WriteAllText(file, "#VRML V2.0 utf8\nShape {\ngeometry IndexedFaceSet {\n" + shape + "}\n}\n");
+			var loaded = Out<UniformDataArray>(MapRunner.Run("<map>" + Module("AnimationVRMLLoader", "Loader", P("FileName", file)) + "</map>"), "Loader", "Animation");
+			File.Delete(file);
+			Assert.Equal(frames, loaded.Count);
+			for (int f = 0; f < frames; f++)
+			{
+				Assert.Equal(new[] { new Point3D(0, 0, f), new Point3D(1, 0, f), new Point3D(0, 1, f) }.Select(p => p.ToString()), Points(loaded[f]).Select(p => p.ToString()));
+				Assert.Equal("0 1 2", string.Join(" ", ((UnstrGrid)loaded[f]).GetCells(typeof(Triangle))[0].Cast<Triangle>().Select(t => t.V1 + " " + t.V2 + " " + t.V3)));
+			}
 		}
 
 		[Fact]
@@ -440,20 +463,27 @@ namespace Jaldefen.Fennonia.Tests
 		}
 
 		[Theory]
-		[InlineData(false)]
-		[InlineData(true)]
-		public void EdgebreakerDecompressesTheTopologyItCompressed(bool open)
+		[InlineData(false, false)]
+		[InlineData(true, false)]
+		[InlineData(true, true)]
+		public void EdgebreakerDecompressesTheTopologyItCompressed(bool open, bool loneTriangleLast)
 		{
 			TriangleMesh mesh = new AnimationSource { Open = open }.Frame(0);
 			var triangles = mesh.GetCells(typeof(Triangle))[0];
+			int points = mesh.Points.Count;
+			if (loneTriangleLast) // a last component of one triangle
+			{
+				triangles = UniformDataArray.FromArray(triangles.Cast<Triangle>().Concat(new[] { new Triangle(points, points + 1, points + 2) }).ToArray());
+				points += 3;
+			}
 			var order = new List<int>();
 			var stream = new MemoryStream();
 			var compressor = new EdgebreakerCompressor { OutputStream = stream };
 			compressor.firstTriangleEventHandler += (s, e) => order.AddRange(new[] { ((TopologyEventData)e).LeftCornerVertexIndex, ((TopologyEventData)e).RightCornerVertexIndex, ((TopologyEventData)e).CornerVertexIndex });
 			compressor.newVectorEventHandler += (s, e) => order.Add(((TopologyEventData)e).CornerVertexIndex);
-			compressor.Run(triangles, mesh.Points.Count);
+			compressor.Run(triangles, points);
 
-			var original = new int[mesh.Points.Count];
+			var original = new int[points];
 			int next = 0;
 			stream.Position = 0;
 			var decompressor = new EdgebreakerDecompressor { InputStream = stream };
@@ -482,6 +512,95 @@ namespace Jaldefen.Fennonia.Tests
 			Assert.True(pca.EigenValues[1] > 1e6 * Math.Abs(pca.EigenValues[2]));
 			foreach (double[] sample in data)
 				Assert.All(pca.Decode(pca.GetCoefs(sample, 2)).Zip(sample, (r, s) => r - s), d => Assert.InRange(d, -1e-9, 1e-9));
+		}
+
+		#endregion
+
+		#region A setting or the mesh changed for the next run, and the coders' own streams
+
+		/// <summary>Runs the map, then runs it again after each program line; the outputs of every run.</summary>
+		static List<object> RunLines(string mapXml, string module, string port)
+		{
+			ModuleMap map = MapRunner.Load(mapXml);
+			var runtime = new Runtime { Map = map };
+			var outputs = new List<object>();
+			for (int line = -1; line < map.Program.Count; line++)
+			{
+				if (line >= 0)
+					map.gotoLine(line);
+				runtime.Execute(1);
+				outputs.Add(MapRunner.Output(map, module, port));
+			}
+			return outputs;
+		}
+
+		static string Set(string module, string setting, object value)
+		{
+			return "<set module='" + module + "' setting='" + setting + "' value='" + value + "'/>";
+		}
+
+		static string StedMap(string comparer, bool open, int width, string program = "")
+		{
+			return "<map>" + Module("Tests.AnimationSource", "Still", P("Frames", 3) + P("Open", open)) +
+				Module("Tests.AnimationSource", "Waved", P("Frames", 3) + P("Open", open) + P("Wave", 0.1)) + Module(comparer, "Comparer", P("Width", width)) +
+				Link("Still", "Animation", "Comparer", "AnimationA") + Link("Waved", "Animation", "Comparer", "AnimationB") + program + "</map>";
+		}
+
+		[Theory]
+		[InlineData("AnimationComparerSTED")]
+		[InlineData("AnimationComparerSTED_Experimental")]
+		public void AnimationComparerSTEDFollowsAChangedWidthAndABiggerMesh(string comparer)
+		{
+			var errors = RunLines(StedMap(comparer, true, 1, "<program><line>" + Set("Comparer", "Width", 2) + "</line><line>" + Set("Still", "Open", false) +
+				Set("Waved", "Open", false) + "</line></program>"), "Comparer", "Error").Select(e => ((Scalar)e).Value).ToList();
+			Assert.Equal(Value(MapRunner.Run(StedMap(comparer, true, 1)), "Comparer", "Error"), errors[0], 12);
+			Assert.NotEqual(errors[0], errors[1], 9);
+			Assert.Equal(Value(MapRunner.Run(StedMap(comparer, true, 2)), "Comparer", "Error"), errors[1], 12);
+			Assert.Equal(Value(MapRunner.Run(StedMap(comparer, false, 2)), "Comparer", "Error"), errors[2], 12);
+		}
+
+		[Fact]
+		public void GaussCurvatureFollowsAChangedSetting()
+		{
+			Func<bool, string, string> map = (normalize, program) => "<map>" + Source(1) + Module("GaussCurvature", "Curvature", P("NormalizeArea", normalize)) +
+				Link("Source", "First", "Curvature", "Input") + program + "</map>";
+			Func<object, double[]> gc = g => ((UnstrGrid)g).GetPointAttrs("GC").Cast<Scalar>().Select(s => s.Value).ToArray();
+			var outputs = RunLines(map(false, "<program><line>" + Set("Curvature", "NormalizeArea", true) + "</line></program>"), "Curvature", "Output");
+			Assert.Equal(4 * Math.PI, gc(outputs[0]).Sum(), 9);
+			Assert.Equal(gc(Out<UnstrGrid>(MapRunner.Run(map(true, "")), "Curvature", "Output")), gc(outputs[1]));
+		}
+
+		[Fact]
+		public void AnimationComparerMSEFollowsAChangedAbsolute()
+		{
+			var errors = RunLines("<map>" + Source(2) + Module("AnimationDistorter", "Shift", P("Amount", A) + P("Freq", 0.5) + P("Distortion", "SinTemp")) +
+				Module("AnimationComparerMSE", "Comparer") + Link("Source", "Animation", "Shift", "Input animation") + Link("Source", "Animation", "Comparer", "AnimationA") +
+				Link("Shift", "Output animation", "Comparer", "AnimationB") + "<program><line>" + Set("Comparer", "Absolute", false) + "</line></program></map>", "Comparer", "MSE");
+			Assert.Equal(Math.Sqrt(3) * A / 2, ((Scalar)errors[0]).Value, 12);
+			Assert.Equal(3 * A * A / 2, ((Scalar)errors[1]).Value, 15);
+		}
+
+		[Fact]
+		public void DirectCoderDecodesWhatItEncodedInBytesAndInTwoBytes()
+		{
+			int[] small = { -3, 7, 0, 40, -3 };
+			int[] wide = { 100, -200, 3000, 5 };
+			var stream = new MemoryStream();
+			DirectCoder.encode(small, stream, 1);
+			DirectCoder.encode(wide, stream, 1);
+			stream.Position = 0;
+			Assert.Equal(small, DirectCoder.decode(stream));
+			Assert.Equal(wide, DirectCoder.decode(stream));
+		}
+
+		[Fact]
+		public void DeflateCoderDecodesWhatItEncoded()
+		{
+			int[] data = Enumerable.Range(0, 500).Select(i => i % 13 - 6).ToArray();
+			var stream = new MemoryStream();
+			DeflateCoder.encode(data, stream, 2);
+			stream.Position = 0;
+			Assert.Equal(data, DeflateCoder.decode(stream));
 		}
 
 		#endregion

@@ -48,7 +48,7 @@ namespace Jaldefen.Fennonia.Compression
 
 		public override void Execute()
 		{
-			if(!IsAllDataSame())
+			if(!IsAllDataSame() || !IsAllUserSettingsSame())
 			{
 				input = (UnstrGrid) GetInput("Input");
 

@@ -287,7 +287,7 @@ namespace Jaldefen.Fennonia.Compression
 
                     sum = 0.0;
                     foreach (double d in movementsMagnitude) sum += d;
-                    constant = movementsMagnitude.Length / sum;
+                    constant = sum > 0 ? movementsMagnitude.Length / sum : 0;
 
                     for (int i = 0; i < movementsMagnitude.Length; i++)
                     {
@@ -318,7 +318,7 @@ namespace Jaldefen.Fennonia.Compression
 
                     sum = 0.0;
                     foreach (double d in movements) sum += d;
-                    constant = movements.GetLength(0) * movements.GetLength(1) / sum;
+                    constant = sum > 0 ? movements.GetLength(0) * movements.GetLength(1) / sum : 0;
                     
                     for (int i = 0; i < frames; i++)
                     {
@@ -362,7 +362,7 @@ namespace Jaldefen.Fennonia.Compression
 
                     sum = 0.0;
                     foreach (double d in distances) sum += d;
-                    constant = distances.GetLength(0) * distances.GetLength(1) / sum;
+                    constant = sum > 0 ? distances.GetLength(0) * distances.GetLength(1) / sum : 0;
 
 
                     for (int i = 0; i < frames; i++)
@@ -426,7 +426,7 @@ namespace Jaldefen.Fennonia.Compression
 
                     sum = 0.0;
                     foreach (double d in movementsMagnitude) sum += d;
-                    constant = movementsMagnitude.Length / sum;
+                    constant = sum > 0 ? movementsMagnitude.Length / sum : 0;
 
                     for (int i = 0; i < frames; i++)
                     {
@@ -451,7 +451,7 @@ namespace Jaldefen.Fennonia.Compression
 
                     sum = 0.0;
                     foreach (double d in movements) sum += d;
-                    constant = movements.GetLength(0) * movements.GetLength(1) / sum;
+                    constant = sum > 0 ? movements.GetLength(0) * movements.GetLength(1) / sum : 0;
 
                     for (int i = 0; i < frames; i++)
                     {

@@ -38,7 +38,7 @@ namespace Jaldefen.Fennonia.Compression
         public bool Absolute
         {
             get { return absolute; }
-            set { absolute = value; }
+            set { absolute = value; paramsChanged = true; }
         }
 
         private object GetPartialSums(object index, params object[] parameters)

@@ -129,6 +129,7 @@ namespace Jaldefen.Fennonia.Compression
 
             initTopology();
 
+            int components = numOfComponents;
             numOfComponents = 0;
 
             Console.WriteLine("Hole types:");
@@ -137,7 +138,7 @@ namespace Jaldefen.Fennonia.Compression
                 startTopologyDecompression();
                 numOfComponents++;
 
-                if (lastCLERS >= CLERS.Length) break;
+                if (lastCLERS >= CLERS.Length && numOfComponents >= components) break;
             }
 
         }
@@ -202,6 +203,7 @@ namespace Jaldefen.Fennonia.Compression
 
             initTopology();
 
+            int components = numOfComponents;
             numOfComponents = 0;
 
             Console.WriteLine("Hole types:");
@@ -210,7 +212,7 @@ namespace Jaldefen.Fennonia.Compression
                 startTopologyDecompression();
                 numOfComponents++;
 
-                if (lastCLERS >= CLERS.Length) break;
+                if (lastCLERS >= CLERS.Length && numOfComponents >= components) break;
             }
         }
 
@@ -484,7 +486,6 @@ namespace Jaldefen.Fennonia.Compression
 
                     case 'R': // right turn, topology go the the opposite corner of current triangle
                         O[c] = -2;
-                        checkHandle(c);
                         if (!checkHandle(c)) zip(c);
                         c = next(c);
                         break;
@@ -544,7 +545,7 @@ namespace Jaldefen.Fennonia.Compression
                 }
 
                 c = prev(c);
-                while ((O[c] > 0) && (c != t))
+                while ((O[c] >= 0) && (c != t))
                 {
                     c = prev(O[c]);
                 }

@@ -66,9 +66,9 @@ namespace Jaldefen.Fennonia.Compression
                 if (line.Contains("point ["))
                 {
                     line = line.Substring(line.IndexOf("[") + 1);
-                    while (line != null && !line.Contains("]"))
+                    while (line != null)
                     {
-                        string[] lineData = line.Split(new char[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
+                        string[] lineData = line.Split(']')[0].Split(new char[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
                         if (lineData.Length > 2)
                         {
                             pc += lineData.Length / 3;
@@ -79,6 +79,7 @@ namespace Jaldefen.Fennonia.Compression
                             if (double.TryParse(s, NumberStyles.Float, Globals.nfi, out d))
                                 initialCoords.Add(d);
                         }
+                        if (line.Contains("]")) break;
                         line = sr.ReadLine();
                     }
                 }
@@ -87,11 +88,11 @@ namespace Jaldefen.Fennonia.Compression
                     line = line.Substring(line.IndexOf("[") + 1);
                     int ci = 0;
                     Triangle t = new Triangle();
-                    while (line != null && !line.Contains("]"))
+                    while (line != null)
                     {
                         if (line.Trim() != "")
                         {
-                            string[] lineData = line.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                            string[] lineData = line.Split(']')[0].Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                             foreach (string s in lineData)
                             {
                                 string t2 = s.Trim();
@@ -108,6 +109,7 @@ namespace Jaldefen.Fennonia.Compression
                                 ci++;
                             }
                         }
+                        if (line.Contains("]")) break;
                         line = sr.ReadLine();
                     }
                 }
@@ -126,16 +128,17 @@ namespace Jaldefen.Fennonia.Compression
                         interpNormals = false;
                         lines = 0;
                         line = line.Substring(line.IndexOf("[") + 1);
-                        while (line != null && !line.Contains("]"))
+                        while (line != null)
                         {
                             if (line.Trim() != "")
                             {
-                                string[] lineData = line.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                                string[] lineData = line.Split(']')[0].Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                                 foreach (string s in lineData)
                                 {
                                     lines++;
                                 }
                             }
+                            if (line.Contains("]")) break;
                             line = sr.ReadLine();
                         }
                         int cc = 0;
@@ -172,17 +175,19 @@ namespace Jaldefen.Fennonia.Compression
                     if (interpCoords)
                     {
                         interpCoords = false;
+                        lines = 0;
                         line = line.Substring(line.IndexOf("[") + 1);
-                        while (line != null && !line.Contains("]"))
+                        while (line != null)
                         {
                             if (line.Trim() != "")
                             {
-                                string[] lineData = line.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                                string[] lineData = line.Split(']')[0].Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                                 foreach (string s in lineData)
                                 {
                                     lines++;
                                 }
                             }
+                            if (line.Contains("]")) break;
                             line = sr.ReadLine();
                         }
                         result = new TriangleMesh[lines];

@@ -242,6 +242,7 @@ namespace Jaldefen.Fennonia.Compression
             BinaryWriter w = new BinaryWriter(target);
             w.Write(data.Length);
             w.Write(min);
+            w.Write(max - min < 255);
 
             if (max - min < 255)
                 for (int i = 0; i < data.Length; i++)
@@ -264,9 +265,11 @@ namespace Jaldefen.Fennonia.Compression
         {
             BinaryReader r = new BinaryReader(source);
             int count = r.ReadInt32();
+            int min = r.ReadInt32();
+            bool bytes = r.ReadBoolean();
             int[] result = new int[count];
             for (int i = 0; i < count; i++)
-                result[i] = r.ReadInt16();
+                result[i] = min + (bytes ? r.ReadByte() : r.ReadUInt16());
 
             return result;
         }
@@ -467,6 +470,7 @@ namespace Jaldefen.Fennonia.Compression
             }
             w.Flush();
             g.Flush();
+            g.Close();
         }
 
         /// <summary>

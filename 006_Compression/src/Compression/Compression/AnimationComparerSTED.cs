@@ -116,7 +116,7 @@ namespace Jaldefen.Fennonia.Compression
             UniformDataArray faceArray = (UniformDataArray) firstCell.GetCells(typeof(Triangle))[0];
 
             int faceIndex = 0;
-            if (edgeIncidence == null || recomputeIncidence)
+            if (edgeIncidence == null || recomputeIncidence || !IsDataSame("AnimationA") || !IsAllUserSettingsSame())
             {
                 edgeIncidence = new Line[faceArray.Count * 3];
                 edges = new Dictionary<Line, int>();

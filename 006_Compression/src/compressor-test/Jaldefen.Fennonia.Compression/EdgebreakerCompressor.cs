@@ -158,7 +158,7 @@ namespace Jaldefen.Fennonia.Compression
 				numOfComponents++;
                 
 				//find next component
-				bool notFound = lastTriangle < (U.Length - numOfComponents - 1);
+				bool notFound = lastTriangle < (U.Length - numOfComponents);
 				if (notFound)
 				{
                     

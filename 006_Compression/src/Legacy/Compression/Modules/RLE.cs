@@ -20,6 +20,7 @@ namespace Jaldefen.Fennonia.Compression
             int val, last;
             int len = 1;
 
+            if (input.Length == 0) return new int[0];
             last = input[0];
             for (int i = 1; i < input.Length; i++)
             {

@@ -68,7 +68,7 @@ namespace Jaldefen.Fennonia.Compression
 				UniformDataArray polys = frame0.GetCells(typeof(Triangle))[0];
 
 				int eid = 0;
-				if (edgeIncidence == null || RecomputeIncidence)
+				if (edgeIncidence == null || RecomputeIncidence || !IsDataSame("AnimationA") || !IsAllUserSettingsSame())
 				{
 					edgeIncidence = new Line[polys.Count * 3];
 					edges = new Dictionary<Line, int>();
