@@ -361,7 +361,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
                         light.Enabled = FromString.GetBool(elementProperty.InnerText, true);
                         break;
                      case "ShowLight":
-                        light.ShowLight = FromString.GetBool(elementProperty.InnerText, true);
+                        light.ShowLight = FromString.GetBool(elementProperty.InnerText, false);
                         break;
                   }
                }

@@ -365,7 +365,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             sb.Append(Material.ToString());
 
             sb.Append("UnstructuredGrid: \r\n");
-            sb.Append(UnstructuredGrid.ToString());
+            sb.Append(UnstructuredGrid);
 
             sb.Append("\r\n");
 
@@ -576,6 +576,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             if (material != null) so.Material = (Material)material.DeepCopy();
             
             so.MaterialEnable = materialEnable;
+            so.frame = frame;
             
             return so;
         }

@@ -25,6 +25,8 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
          for (int i = 0; i < 24; i++)
             vertices[i] = new CustomVertex.PositionColored(ends[i][0], ends[i][1], ends[i][2], System.Drawing.Color.Gray.ToArgb());
 
+         if (vertexBuffer != null)
+            vertexBuffer.Dispose();
          vertexBuffer = new VertexBuffer(typeof(CustomVertex.PositionColored), 24, device, Usage.WriteOnly, CustomVertex.PositionColored.Format, Pool.Managed);
          vertexBuffer.SetData(vertices, 0, LockFlags.None);
       }

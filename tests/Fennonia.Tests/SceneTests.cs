@@ -399,5 +399,41 @@ namespace Jaldefen.Fennonia.Tests
 			Assert.Equal(4f, camera.Scale);
 			Assert.Equal(50f, camera.ZFarPlane);
 		}
+
+		[Fact]
+		public void SceneObjectCopyKeepsItsFrame()
+		{
+			var so = ObjectOf(Primitives(), VertexAttributes.None);
+			so.SetFrame(2);
+			Assert.Equal(2, ((SceneObject)so.DeepCopy()).frame);
+		}
+
+		[Fact]
+		public void SceneCopyKeepsTheFrameItShows()
+		{
+			var scene = new Scene { SceneObjects = UniformDataArray.FromArray(new[] { ObjectOf(Primitives(), VertexAttributes.None) }), Frame = 3 };
+			Assert.Equal(3, ((Scene)scene.DeepCopy()).Frame);
+		}
+
+		[Fact]
+		public void SceneWithoutObjectsCanBeCopiedAndWritten()
+		{
+			Assert.Null(((Scene)new Scene().DeepCopy()).SceneObjects);
+			Assert.Null(RoundTrip(new Scene()).SceneObjects);
+		}
+
+		[Fact]
+		public void SceneMidPointIsMovedByTheGridsTransformLikeItsCorners()
+		{
+			var grid = Primitives();
+			using (var reader = new XmlTextReader(new StringReader("<transform>1 0 0 2 0 1 0 0 0 0 1 0 0 0 0 1</transform>")))
+			{
+				reader.MoveToContent();
+				grid.Transform.ReadData(reader);
+			}
+			var d3dutScene = new D3DUTScene(new Scene { SceneObjects = UniformDataArray.FromArray(new[] { ObjectOf(grid, VertexAttributes.None) }) });
+			Assert.Equal(3.0, d3dutScene.MaxPoint.X, 6);
+			Assert.Equal(2.0, d3dutScene.MidPoint.X, 6);
+		}
 	}
 }

@@ -191,6 +191,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
 					_deviceLost = false;
 					_deviceNotReset = false;
+					_wndModeChanged = false;
 				}
 				catch (DeviceLostException)
 				{

@@ -117,6 +117,8 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 		}
 		private void createVertexBuffer()
 		{
+			if (vertexBuffer != null)
+				vertexBuffer.Dispose();
 			// create vertex buffer
 			vertexBuffer = new d3dut.VertexBuffer(typeof(d3dut.CustomVertex.PositionColored),
 				2, device, d3dut.Usage.WriteOnly,

@@ -102,8 +102,11 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 		public override string ToString()
 		{
 			StringBuilder result = new StringBuilder(this.GetType().FullName + ":\r\n");
-			result.Append("sceneObjects: \r\n" + SceneObjects.ToString() + "\r\n");
-			foreach (SceneObject o in SceneObjects)result.Append(o.ToString() + "\r\n");
+			if (SceneObjects != null)
+			{
+				result.Append("sceneObjects: \r\n" + SceneObjects.ToString() + "\r\n");
+				foreach (SceneObject o in SceneObjects)result.Append(o.ToString() + "\r\n");
+			}
 			if (Lights != null)
 			{
 				result.Append("Lights: \r\n" + Lights.ToString() + "\r\n");
@@ -123,10 +126,13 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 		{
 			xmlTextWriter.WriteStartElement("scene");
 
-				xmlTextWriter.WriteStartElement("sceneobjects");
-					xmlTextWriter.WriteAttributeString("type", SceneObjects.GetType().FullName);
-					SceneObjects.WriteData(xmlTextWriter);
-				xmlTextWriter.WriteEndElement();
+				if (SceneObjects != null)
+				{
+					xmlTextWriter.WriteStartElement("sceneobjects");
+						xmlTextWriter.WriteAttributeString("type", SceneObjects.GetType().FullName);
+						SceneObjects.WriteData(xmlTextWriter);
+					xmlTextWriter.WriteEndElement();
+				}
 
 				if (Lights != null)
 				{
@@ -190,10 +196,11 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 		public override IDataObject DeepCopy()
 		{
 			Scene d = new Scene();
-			d.SceneObjects = (UniformDataArray)SceneObjects.DeepCopy();
+			d.SceneObjects = SceneObjects != null ? (UniformDataArray)SceneObjects.DeepCopy() : null;
 			d.Lights = Lights != null ? (UniformDataArray)Lights.DeepCopy() : null;
 			d.ShowSceneOrigin = ShowSceneOrigin;
 			d.SceneOriginSize = SceneOriginSize;
+			d.Frame = Frame;
 
 			return d;
 		}
@@ -204,7 +211,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 		public override bool CheckConsistence()
 		{
 			bool res = true;
-			res &= SceneObjects.CheckConsistence();
+			if (SceneObjects != null) res &= SceneObjects.CheckConsistence();
 			if (Lights != null) res &= Lights.CheckConsistence();
 			return res;
 		}
@@ -217,8 +224,11 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 			get
 			{
 				string[] tmp;
-				tmp = SceneObjects.LibNames;
-				for (int i = 0; i < tmp.Length; ++i) this.AddLibName(tmp[i]);
+				if (SceneObjects != null)
+				{
+					tmp = SceneObjects.LibNames;
+					for (int i = 0; i < tmp.Length; ++i) this.AddLibName(tmp[i]);
+				}
 				if (Lights != null)
 				{
 					tmp = Lights.LibNames;

@@ -75,6 +75,9 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
 				if (d3dutSceneObjects == null || count != d3dutSceneObjects.Length)
 				{
+					if (d3dutSceneObjects != null)
+						foreach (D3DUTSceneObject o in d3dutSceneObjects)
+							o.Dispose();
 					d3dutSceneObjects = new D3DUTSceneObject[count];
 					for (int i=0; i<count; i++)
 						d3dutSceneObjects[i] = new D3DUTSceneObject();
@@ -148,6 +151,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 					if (maxPoint.Y < p.Y) maxPoint.Y = p.Y;
 					if (maxPoint.Z < p.Z) maxPoint.Z = p.Z;
 					p = new Point3D((float)so.UnstructuredGrid.BoundingBox.MidPoint[0], (float)so.UnstructuredGrid.BoundingBox.MidPoint[1], (float)so.UnstructuredGrid.BoundingBox.MidPoint[2]);
+					p = so.UnstructuredGrid.Transform.Transform(p);
 					midPoint += p;
 					visibleSceneObjectsCount++;
 				}

@@ -173,6 +173,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
                 primaryRect.Width /= 2;
                 primaryRect.Height /= 2;
                 Console.WriteLine("Only ONE screen detected, stereo mode require two screens.");
+                return;
             }
 
             for (int i = 0; i < Screen.AllScreens.Length; i++)

@@ -72,6 +72,10 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             {
                 frame %= NumberOfFrames;
             }
+            else if (frame > NumberOfFrames - 1)
+            {
+                frame = NumberOfFrames - 1;
+            }
             SetOutput("frameNumber", (Integer)((int)frame));
 
         }

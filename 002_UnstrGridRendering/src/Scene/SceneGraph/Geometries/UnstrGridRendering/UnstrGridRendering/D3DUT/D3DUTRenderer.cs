@@ -105,6 +105,8 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
         private void createVertexBuffer()
         {
+            if (vertexBuffer != null)
+                vertexBuffer.Dispose();
             vertexBuffer = new VertexBuffer(
                 typeof(Jaldefen.Graphics.D3DUT.CustomVertex.PositionColored),
                 6,
