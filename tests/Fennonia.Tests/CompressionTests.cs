@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Jaldefen.Fennonia.Compression;
 using Jaldefen.Fennonia.Core;
 using Jaldefen.Fennonia.Numerics;
@@ -482,6 +483,201 @@ namespace Jaldefen.Fennonia.Tests
 			Assert.True(pca.EigenValues[1] > 1e6 * Math.Abs(pca.EigenValues[2]));
 			foreach (double[] sample in data)
 				Assert.All(pca.Decode(pca.GetCoefs(sample, 2)).Zip(sample, (r, s) => r - s), d => Assert.InRange(d, -1e-9, 1e-9));
+		}
+
+		#endregion
+
+		#region PES at the bounds of its parameters, its modes and ports; PCA basis streams
+
+		/// <summary>
+		/// Runs PES on rate = p0 + p1 (or p0 + 1 when p1 is to leave the rate flat) and distortion = 1/p0 + 1/p1, with
+		/// steps of 0.5; asserts that the run ends within a minute.
+		/// </summary>
+		static Task<ModuleMap> RunPES(string name, string algorithm, string properties, bool flatRate = false)
+		{
+			string map = "<map>" + Module("PES", name, "<Algorithm type='Jaldefen.Fennonia.Compression.PES+PESAlgorithm'>" + algorithm + "</Algorithm>" +
+				P("InitialSteps", "0.5;0.5") + properties) +
+				"<module type='Jaldefen.Fennonia.Numerics.ScalarSource' name='One'><config number='1' random='False'/></module>" +
+				Module("Numerics.ScalarSum", "Rate") + Module("Numerics.ScalarDiv", "D0") + Module("Numerics.ScalarDiv", "D1") + Module("Numerics.ScalarSum", "Distortion") +
+				Link(name, "OutParam0", "Rate", "A") + (flatRate ? Link("One", "Number", "Rate", "B") : Link(name, "OutParam1", "Rate", "B")) +
+				Link("One", "Number", "D0", "A") + Link(name, "OutParam0", "D0", "B") + Link("One", "Number", "D1", "A") + Link(name, "OutParam1", "D1", "B") +
+				Link("D0", "Result", "Distortion", "A") + Link("D1", "Result", "Distortion", "B") + Link("Rate", "Sum", name, "InRate") + Link("Distortion", "Sum", name, "InDistortion") + "</map>";
+			var run = Task.Run(() => MapRunner.Run(map));
+			Assert.True(Task.WhenAny(run, Task.Delay(TimeSpan.FromMinutes(1))).Result == run, name + " did not end");
+			return run;
+		}
+
+		static IDictionary<string, ExperimentItem> PESLog(string name)
+		{
+			lock (Globals.experimentLog.Experiments)
+				return Globals.experimentLog.Experiments.Last(e => e.Items.ContainsKey(name)).Items[name];
+		}
+
+		static string Bounds(string minimal, string maximal)
+		{
+			return P("MinimalValues", minimal) + P("MaximalValues", maximal);
+		}
+
+		[Theory]
+		[InlineData("LinearMulti", "1;2", "1;0.1", "20;20")]
+		[InlineData("LinearSingle", "1;2", "1;0.1", "20;20")]
+		[InlineData("ExpMulti", "1;2", "1;0.1", "20;20")]
+		[InlineData("ExpMulti2", "1;2", "1;0.1", "20;20")]
+		[InlineData("LinearMulti", "2;5", "0.1;0.1", "20;5")]
+		[InlineData("LinearSingle", "2;5", "0.1;0.1", "20;5")]
+		[InlineData("ExpMulti", "2;5", "0.1;0.1", "20;5")]
+		[InlineData("ExpMulti2", "2;5", "0.1;0.1", "20;5")]
+		public void PESStartingWithAParameterAtABoundFindsTheTargetRate(string algorithm, string initial, string minimal, string maximal)
+		{
+			string name = "PESAtBound" + algorithm + initial;
+			RunPES(name, algorithm, P("TargetValue", 6.0) + P("InitialValues", initial) + Bounds(minimal, maximal)).Wait();
+			var log = PESLog(name);
+			Assert.InRange((double)log["Bitrate"].Item, 5.9, 6.1);
+			Assert.InRange((double)log["Parameter0"].Item, 2.8, 3.2);
+			Assert.InRange((double)log["Parameter1"].Item, 2.8, 3.2);
+		}
+
+		[Theory]
+		[InlineData("LinearMulti")]
+		[InlineData("LinearSingle")]
+		[InlineData("ExpMulti")]
+		[InlineData("ExpMulti2")]
+		public void PESStopsWithAnErrorWhenAParameterDoesNotChangeTheRate(string algorithm)
+		{
+			var run = RunPES("PESFlat" + algorithm, algorithm, P("TargetValue", 6.0) + P("InitialValues", "3;3") + Bounds("0.1;0.1", "20;20"), true);
+			var error = Assert.Throws<AggregateException>(() => run.Wait()).InnerException;
+			Assert.IsType<FennoniaException>(error);
+			Assert.Contains("parameter 1", error.Message);
+		}
+
+		[Fact]
+		public void PESHoldingTheFirstParameterLogsTheBestPoint()
+		{
+			// Parameter mode, target index 0: p0 stays 2, p1 moves to the equal slope, p1 = 2
+			RunPES("PESParameter0", "LinearSingle", "<TargetQuantity type='Jaldefen.Fennonia.Compression.PES+PESMode'>Parameter</TargetQuantity>" +
+				P("TargetValue", 0.0) + P("InitialValues", "2;4") + Bounds("0.1;0.1", "20;20")).Wait();
+			var log = PESLog("PESParameter0");
+			Assert.Equal(2.0, (double)log["Parameter0"].Item);
+			Assert.InRange((double)log["Parameter1"].Item, 1.8, 2.2);
+			Assert.InRange((double)log["Bitrate"].Item, 3.8, 4.2);
+		}
+
+		[Fact]
+		public void PESAtTheTargetRateGoesOnToEqualSlopes()
+		{
+			// rate 6 from the start, but the slopes -1 and -1/25 differ: p0 = p1 = 3 has them equal
+			RunPES("PESUnequalSlopes", "ExpMulti2", P("TargetValue", 6.0) + P("InitialValues", "1;5") + Bounds("0.1;0.1", "20;20")).Wait();
+			var log = PESLog("PESUnequalSlopes");
+			Assert.InRange((double)log["Parameter0"].Item, 2.8, 3.2);
+			Assert.InRange((double)log["Parameter1"].Item, 2.8, 3.2);
+		}
+
+		[Fact]
+		public void PESRetypesTheKeptPortsWhenParametersAreRemoved()
+		{
+			var pes = new PES { InitialValues = "1;2;3", InitialSteps = "0.5;0.5;0.5", MinimalValues = "0;0;0", MaximalValues = "9;9;9" };
+			pes.OnSetupDialogClosed(false);
+			Assert.Equal(typeof(Scalar), pes.GetOutPort("OutParam0").PortType);
+			pes.InitialValues = "1;2";
+			pes.InitialSteps = "1;0.5";
+			pes.MinimalValues = "0;0";
+			pes.MaximalValues = "9;9";
+			pes.OnSetupDialogClosed(false);
+			Assert.Equal(typeof(Integer), pes.GetOutPort("OutParam0").PortType);
+			Assert.Equal(typeof(Scalar), pes.GetOutPort("OutParam1").PortType);
+			Assert.Null(pes.GetOutPort("OutParam2"));
+		}
+
+		/// <summary>A PCA of 40 trajectories of 5 points (length 15), its basis computed.</summary>
+		static PCA TrajectoryPca(bool subtractMean = true)
+		{
+			var random = new Random(11);
+			var pca = new PCA(PCA.PCAMethod.EVD, subtractMean);
+			pca.Data = Enumerable.Range(0, 40).Select(i =>
+			{
+				double a = random.NextDouble(), b = random.NextDouble(), c = random.NextDouble();
+				return Enumerable.Range(0, 15).Select(j => 2 + a * Math.Sin(0.3 * j) + b * Math.Cos(0.2 * j) + c * j * j / 50.0).ToArray();
+			}).ToArray();
+			pca.ComputeBasis();
+			return pca;
+		}
+
+		static void AssertSameBasis(PCA expected, PCA actual, int count, int length)
+		{
+			for (int k = 0; k < count; k++)
+				for (int j = 0; j < length; j++)
+					Assert.Equal(expected.Basis[k][j], actual.Basis[k][j], 9);
+		}
+
+		[Fact]
+		public void PcaCoefWithoutMeanIsTheProjection()
+		{
+			var pca = TrajectoryPca(false);
+			double[] sample = pca.Data[3];
+			Assert.Equal(pca.GetCoefs(sample, 2)[1], pca.GetCoef(sample, 1), 12);
+			Assert.NotEqual(0, pca.GetCoef(sample, 1));
+		}
+
+		[Fact]
+		public void PcaStreamConstructorReadsTheBasisOfEncodeBasisCobra()
+		{
+			var pca = TrajectoryPca();
+			var stream = new MemoryStream();
+			pca.EncodeBasisCobra(stream, 6, 0.001);
+			stream.Position = 0;
+			var read = new PCA(stream);
+			AssertSameBasis(pca, read, 6, 15);
+			Assert.Equal(pca.Means, read.Means);
+		}
+
+		[Fact]
+		public void PcaBasisEncodedWith1DPredictionDecodesWithIt()
+		{
+			var pca = TrajectoryPca();
+			pca.Use1DPrediction = true;
+			var stream = new MemoryStream();
+			pca.EncodeBasisCobra(stream, 4, 0.001);
+			stream.Position = 0;
+			var read = new PCA { Use1DPrediction = true };
+			read.DecodeBasisCobra(stream, false);
+			AssertSameBasis(pca, read, 4, 15);
+			Assert.Equal(pca.Means, read.Means);
+		}
+
+		[Fact]
+		public void PcaBasisWith1DPredictionTakesTheQuadraticPredictor()
+		{
+			var pca = TrajectoryPca();
+			pca.Use1DPrediction = true;
+			double[] sums = Enumerable.Range(0, 4).Select(i => 1.0 / (i + 1)).ToArray();
+			Assert.InRange(pca.EncodeBasisCobra(4, 3, 0.001, null, sums, 5, 2, false), 1, 1e6);
+		}
+
+		[Fact]
+		public void PcaDeltasOfTheUniformPredictorAreTheOnesWritten()
+		{
+			// predictor 3 quantizes every basis vector with one delta; the first order * 3 values are stored as they are
+			var pca = TrajectoryPca();
+			double[] sums = Enumerable.Range(0, 8).Select(i => 1.0 / (i + 1)).ToArray();
+			var stream = new MemoryStream();
+			pca.EncodeBasisCobra(8, 3, 0.001, stream, sums, 5, 3, true);
+			stream.Position = 0;
+			var read = new PCA();
+			read.DecodeBasisCobra(stream, true);
+			AssertSameBasis(pca, read, 8, 9);
+		}
+
+		[Fact]
+		public void PcaApproximatedDeltasAreLimitedInTheDecoderAsInTheEncoder()
+		{
+			// deltas growing as (i + 1)^4: the encoder limits those past 10000 times the first
+			var pca = TrajectoryPca();
+			double[] sums = Enumerable.Range(0, 12).Select(i => Math.Pow(i + 1, -4)).ToArray();
+			var stream = new MemoryStream();
+			pca.EncodeBasisCobra(12, 3, 1e-6, stream, sums, 5, 1, true);
+			stream.Position = 0;
+			var read = new PCA(stream, true);
+			AssertSameBasis(pca, read, 12, 15);
 		}
 
 		#endregion

@@ -149,7 +149,7 @@ namespace Jaldefen.Fennonia.Compression
         {
             _subtractMean = true;
             method = PCAMethod.EVD;
-            DecodeBasisCobra(source, true);
+            DecodeBasisCobra(source, false);
         } 
         #endregion
 
@@ -534,6 +534,11 @@ namespace Jaldefen.Fennonia.Compression
                 for (int i = 0; i < vector.Length; i++)
                     result += _basis[coefIndex][i] * (vector[i] - _means[i]);
             }            
+            else
+            {
+                for (int i = 0; i < vector.Length; i++)
+                    result += _basis[coefIndex][i] * vector[i];
+            }
             return result;
         }
 
@@ -845,6 +850,7 @@ namespace Jaldefen.Fennonia.Compression
 						if (predictor == 3)
 						{
 							mydeltas[i] = des / sums[3];
+							A = mydeltas[i]; B = 0; C = 0; // so the written fit gives this delta
 						}
 						else
 						{
@@ -1096,6 +1102,7 @@ namespace Jaldefen.Fennonia.Compression
                         if (predictor == 3)
                         {
                             mydeltas[i] = des / sums[3];
+                            A = mydeltas[i]; B = 0; C = 0; // so the written fit gives this delta
                         }
                         else
                         {
@@ -1245,7 +1252,7 @@ namespace Jaldefen.Fennonia.Compression
                             M[j, 0] = Math.Pow((double)j, 2);
                             M[j, 1] = Math.Pow((double)j, 1);
                             M[j, 2] = 1;
-                            Mc[j, 0] = _basis[k][i - (order - j) * 3];
+                            Mc[j, 0] = _basis[k][i - (order - j)];
                         }
                         MathNet.Numerics.LinearAlgebra.Matrix fit = M.Solve(Mc);
                         pred = Math.Pow(order, 2) * fit[0, 0] + Math.Pow(order, 1) * fit[1, 0] + Math.Pow(order, 0) * fit[2, 0];
@@ -1307,6 +1314,7 @@ namespace Jaldefen.Fennonia.Compression
 			for(int i=0;i<count;i++)
 			{
 			mydeltas[i]=Math.Pow(i + 1, B) * A + C;
+			if (mydeltas[i] > 10000 * mydeltas[0]) mydeltas[i] = 10000 * mydeltas[0]; // as the encoder limits them
 			}
 			}
 			else
@@ -1331,25 +1339,26 @@ namespace Jaldefen.Fennonia.Compression
             int a = 0;
             int prior;
             double extrapolated;
-            for (int i = 0; i < order * 3; i++)
+            int s = use1DPrediction ? 1 : 3; // EncodeBasisCobra1D extrapolates along the values, the other one along each coordinate
+            for (int i = 0; i < order * s; i++)
             {
                 _means[i] = ((int)quantized[a]) * losslessCoef;
                 a++;
             }
-            for (int i = order * 3; i < _basis[0].Length; i++)
+            for (int i = order * s; i < _basis[0].Length; i++)
             {
                 extrapolated = 0;
                 if (order == 2)
                 {
-                    extrapolated = _means[i - 3] * 2 - _means[i - 6];
+                    extrapolated = _means[i - s] * 2 - _means[i - 2 * s];
 
                 }
                 else if (order == 3)
-                    extrapolated = _means[i - 3] * 3 - _means[i - 6] * 3 + _means[i - 9];
+                    extrapolated = _means[i - s] * 3 - _means[i - 2 * s] * 3 + _means[i - 3 * s];
                 else if (order == 4)
-                    extrapolated = _means[i - 3] * 4 - _means[i - 6] * 6 + _means[i - 9] * 4 - _means[i - 12];
+                    extrapolated = _means[i - s] * 4 - _means[i - 2 * s] * 6 + _means[i - 3 * s] * 4 - _means[i - 4 * s];
                 else if (order == 1)
-                    extrapolated = _means[i - 3];
+                    extrapolated = _means[i - s];
 
                 prior = quantized[a];
                 a++;
@@ -1359,28 +1368,28 @@ namespace Jaldefen.Fennonia.Compression
 
             for (int k = 0; k < count; k++)
             {
-                for (int i = 0; i < order * 3; i++)
+                for (int i = 0; i < order * s; i++)
                 {
                     _basis[k][i] = ((int)quantized[a]) * mydeltas[k];
                     a++;
                 }
-                for (int i = order * 3; i < _basis[0].Length; i++)
+                for (int i = order * s; i < _basis[0].Length; i++)
                 {
                     extrapolated = 0;
                     if (order == 2)
                     {
-                        extrapolated = _basis[k][i - 3] * 2 - _basis[k][i - 6];
+                        extrapolated = _basis[k][i - s] * 2 - _basis[k][i - 2 * s];
 
                     }
                     else if (order == 3)
                     {
-                        extrapolated = _basis[k][i - 3] * 3 - _basis[k][i - 6] * 3 + _basis[k][i - 9];
+                        extrapolated = _basis[k][i - s] * 3 - _basis[k][i - 2 * s] * 3 + _basis[k][i - 3 * s];
 
                     }
                     else if (order == 4)
-                        extrapolated = _basis[k][i - 3] * 4 - _basis[k][i - 6] * 6 + _basis[k][i - 9] * 4 - _basis[k][i - 12];
+                        extrapolated = _basis[k][i - s] * 4 - _basis[k][i - 2 * s] * 6 + _basis[k][i - 3 * s] * 4 - _basis[k][i - 4 * s];
                     else if (order == 1)
-                        extrapolated = _basis[k][i - 3];
+                        extrapolated = _basis[k][i - s];
 
                     prior = quantized[a];
                     a++;

@@ -268,6 +268,10 @@ namespace Jaldefen.Fennonia.Compression
       {
         for (int i = _N - 1; i >= newN; i--)
           RemoveOutPort(GetPortName(i));
+
+        // the kept ports may change their type too
+        _N = newN;
+        ResetPorts();
       }
       else
       {
@@ -496,7 +500,7 @@ namespace Jaldefen.Fennonia.Compression
             else
               uniformity = Math.Max(
                 uniformity,
-                Math.Abs(_optimizer.Slopes[i] - sloper) / sloper);
+                Math.Abs((_optimizer.Slopes[i] - sloper) / sloper));
 
             if (_mode == PESMode.Slope)
               targer = Math.Max(targer,
@@ -511,8 +515,9 @@ namespace Jaldefen.Fennonia.Compression
         if (_mode == PESMode.Distortion)
           targer = Math.Abs(_optimizer.Distortion - _target);
 
-        // normalize targer
-        targer /= _target;
+        // normalize targer (in Parameter mode the target value is an index)
+        if (_mode != PESMode.Parameter)
+          targer /= _target;
 
         if (uniformity > _slopeToler)
           finish = false;

@@ -95,6 +95,9 @@ namespace Jaldefen.Fennonia.Compression
 
       do
       {
+        if (tl > _max[index] - _min[index])
+          throw new FennoniaException(_pes, "PES: the probes of parameter " + index + " reach both of its bounds without a usable slope.");
+
         if (_ints[index])
         {
           l = Math.Round(tl);
@@ -105,6 +108,10 @@ namespace Jaldefen.Fennonia.Compression
           l = tl;
           r = tr;
         }
+
+        // at a bound probe on the other side only, the far probe at twice the step
+        if (_current[index] <= _min[index]) { l = -r; r += r; }
+        if (_current[index] >= _max[index]) { r = -l; l += l; }
 
         // check min/max values for this parameter
         if (_current[index] - l < _min[index])

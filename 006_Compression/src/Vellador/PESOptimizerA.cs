@@ -93,6 +93,8 @@ namespace Jaldefen.Fennonia.Compression
                 {
                     if (Math.Abs(dr2) < Globals.EpsilonDoubleImplicit)
                     {
+                        if (sa == _current[index] - _min[index] && sb == _max[index] - _current[index])
+                            throw new FennoniaException(_pes, "PES: the probes of parameter " + index + " reach both of its bounds without a usable slope.");
                         sa += _step[index];
                         sb += _step[index];
 
@@ -119,13 +121,15 @@ namespace Jaldefen.Fennonia.Compression
 
                 if (_ds[index] <= 0 || _sl[index] >= 0)
                 {
+                    if (sa == _current[index] - _min[index] && sb == _max[index] - _current[index])
+                        throw new FennoniaException(_pes, "PES: the probes of parameter " + index + " reach both of its bounds without a usable slope.");
                     sa += _step[index];
                     sb += _step[index];
                     continue;
                 }
 
-                _kr[index] = 0.5 * (dr1/sa + dr2/sb);
-                _kd[index] = 0.5 * (dd1/sa + dd2/sb);
+                _kr[index] = (dr1 + dr2) / ds2;
+                _kd[index] = (dd1 + dd2) / ds2;
                 _ks[index] = 2.0 * _ds[index] / ds2;
                 break;
             }

@@ -89,6 +89,9 @@ namespace Jaldefen.Fennonia.Compression
             double tmpstepr = tmpstepl;
             while (true)
             {
+                if (tmpstepl > _max[i] - _min[i])
+                    throw new Core.FennoniaException(_pes, "PES: the probes of parameter " + i + " reach both of its bounds without a usable slope.");
+
                 if (_ints[i])
                 {
                     stepl = Math.Round(tmpstepl);
@@ -99,6 +102,10 @@ namespace Jaldefen.Fennonia.Compression
                     stepl = tmpstepl;
                     stepr = tmpstepr;
                 }
+
+                // at a bound probe on the other side only, the far probe at twice the step
+                if (_current[i] <= _min[i]) { stepl = -stepr; stepr += stepr; }
+                if (_current[i] >= _max[i]) { stepr = -stepl; stepl += stepl; }
 
                 if ((_current[i] - stepl) < _min[i])
                     stepl = _current[i] - _min[i];
@@ -127,7 +134,8 @@ namespace Jaldefen.Fennonia.Compression
                 _r2[i] = rate2 - _rate;
                 _d1[i] = _dist - dist1;
                 _d2[i] = dist2 - _dist;
-                double f = _r1[i] * _d2[i] - _r2[i] * _d1[i];
+                // with both probes on one side of a bound r1 and r2 differ in sign
+                double f = (_r1[i] * _d2[i] - _r2[i] * _d1[i]) * Math.Sign(stepl * stepr);
                 if (Math.Abs(f) < 2 * Core.Globals.EpsilonDoubleImplicit)
                 {
                     // no change in rate and distortion, we need increase step

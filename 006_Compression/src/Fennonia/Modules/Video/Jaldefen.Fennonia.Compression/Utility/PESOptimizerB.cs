@@ -120,6 +120,8 @@ namespace Jaldefen.Fennonia.Compression
                 {
                     if (System.Math.Abs(rateDiffR) < Jaldefen.Fennonia.Core.Globals.EpsilonDoubleImplicit)
                     {
+                        if (stepL == _current[index] - _min[index] && stepR == _max[index] - _current[index])
+                            throw new Jaldefen.Fennonia.Core.FennoniaException(_pes, "PES: the probes of parameter " + index + " reach both of its bounds without a usable slope.");
                         stepConst += _step[index];
                         System.Console.WriteLine(" constant rate, increasing step...");
                         continue;
@@ -145,13 +147,15 @@ namespace Jaldefen.Fennonia.Compression
                 }
 
                 if (_ds[index] <= 0 || _sl[index] >= 0) {
+                    if (stepL == _current[index] - _min[index] && stepR == _max[index] - _current[index])
+                        throw new Jaldefen.Fennonia.Core.FennoniaException(_pes, "PES: the probes of parameter " + index + " reach both of its bounds without a usable slope.");
                     stepConst += _step[index];
                     System.Console.WriteLine(" bad slope, increasing step...");
                     continue;
                 }
 
-                _kr[index] = 0.5 * (rateDiffL / stepL + rateDiffR / stepR);
-                _kd[index] = 0.5 * (distDiffL / stepL + distDiffR / stepR);
+                _kr[index] = (rateDiffL + rateDiffR) / step;
+                _kd[index] = (distDiffL + distDiffR) / step;
                 _ks[index] = 2 * _ds[index] / step;
 
                 System.Console.WriteLine(" slope OK;");
