@@ -174,6 +174,9 @@ namespace Jaldefen.Fennonia.Tests
 				Link("Legends", "outLegendArray", "R", "inLegendArray") + "</map>", "MDX test", (window, renderer, m) =>
 			{
 				Assert.Equal(new Size(200, 150), window.ClientSize);
+				// the first scene reaches the renderer after its rendering starts
+				Until(() => Get(renderer, "scene") is object s && Get(s, "d3dutSceneObjects") is Array a && a.Length > 0
+					&& a.GetValue(0) is object o && Get(o, "vertexBuffer") is object b && Get(b, "vertexBuffer") != null);
 				var objects = (Array)Get(Get(renderer, "scene"), "d3dutSceneObjects");
 				Assert.Equal(48, ((Array)Get(Get(Get(objects.GetValue(0), "vertexBuffer"), "vertexBuffer"), "data")).Length);
 				Assert.Single((System.Collections.IList)Get(Get(Get(renderer, "_lRenderer"), "_composer"), "dataList"));
