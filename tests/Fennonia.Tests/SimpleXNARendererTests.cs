@@ -34,6 +34,15 @@ namespace Jaldefen.Fennonia.Tests
 		}
 	}
 
+	/// <summary>Fails to give the mesh of any frame.</summary>
+	public class NoMeshFrames : MeshFrames
+	{
+		public override void Execute()
+		{
+			throw new FennoniaException(this, "The mesh cannot be read.");
+		}
+	}
+
 	/// <summary>The XNA viewer (009) run from a map under Xvfb.</summary>
 	public class SimpleXNARendererTests
 	{
@@ -86,6 +95,19 @@ namespace Jaldefen.Fennonia.Tests
 
 			window.Invoke(new MethodInvoker(window.Close));
 			WaitFor(() => Open("Simple XNA Renderer") == null && Open("Simple XNA Renderer Controls") == null ? window : null);
+		}
+
+		[Fact]
+		public void AnErrorWhileTheFramesArePulledEndsTheRunWithThatError()
+		{
+			var map = MapRunner.Load("<map><module type='Jaldefen.Fennonia.Tests.NoMeshFrames' name='Frames'/>" +
+				"<module type='Jaldefen.Fennonia.DorbeVan.SimpleXNARenderer.SimpleXNARenderer' name='Viewer'/>" +
+				"<connection from='Viewer' out='MeshIndex' to='Frames' in='Index'/><connection from='Frames' out='UnstrGrid' to='Viewer' in='UnstrGrid'/></map>");
+			var run = System.Threading.Tasks.Task.Run(() => new Runtime { Map = map }.Execute(1));
+			Assert.Contains("The mesh cannot be read.", Assert.Throws<AggregateException>(() => run.Wait(20000)).InnerException.Message);
+			// the windows opened before the error have no thread left to close them
+			foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Text.StartsWith("Simple XNA Renderer")).ToList())
+				form.Dispose();
 		}
 	}
 }

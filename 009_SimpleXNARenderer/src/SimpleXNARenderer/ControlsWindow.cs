@@ -451,7 +451,7 @@ namespace Jaldefen.Fennonia.DorbeVan.SimpleXNARenderer
             set
             {
                 if (value > vIndexEnd)
-                    minVertexIndex = vIndexEnd - 1;
+                    minVertexIndex = Math.Min(vIndexEnd - 1, maxVertexIndex);
                 else if (value < 0)
                     minVertexIndex = 0;
                 else if (value > maxVertexIndex)
@@ -493,7 +493,7 @@ namespace Jaldefen.Fennonia.DorbeVan.SimpleXNARenderer
             set
             {
                 if (value > tIndexEnd)
-                    minTriangleIndex = tIndexEnd - 1;
+                    minTriangleIndex = Math.Min(tIndexEnd - 1, maxTriangleIndex);
                 else if (value < 0)
                     minTriangleIndex = 0;
                 else if (value > maxTriangleIndex)

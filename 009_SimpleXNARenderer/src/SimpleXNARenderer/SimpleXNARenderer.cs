@@ -251,6 +251,7 @@ namespace Jaldefen.Fennonia.DorbeVan.SimpleXNARenderer
 
             // Create a reset event.  Reset causes the run to block
             // until set is called.
+            windowError = null;
             windowDisplayed.Reset();
             windowThread.Start();
 
@@ -260,23 +261,25 @@ namespace Jaldefen.Fennonia.DorbeVan.SimpleXNARenderer
 #pragma warning disable 612, 618
             RemoveRunningThread(windowThread);
 #pragma warning restore 612, 618
+            if (windowError != null)
+                throw new FennoniaException(this, windowError.Message, windowError);
         }
 
         private int meshCount;
 
         private ManualResetEvent windowDisplayed;
+        private Exception windowError;
         private SimpleXNARendererWindow renderWindow;
 
         private Thread windowThread;
 
         private void ShowRenderWindow()
         {
-            renderWindow = new SimpleXNARendererWindow(meshCount, sameConnectivity, showColorAttribute, colorAttributeName, showVectorAttribute, vectorAttributeName, width, height, fullscreen, backgroundColor, antialiasingType, antialiasingQuality);
-
             UnstrGrid mUg = null;
 
             try
             {
+                renderWindow = new SimpleXNARendererWindow(meshCount, sameConnectivity, showColorAttribute, colorAttributeName, showVectorAttribute, vectorAttributeName, width, height, fullscreen, backgroundColor, antialiasingType, antialiasingQuality);
                 SetOutput("MeshIndex", new Integer(0), false);
                 UpdateInput("UnstrGrid");
 
@@ -317,6 +320,13 @@ namespace Jaldefen.Fennonia.DorbeVan.SimpleXNARenderer
             catch (System.Threading.ThreadAbortException) //this comes when the form is closed while the thread is active
             {
                 return;
+            }
+            catch (Exception e) // an error before the main thread continues is thrown there, by Execute
+            {
+                if (windowDisplayed.WaitOne(0))
+                    throw;
+                windowError = e;
+                windowDisplayed.Set();
             }
         }
 
