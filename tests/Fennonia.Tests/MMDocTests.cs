@@ -1,13 +1,30 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Xml;
 using Jaldefen.Fennonia.Core;
+using Jaldefen.Fennonia.MMDocCore;
 using Xunit;
 using static Jaldefen.Fennonia.Tests.Programs;
 
 namespace Jaldefen.Fennonia.Tests
 {
+	/// <summary>A generic type equatable to itself, with a method over its type parameter.</summary>
+	public class DocumentedPair<T> : IEquatable<DocumentedPair<T>>
+	{
+		public bool Equals(DocumentedPair<T> other) { return false; }
+		public void Set(T value) { }
+	}
+
+	/// <summary>A type with a protected and an internal method.</summary>
+	public class DocumentedAccess
+	{
+		protected void Swap() { }
+		internal void Reset() { }
+	}
+
 	/// <summary>MMDoc.exe documenting the Numerics library, run in bin/ as its user runs it.</summary>
 	public class MMDocTests
 	{
@@ -146,6 +163,71 @@ namespace Jaldefen.Fennonia.Tests
 			Assert.True(File.Exists(Path.Combine(dir, "html", "pics", "logo.png")));
 			MMDoc("-l " + Path.Combine(dir, "Strings") + " -mht -name " + Path.Combine(dir, "mht") + " -dir " + Path.Combine(dir, "res"), out exitCode);
 			Assert.Contains("Content-Location: file://" + Path.Combine(dir, "mht", "pics", "logo.png"), File.ReadAllText(Path.Combine(dir, "mht", "linear-mht.mht")));
+			Directory.Delete(dir, true);
+		}
+
+		/// <summary>The XML that MMDoc makes of a data type, its comments read from an empty documentation file.</summary>
+		static XmlElement Document(Type type)
+		{
+			XmlDocument comments = new XmlDocument();
+			comments.LoadXml("<doc><members/></doc>");
+			return new XmlDataObject(type, new Options()).MakeXml(new Hashtable(), comments);
+		}
+
+		[Fact]
+		public void AGenericTypeWithMembersOverItsTypeParameterIsDocumented()
+		{
+			XmlElement xml = Document(typeof(DocumentedPair<>));
+			Assert.NotNull(xml.SelectSingleNode("interfaces/member[@name!='']"));
+			Assert.NotNull(xml.SelectSingleNode("methods/member[@shortname='Set']"));
+		}
+
+		[Fact]
+		public void TheProtectedMethodsLeaveOutTheInternalOnes()
+		{
+			XmlNode methods = Document(typeof(DocumentedAccess)).SelectSingleNode("methods[@right='Protected']");
+			Assert.NotNull(methods.SelectSingleNode("member[@shortname='Swap']"));
+			Assert.Null(methods.SelectSingleNode("member[@shortname='Reset']"));
+		}
+
+		[Fact]
+		public void ALibraryWithoutItsOwnIconGetsTheDefaultIcon()
+		{
+			Assert.NotNull(GetAssemblyInfo.GetIcon(Path.Combine(Bin, "Numerics.dll")));
+		}
+
+		[Fact]
+		public void SavingTheSettingsWhereTheyCannotBeWrittenFails()
+		{
+			Assert.Throws<Exception>(() => new Options().Write(Path.Combine(NewDir(), "missing", "project.xml")));
+		}
+
+		[Fact]
+		public void TheOutputFolderIsCreatedWhenTheFolderIsSetBeforeTheName()
+		{
+			string dir = NewDir();
+			Options options = new Options();
+			options.AddLibrary(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Numerics"));
+			options.DocumentationType = OutTypes.html;
+			// the order in which a saved project is read
+			options.DestinationFolder = dir;
+			options.OutputName = "doc";
+			new LibrariesDoc(options).Build();
+			Assert.True(File.Exists(Path.Combine(dir, "doc", "index.html")));
+			Directory.Delete(dir, true);
+		}
+
+		[Fact]
+		public void AChmWhoseCompilerReportsManyMissingPicturesIsMade()
+		{
+			string dir = NewDir();
+			File.Copy(Path.Combine(Bin, "Strings.dll"), Path.Combine(dir, "Strings.dll"));
+			string pictures = string.Concat(Enumerable.Range(0, 1000).Select(i => "<img src=\"pics/" + i + ".png\"/>"));
+			File.WriteAllText(Path.Combine(dir, "Strings.xml"), File.ReadAllText(Path.Combine(Bin, "Strings.xml")).Replace("StringSource.Value\"/>.", "StringSource.Value\"/>. " + pictures));
+			int exitCode;
+			string output = MMDoc("-l " + Path.Combine(dir, "Strings") + " -chm -name " + Path.Combine(dir, "doc"), out exitCode);
+			Assert.Contains("Documentation was successfully generated.", output);
+			Assert.True(File.Exists(Path.Combine(dir, "doc.chm")));
 			Directory.Delete(dir, true);
 		}
 	}

@@ -135,7 +135,7 @@ public abstract class XmlBaseEntity {
         Hashtable members = new Hashtable();
         MethodInfo[] methods = type.GetMethods(ProtectedFlags);
         foreach (MethodInfo method in methods) {
-            if (!method.IsPrivate) {
+            if (method.IsFamily && !method.IsAssembly) {
                 if (method.IsSpecialName && method.Name.StartsWith("get_")) {
                     continue;
                 }
@@ -563,8 +563,8 @@ public abstract class XmlBaseEntity {
             XmlElement xmlIfs = xml.CreateElement("interfaces");
             foreach (Type interfaceType in intf) {
                 ifs = xml.CreateElement("member");
-                ifs.SetAttribute("name", interfaceType.FullName);
-                if (crossTypes.ContainsKey(interfaceType.FullName)) {
+                ifs.SetAttribute("name", interfaceType.FullName ?? interfaceType.ToString());
+                if (interfaceType.FullName != null && crossTypes.ContainsKey(interfaceType.FullName)) {
                     ifs.SetAttribute("link", "link");
                 }
                 xmlIfs.AppendChild(ifs);

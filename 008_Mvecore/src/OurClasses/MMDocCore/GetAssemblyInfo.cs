@@ -9,7 +9,7 @@ namespace Jaldefen.Fennonia.MMDocCore
 	public class GetAssemblyInfo
 	{
 		/// <summary> Default icon name. </summary>
-		public const string DEFAULT_ICONNAME = "MMDoc.default.ico";
+		public const string DEFAULT_ICONNAME = "Jaldefen.Fennonia.MMDocCore.MMDoc.ico";
 
 		private static object [] GetInfo(string assembly, Type type)
 		{
@@ -124,7 +124,7 @@ namespace Jaldefen.Fennonia.MMDocCore
 			{
 				Assembly ass = Assembly.LoadFrom(assembly);
 				Type [] types = ass.GetTypes();
-				Icon ic = new Icon(types[0],"App.ico");
+				Icon ic = ass.GetManifestResourceStream(types[0], "App.ico") != null ? new Icon(types[0],"App.ico") : null;
 				if(ic!=null) 
 					return ic;
 				else

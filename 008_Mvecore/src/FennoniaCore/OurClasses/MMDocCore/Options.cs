@@ -180,9 +180,9 @@ namespace Jaldefen.Fennonia.MMDocCore
 				xs.Serialize(fs, this);
 				fs.Close();
 			}
-			catch(Exception)
+			catch(Exception e)
 			{
-				// ignored
+				throw new Exception("Cannot save project file: "+e.Message);
 			}
 		} // Write
 

@@ -76,11 +76,12 @@ namespace Jaldefen.Fennonia.MMDocCore
 				try
 				{
 					process.Start();
+					System.Threading.Tasks.Task<string> output = process.StandardOutput.ReadToEndAsync();
 					if(!process.WaitForExit(300000))
 					{
 						throw new FennoniaException(this, "");
 					}
-					Report.Add(process.StandardOutput.ReadToEnd());
+					Report.Add(output.Result);
 								
 				}
 				catch(Exception e)

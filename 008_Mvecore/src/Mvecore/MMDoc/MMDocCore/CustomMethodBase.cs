@@ -52,7 +52,7 @@ namespace Jaldefen.Fennonia.MMDocCore
 					builder.Append('(');
 					foreach (ParameterInfo param in paramInfo)
 					{
-						builder.Append(param.ParameterType.FullName.Replace('&','@')+ ",");
+						builder.Append((param.ParameterType.FullName ?? param.ParameterType.ToString()).Replace('&','@')+ ",");
 					}
 					builder.Remove(builder.Length - 1, 1);
 					builder.Append(")");

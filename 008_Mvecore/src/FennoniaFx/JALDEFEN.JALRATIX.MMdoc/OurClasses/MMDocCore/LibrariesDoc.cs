@@ -60,6 +60,8 @@ namespace Jaldefen.Fennonia.MMDocCore
 		/// <summary> Prepare output, create destination directory, create xml and copies resources. </summary>
 		void PrepareOutput()
 		{
+			this.CreateSaveDir();
+
 			// prepare temporary xml file containing data
 			this.MakeXml();
 			this.SaveXml();
