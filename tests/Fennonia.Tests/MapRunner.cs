@@ -1,6 +1,9 @@
 using System.IO;
 using Jaldefen.Fennonia.Core;
 
+// one test at a time: Mono's WinForms crashes now and then in libX11 when windows of several tests come and go at once
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Jaldefen.Fennonia.Tests
 {
 	/// <summary>Loads a map from its XML text as the programs do, and runs it.</summary>

@@ -93,11 +93,11 @@ namespace Jaldefen.Fennonia.Tests
 			throw new MissingFieldException(o.GetType().Name, name);
 		}
 
-		static void Until(Func<bool> condition)
+		static void Until(Func<bool> condition, [System.Runtime.CompilerServices.CallerLineNumber] int line = 0)
 		{
 			for (int i = 0; i < 200 && !condition(); i++)
 				Thread.Sleep(50);
-			Assert.True(condition());
+			Assert.True(condition(), "waited in vain at line " + line);
 		}
 
 		static Form Window(string caption)
