@@ -454,11 +454,6 @@ namespace Jaldefen.Fennonia.Tests
 			Assert.Equal(-0.2f, (float)((Point3D)((UnstrGrid)MapRunner.Output(map, "Cut", "quad")).Points[0]).Z, 5);
 		}
 
-		static UnstrGrid Primitives()
-		{
-			return (UnstrGrid)MapRunner.Output(MapRunner.Run("<map><module type='Jaldefen.Fennonia.UnstrGridRendering.TestModulePrimitives' name='P'/></map>"), "P", "outUnstrGrid");
-		}
-
 		static SceneWrapper SceneOf(UnstrGrid grid)
 		{
 			return new SceneWrapper(new Scene { SceneObjects = UniformDataArray.FromArray(new[] { new SceneObject { UnstructuredGrid = grid } }) });
@@ -467,7 +462,7 @@ namespace Jaldefen.Fennonia.Tests
 		[Fact]
 		public void InternalCameraKeepsTheFarPlaneOfTheCamera()
 		{
-			var camera = new CameraWrapper(new Camera(), SceneOf(Primitives()), new RendererParameters { UseInternalCamera = true });
+			var camera = new CameraWrapper(new Camera(), SceneOf(SceneTests.Primitives()), new RendererParameters { UseInternalCamera = true });
 			camera.Update(new Size(200, 100));
 			D3D.Device device = Device();
 			camera.SetCamera(device);
@@ -479,7 +474,7 @@ namespace Jaldefen.Fennonia.Tests
 		[Fact]
 		public void SceneWrapperCentresOnTheTransformedGrid()
 		{
-			UnstrGrid grid = Primitives();
+			UnstrGrid grid = SceneTests.Primitives();
 			using (var reader = new XmlTextReader(new StringReader("<t>1 0 0 10 0 1 0 0 0 0 1 0 0 0 0 1</t>")))
 			{
 				reader.Read();
@@ -507,7 +502,7 @@ namespace Jaldefen.Fennonia.Tests
 		[Fact]
 		public void VertexBufferWrapperIsRebuiltForNewPointsAndNewAttributes()
 		{
-			UnstrGrid grid = Primitives();
+			UnstrGrid grid = SceneTests.Primitives();
 			var so = new SceneObject { UnstructuredGrid = grid, PrefferedVertexAttributes = VertexAttributes.ColorRGBA };
 			var vertices = new VertexBufferWrapper();
 			vertices.Update(Device(), so);
@@ -523,7 +518,7 @@ namespace Jaldefen.Fennonia.Tests
 		[Fact]
 		public void IndexBufferWrapperDisposesItsOldBuffersWhenTheCellsChange()
 		{
-			UnstrGrid grid = Primitives();
+			UnstrGrid grid = SceneTests.Primitives();
 			var vertices = new VertexBufferWrapper();
 			vertices.Update(Device(), new SceneObject { UnstructuredGrid = grid });
 			UniformDataArray cells = grid.GetCells("Slice");

@@ -44,7 +44,7 @@ namespace Jaldefen.Fennonia.Tests
 			return (Array)d3dutBuffer.GetType().BaseType.GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(d3dutBuffer);
 		}
 
-		static UnstrGrid Primitives()
+		internal static UnstrGrid Primitives()
 		{
 			return (UnstrGrid)MapRunner.Output(MapRunner.Run("<map><module type='" + Ugr + "TestModulePrimitives' name='Prim'/></map>"), "Prim", "outUnstrGrid");
 		}
