@@ -1,4 +1,4 @@
-// Stand-in for XNA Framework 3.x: the namespaces 009_SimpleXNARenderer imports without using a type from them (an internal marker makes each exist).
+// Stand-in for XNA Framework 3.x: the namespaces SimpleXNARenderer imports without using a type from them (an internal marker makes each exist).
 
 namespace Microsoft.Xna.Framework
 {
