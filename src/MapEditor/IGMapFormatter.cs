@@ -2,7 +2,7 @@ using Jaldefen.Fennonia.Core;
 
 namespace Jaldefen.Fennonia.MapEditor
 {
-    interface IGMapFormater
+    interface IGMapFormatter
     {
         /// <summary>
         /// Naformátuje mapu v této interface.
