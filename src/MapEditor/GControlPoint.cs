@@ -61,9 +61,9 @@ namespace Jaldefen.Fennonia.MapEditor {
         for (int j = 0; j < g.Count; j++) {
           Point point = g[j].Point;
 
-          if (Math.Sqrt((double) ((point.X - controlPoint.X)
+          if (Math.Sqrt((point.X - controlPoint.X)
               * (point.X - controlPoint.X) + (point.Y - controlPoint.Y)
-              * (point.Y - controlPoint.Y))) <= MOVE_DISTANCE) {
+              * (point.Y - controlPoint.Y)) <= MOVE_DISTANCE) {
             controlPoint.Point = point;
           }
         }

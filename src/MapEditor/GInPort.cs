@@ -41,7 +41,7 @@ namespace Jaldefen.Fennonia.MapEditor {
       }
       image = (Bitmap) defaultImage.Clone();
 
-      int position = (int) port.Position;
+      int position = port.Position;
 
       // The arrow points into the module.
       if (position == -1) {

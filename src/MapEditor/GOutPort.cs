@@ -51,7 +51,7 @@ namespace Jaldefen.Fennonia.MapEditor {
       }
       image = (Bitmap) defaultImage.Clone();
 
-      int position = (int) port.Position;
+      int position = port.Position;
 
       if (position == -1) {
         position = moduleOrientation;
