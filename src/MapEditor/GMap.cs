@@ -713,11 +713,11 @@ namespace Jaldefen.Fennonia.MapEditor
 				{
 					if (gModule.Orientation % 2 == 0)
 					{
-						graphics.DrawString(gModule.Module.MapLvl.ToString(), descriptionFont, descriptionBrush, new PointF(gModule.Left + 11 + 1, gModule.Top - 16));
+						graphics.DrawString(gModule.Module.MapLvl.ToString(), descriptionFont, descriptionBrush, new PointF(gModule.Left + GPort.SIZE + 1, gModule.Top - 16));
 					}
 					else
 					{
-						graphics.DrawString(gModule.Module.MapLvl.ToString(), descriptionFont, descriptionBrush, new PointF(gModule.Right + 2, gModule.Top + 11 + 1));
+						graphics.DrawString(gModule.Module.MapLvl.ToString(), descriptionFont, descriptionBrush, new PointF(gModule.Right + 2, gModule.Top + GPort.SIZE + 1));
 					}
 				}
 			}
