@@ -563,9 +563,7 @@ namespace Jaldefen.Fennonia.MapEditor
             int inPortsCount = module.InPorts.Count;
             int outPortsCount = module.OutPorts.Count;
 
-            int max = inPortsCount > outPortsCount ? inPortsCount : outPortsCount;
-
-            return max;
+            return inPortsCount > outPortsCount ? inPortsCount : outPortsCount;
         }
 
         public void PrintToFile(String header)
