@@ -213,9 +213,9 @@ namespace Jaldefen.Fennonia.MapEditor
 
 		internal GModule AddModuleGroup(string name, string filename)
 		{
-			ModuleGroup mg = ModuleGroup.LoadFromXML(filename, moduleMap);
-			moduleMap.AddModule(mg);
-			return this.AddModule(mg);
+			ModuleGroup moduleGroup = ModuleGroup.LoadFromXML(filename, moduleMap);
+			moduleMap.AddModule(moduleGroup);
+			return this.AddModule(moduleGroup);
 		}
 
 		/// ----------------------------------------------------------------
@@ -300,12 +300,12 @@ namespace Jaldefen.Fennonia.MapEditor
 			{
 				if (control is GModule)
 				{
-					Module module2 = ((GModule)control).Module;
-					if (module2.isGroup)
+					Module boxModule = ((GModule)control).Module;
+					if (boxModule.isGroup)
 					{
-						foreach (Module module3 in ((Jaldefen.Fennonia.Core.ModuleGroup)module2).Modules)
+						foreach (Module inner in ((Jaldefen.Fennonia.Core.ModuleGroup)boxModule).Modules)
 						{
-							if (module3 == module)
+							if (inner == module)
 							{
 								return control as GModule;
 							}
@@ -313,7 +313,7 @@ namespace Jaldefen.Fennonia.MapEditor
 					}
 					else
 					{
-						if (module2 == module)
+						if (boxModule == module)
 						{
 							return control as GModule;
 						}

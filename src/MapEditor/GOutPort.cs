@@ -16,15 +16,15 @@ namespace Jaldefen.Fennonia.MapEditor {
         GModule gModule, OutPort outPort)
       : base(gModule, outPort) {
 
-      string s;
+      string imageName;
 
       if (outPort.EvokeUpdate) {
-        s = "port_ra.bmp";
+        imageName = "port_ra.bmp";
       } else {
-        s = "port_rn.bmp";
+        imageName = "port_rn.bmp";
       }
 
-      defaultImage = new Bitmap(GetType(), s);
+      defaultImage = new Bitmap(GetType(), imageName);
     }
 
     protected override void OnMouseDown(
