@@ -45,7 +45,7 @@ namespace Jaldefen.Fennonia.MapEditor
 
         public void PlaceModule(Module module)
         {
-            LinkedList<Module> placedModulesConnectedToThis = FindPlacedModulesConectedToThis(module);
+            LinkedList<Module> placedModulesConnectedToThis = FindPlacedModulesConnectedToThis(module);
 
             int[] pozice = GetPositionForPort(placedModulesConnectedToThis.First(), module);
             char space = GetSpaceForPosition(pozice);
@@ -220,13 +220,13 @@ namespace Jaldefen.Fennonia.MapEditor
             }
         }
 
-        private void PlaceModuleToSpace(Module module, LinkedList<Module> conectedModules, Char space)
+        private void PlaceModuleToSpace(Module module, LinkedList<Module> connectedModules, Char space)
         {
             int x = 0;
             int y = 0;
 
-            int connectedModulesCount = conectedModules.Count;
-            foreach (Module placedModule in conectedModules)
+            int connectedModulesCount = connectedModules.Count;
+            foreach (Module placedModule in connectedModules)
             {
                 PlanModuleInfo pmi = placedModules[placedModule];
                 int side = MODULE_HEIGHT;
@@ -257,7 +257,7 @@ namespace Jaldefen.Fennonia.MapEditor
 
             AddSpaceToPlan(place, (MODULE_HEIGHT + 6), moduleChannelsCount + 6);
 
-            PlcMod(module, place[0] + 3, place[1] + 3);
+            PlaceModuleAt(module, place[0] + 3, place[1] + 3);
         }
 
         private void AddSpaceToPlan(int[] place, int height, int width)
@@ -326,17 +326,17 @@ namespace Jaldefen.Fennonia.MapEditor
             {
                 if (plan[i, j] == MODUL)
                 {
-                    int y1 = j;
-                    int y2 = j;
-                    while (plan[i, y2] == MODUL)
-                    {y1 = y2; y2--;}
-                    int x1 = j;
+                    int top = j;
+                    int up = j;
+                    while (plan[i, up] == MODUL)
+                    {top = up; up--;}
+                    int bottom = j;
 
-                    int x2 = j;
-                    while (plan[i, x2] == MODUL)
-                    {x1 = x2; x2++;}
+                    int down = j;
+                    while (plan[i, down] == MODUL)
+                    {bottom = down; down++;}
                     
-                    MoveUp(plan, width, i, x1, (x1 - y1 - width + 1));
+                    MoveUp(plan, width, i, bottom, (bottom - top - width + 1));
                     i += MODULE_HEIGHT;
                 }
             }
@@ -345,14 +345,14 @@ namespace Jaldefen.Fennonia.MapEditor
         private void MoveUp(char[,] plan, int width, int iStart, int leftDownCorner, int moduleWidth)
         {
             int forEnd = leftDownCorner;
-            int iCPMRD = iStart;
-            int iCPMLH = iStart;
+            int iRight = iStart;
+            int iLeft = iStart;
             int iTmp = iStart;
             for (int j = forEnd; j >= (leftDownCorner - moduleWidth); j--)
             {
                 while (plan[iTmp, j] != MODUL && plan[iTmp, j] != HORIZONTAL || plan[iTmp, j] == VERTICAL)
                 {
-                    iCPMRD = iTmp;
+                    iRight = iTmp;
                     iTmp++;
                 }
             }
@@ -362,14 +362,14 @@ namespace Jaldefen.Fennonia.MapEditor
             {
                 while (plan[iTmp, j] != MODUL && plan[iTmp, j] != HORIZONTAL || plan[iTmp, j] == VERTICAL)
                 {
-                    iCPMLH = iTmp;
+                    iLeft = iTmp;
                     iTmp--;
                 }
             }
 
             for (int j = forEnd; j > (leftDownCorner - moduleWidth); j--)
             {
-                for (int i = iCPMLH; i <= iCPMRD; i++)
+                for (int i = iLeft; i <= iRight; i++)
                 {
                     plan[i, j - width] = plan[i, j];
                     plan[i, j] = plan[i, j + 1];
@@ -377,7 +377,7 @@ namespace Jaldefen.Fennonia.MapEditor
             }
             for (int j = (leftDownCorner - moduleWidth); j > (leftDownCorner - width); j--)
             {
-                for (int i = iCPMLH; i <= iCPMRD; i++)
+                for (int i = iLeft; i <= iRight; i++)
                 {
                     plan[i, j] = plan[i, j + 1];
                 }
@@ -507,7 +507,7 @@ namespace Jaldefen.Fennonia.MapEditor
             return pozice;    
         }
 
-        private LinkedList<Module> FindPlacedModulesConectedToThis(Module module)
+        private LinkedList<Module> FindPlacedModulesConnectedToThis(Module module)
         {
             LinkedList<Module> placedModulesConnectedToThis = new LinkedList<Module>();
             foreach (InPort inPort in module.InPorts)
@@ -542,10 +542,10 @@ namespace Jaldefen.Fennonia.MapEditor
             {
                 AddSpaceToPlan(new int[] { SIZE / 2, SIZE / 2 }, 0, SIZE / 2 + width - planMaxY);
             }
-            PlcMod(centerModule, SIZE / 2, SIZE / 2);
+            PlaceModuleAt(centerModule, SIZE / 2, SIZE / 2);
         }
 
-        private void PlcMod(Module module, int x, int y)
+        private void PlaceModuleAt(Module module, int x, int y)
         {
             int width = GetModuleWidth(module);
             for (int j = 0; j < width; j++)
