@@ -13,7 +13,7 @@ namespace Jaldefen.Fennonia.MapEditor {
     // How far from a line or point a click still hits it.
     private const int SELECT_DISTANCE = 3;
 
-    internal static Pen PenNN = new Pen(Color.Black);
+    internal static Pen PenNormal = new Pen(Color.Black);
     internal static Brush BrushR = Brushes.Red;
     private static Pen penSelected = new Pen(Color.Red, 2);
 
@@ -101,7 +101,7 @@ namespace Jaldefen.Fennonia.MapEditor {
         points[i] += (Size) gMap.AutoScrollPosition;
       }
 
-      gr.DrawLines(gMap.SelectedGroup.IsSelected(this) ? penSelected : PenNN,
+      gr.DrawLines(gMap.SelectedGroup.IsSelected(this) ? penSelected : PenNormal,
           points);
 
       for (int i = 0; i < gControlPoints.Count; i++) {

@@ -78,7 +78,7 @@ namespace Jaldefen.Fennonia.MapEditor {
         gr.FillEllipse(GConnection.BrushR,
             point.X - 4, point.Y - 4, 7, 7);
       } else {
-        gr.DrawEllipse(GConnection.PenNN,
+        gr.DrawEllipse(GConnection.PenNormal,
             point.X - 2, point.Y - 2, 4, 4);
       }
     }

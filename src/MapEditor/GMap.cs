@@ -726,7 +726,7 @@ namespace Jaldefen.Fennonia.MapEditor
 			{
 				case DrawGraphics.Connection:
 					// Draw line from startConnection point to endConnection point.
-					graphics.DrawLine(GConnection.PenNN, startPoint, endPoint);
+					graphics.DrawLine(GConnection.PenNormal, startPoint, endPoint);
 					break;
 
 				case DrawGraphics.Selection:
