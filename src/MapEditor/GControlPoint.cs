@@ -61,9 +61,9 @@ namespace Jaldefen.Fennonia.MapEditor {
         for (int j = 0; j < g.Count; j++) {
           Point point = g[j].Point;
 
-          if (Math.Sqrt((double) ((point.X - controlPoint.X)
+          if (Math.Sqrt((point.X - controlPoint.X)
               * (point.X - controlPoint.X) + (point.Y - controlPoint.Y)
-              * (point.Y - controlPoint.Y))) <= MOVE_DISTANCE) {
+              * (point.Y - controlPoint.Y)) <= MOVE_DISTANCE) {
             controlPoint.Point = point;
           }
         }
@@ -78,7 +78,7 @@ namespace Jaldefen.Fennonia.MapEditor {
         gr.FillEllipse(GConnection.BrushR,
             point.X - 4, point.Y - 4, 7, 7);
       } else {
-        gr.DrawEllipse(GConnection.PenNN,
+        gr.DrawEllipse(GConnection.PenNormal,
             point.X - 2, point.Y - 2, 4, 4);
       }
     }

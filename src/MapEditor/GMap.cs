@@ -213,9 +213,9 @@ namespace Jaldefen.Fennonia.MapEditor
 
 		internal GModule AddModuleGroup(string name, string filename)
 		{
-			ModuleGroup mg = ModuleGroup.LoadFromXML(filename, moduleMap);
-			moduleMap.AddModule(mg);
-			return this.AddModule(mg);
+			ModuleGroup moduleGroup = ModuleGroup.LoadFromXML(filename, moduleMap);
+			moduleMap.AddModule(moduleGroup);
+			return this.AddModule(moduleGroup);
 		}
 
 		/// ----------------------------------------------------------------
@@ -300,12 +300,12 @@ namespace Jaldefen.Fennonia.MapEditor
 			{
 				if (control is GModule)
 				{
-					Module module2 = ((GModule)control).Module;
-					if (module2.isGroup)
+					Module boxModule = ((GModule)control).Module;
+					if (boxModule.isGroup)
 					{
-						foreach (Module module3 in ((Jaldefen.Fennonia.Core.ModuleGroup)module2).Modules)
+						foreach (Module inner in ((Jaldefen.Fennonia.Core.ModuleGroup)boxModule).Modules)
 						{
-							if (module3 == module)
+							if (inner == module)
 							{
 								return control as GModule;
 							}
@@ -313,7 +313,7 @@ namespace Jaldefen.Fennonia.MapEditor
 					}
 					else
 					{
-						if (module2 == module)
+						if (boxModule == module)
 						{
 							return control as GModule;
 						}
@@ -713,11 +713,11 @@ namespace Jaldefen.Fennonia.MapEditor
 				{
 					if (gModule.Orientation % 2 == 0)
 					{
-						graphics.DrawString(gModule.Module.MapLvl.ToString(), descriptionFont, descriptionBrush, new PointF(gModule.Left + 11 + 1, gModule.Top - 16));
+						graphics.DrawString(gModule.Module.MapLvl.ToString(), descriptionFont, descriptionBrush, new PointF(gModule.Left + GPort.SIZE + 1, gModule.Top - 16));
 					}
 					else
 					{
-						graphics.DrawString(gModule.Module.MapLvl.ToString(), descriptionFont, descriptionBrush, new PointF(gModule.Right + 2, gModule.Top + 11 + 1));
+						graphics.DrawString(gModule.Module.MapLvl.ToString(), descriptionFont, descriptionBrush, new PointF(gModule.Right + 2, gModule.Top + GPort.SIZE + 1));
 					}
 				}
 			}
@@ -726,7 +726,7 @@ namespace Jaldefen.Fennonia.MapEditor
 			{
 				case DrawGraphics.Connection:
 					// Draw line from startConnection point to endConnection point.
-					graphics.DrawLine(GConnection.PenNN, startPoint, endPoint);
+					graphics.DrawLine(GConnection.PenNormal, startPoint, endPoint);
 					break;
 
 				case DrawGraphics.Selection:

@@ -16,15 +16,15 @@ namespace Jaldefen.Fennonia.MapEditor {
         GModule gModule, OutPort outPort)
       : base(gModule, outPort) {
 
-      string s;
+      string imageName;
 
       if (outPort.EvokeUpdate) {
-        s = "port_ra.bmp";
+        imageName = "port_ra.bmp";
       } else {
-        s = "port_rn.bmp";
+        imageName = "port_rn.bmp";
       }
 
-      defaultImage = new Bitmap(GetType(), s);
+      defaultImage = new Bitmap(GetType(), imageName);
     }
 
     protected override void OnMouseDown(
@@ -51,7 +51,7 @@ namespace Jaldefen.Fennonia.MapEditor {
       }
       image = (Bitmap) defaultImage.Clone();
 
-      int position = (int) port.Position;
+      int position = port.Position;
 
       if (position == -1) {
         position = moduleOrientation;
