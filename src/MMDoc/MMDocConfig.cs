@@ -11,7 +11,7 @@ namespace Jaldefen.Fennonia.MMDoc
 	public class MMDocConfig : AbstractConfig
 	{
 		/// <summary>
-		/// Call after loading to pod.
+		/// Call after loading the config file.
 		/// </summary>
 		protected override void Load()
 		{
@@ -22,7 +22,7 @@ namespace Jaldefen.Fennonia.MMDoc
 		}
 
 		/// <summary>
-		/// Init config. Call only if pod is missing.
+		/// Init config. Call only if the config file is missing.
 		/// </summary>
 		protected override void Init()
 		{
@@ -30,7 +30,7 @@ namespace Jaldefen.Fennonia.MMDoc
 		}
 
 		/// <summary>
-		/// Save configuration to POD file.
+		/// Save configuration to the config file.
 		/// </summary>
         public override void Save()
         {
