@@ -298,12 +298,12 @@ namespace Jaldefen.Fennonia.MMDocCore
 				xsltArgs.AddParam("title", "", options.Title);
 				docFilename = Path.Combine(this.GetSaveDir,
 					"index-"+lib.GetLibraryName+".html");
-				Report.Add("index-"+lib.GetLibraryName+".html", 2);
+				Report.Add("index-"+lib.GetLibraryName+".html", Report.INDENT);
 				TransformXmlByXsl(doc, XmlTextWriter(docFilename, true), 
 					"index-library.xslt", xsltArgs);
 			}
 			// if only one library, index.html will appear after the library is completed
-			Report.Add("index.html", 2);
+			Report.Add("index.html", Report.INDENT);
 			if(libraries.Length==1)
 			{
 				File.Copy(docFilename, 
@@ -331,15 +331,15 @@ namespace Jaldefen.Fennonia.MMDocCore
 				xsltArgs.AddParam("libraryname", "", lib.GetLibraryName);		
 				xsltArgs.AddParam("title", "", options.Title);
 				// classes without constructors and default types are converted into structures
-				Report.Add(t.FullName+".html", 2);
+				Report.Add(t.FullName+".html", Report.INDENT);
 				TransformXmlByXsl(doc, 
 					XmlTextWriter(this.GetSaveDir+t.FullName+".html", true), 
 					"module.xslt", xsltArgs);
-				Report.Add(t.FullName+"-dialog.html", 2);
+				Report.Add(t.FullName+"-dialog.html", Report.INDENT);
 				TransformXmlByXsl(doc, 
 					XmlTextWriter(this.GetSaveDir+t.FullName+"-dialog.html", true), 
 					"module-dialog.xslt", xsltArgs);
-				Report.Add(t.FullName+"-members.html", 2);
+				Report.Add(t.FullName+"-members.html", Report.INDENT);
 				TransformXmlByXsl(doc, 
 					XmlTextWriter(this.GetSaveDir+t.FullName+"-members.html", true), 
 					"module-members.xslt", xsltArgs);
@@ -363,10 +363,10 @@ namespace Jaldefen.Fennonia.MMDocCore
 				xsltArgs.AddParam("librarynodename", "", lib.GetLibraryName);		
 				xsltArgs.AddParam("title", "", options.Title);
 				// classes without constructors and default types are converted into structures
-				Report.Add(t.FullName+".html", 2);
+				Report.Add(t.FullName+".html", Report.INDENT);
 				TransformXmlByXsl(doc, XmlTextWriter(this.GetSaveDir+t.FullName+".html", true), 
 					"dataobject.xslt", xsltArgs);
-				Report.Add(t.FullName+"-members.html", 2);
+				Report.Add(t.FullName+"-members.html", Report.INDENT);
 				TransformXmlByXsl(doc, XmlTextWriter(this.GetSaveDir+t.FullName+"-members.html", true), 
 					"dataobject-members.xslt", xsltArgs);
 			}
@@ -428,7 +428,7 @@ namespace Jaldefen.Fennonia.MMDocCore
 		{
 			string filename=string.Empty;
 			filename = Path.Combine(this.GetSaveDir, "linear-"+options.OutputName+".html");
-			Report.Add(filename, 2);
+			Report.Add(filename, Report.INDENT);
 			XsltArgumentList xsltArgs = new XsltArgumentList();
 			xsltArgs.AddParam("title", "", options.Title);
 			TransformXmlByXsl(doc, XmlTextWriter(filename, true), 
@@ -449,7 +449,7 @@ namespace Jaldefen.Fennonia.MMDocCore
 			xsltArgs = new XsltArgumentList();
 			xsltArgs.AddParam("prefix", "", "file:");
 			xsltArgs.AddParam("title", "", options.Title);
-			Report.Add(docFilename, 2);
+			Report.Add(docFilename, Report.INDENT);
 			TransformXmlByXsl(doc, XmlTextWriter(docFilename, true), 
 				"linearHTML.xslt", xsltArgs);
 			// move current directory into save directory to convert html 
@@ -469,7 +469,7 @@ namespace Jaldefen.Fennonia.MMDocCore
 			Report.Add("Start of DOC file generating.");
 
 			// change all links into local links, svg graphs into bitmaps
-			Report.Add(docFilename, 2);
+			Report.Add(docFilename, Report.INDENT);
 			XsltArgumentList xsltArgs= new XsltArgumentList();
 			xsltArgs.AddParam("title", "", options.Title);
 			TransformXmlByXsl(doc, XmlTextWriter(docFilename, true), 
@@ -502,7 +502,7 @@ namespace Jaldefen.Fennonia.MMDocCore
 			Report.Add("Start of RTF file generating.");
 
 			// change all links into local links, svg graphs into bitmaps
-			Report.Add(docFilename, 2);
+			Report.Add(docFilename, Report.INDENT);
 			XsltArgumentList xsltArgs= new XsltArgumentList();
 			xsltArgs.AddParam("title", "", options.Title);
 			TransformXmlByXsl(doc, XmlTextWriter(docFilename, true), 
@@ -616,7 +616,7 @@ namespace Jaldefen.Fennonia.MMDocCore
 					CdoMHTMLFlags.cdoSuppressNone,"","");
 				stream = msgClass.GetStream();
 				filename = Path.GetFileName(Path.ChangeExtension(filename, "mht"));
-				Report.Add(filename, 2);
+				Report.Add(filename, Report.INDENT);
 				stream.SaveToFile(filename, SaveOptionsEnum.adSaveCreateOverWrite);
 				stream.Close();
 				stream=null;

@@ -65,7 +65,7 @@ public abstract class XmlBaseEntity {
         if (tmp != null) {
             chief.AppendChild(chiefDoc.ImportNode(tmp, true));
         } else {
-            Report.AddIf(options.ShowWarnings, "WARNING: Missing class commnent " + type.FullName + ".", 2);
+            Report.AddIf(options.ShowWarnings, "WARNING: Missing class commnent " + type.FullName + ".", Report.INDENT);
         }
     }
 
@@ -280,7 +280,7 @@ public abstract class XmlBaseEntity {
                 xmlMethod.RemoveAllAttributes();
             } else {
                 xmlMethod = chiefDoc.CreateElement("member");
-                Report.AddIf(options.ShowWarnings, "WARNING: Missing method commnent " + cmi.Identifier + ".", 2);
+                Report.AddIf(options.ShowWarnings, "WARNING: Missing method commnent " + cmi.Identifier + ".", Report.INDENT);
             }
             cmi.AppendMethodBaseInfo(xmlMethod);
             retXml.AppendChild(xmlMethod);
@@ -316,7 +316,7 @@ public abstract class XmlBaseEntity {
                 xmlMethod.RemoveAllAttributes();
             } else {
                 xmlMethod = chiefDoc.CreateElement("member");
-                Report.AddIf(options.ShowWarnings, "WARNING: Missing constructor commnent " + cci.Identifier + ".", 2);
+                Report.AddIf(options.ShowWarnings, "WARNING: Missing constructor commnent " + cci.Identifier + ".", Report.INDENT);
             }
             cci.AppendMethodBaseInfo(xmlMethod);
             retXml.AppendChild(xmlMethod);
@@ -353,7 +353,7 @@ public abstract class XmlBaseEntity {
                 xmlProperty.RemoveAllAttributes();
             } else {
                 xmlProperty = chiefDoc.CreateElement("member");
-                Report.AddIf(options.ShowWarnings, "WARNING: Missing property commnent " + cpi.Identifier + ".", 2);
+                Report.AddIf(options.ShowWarnings, "WARNING: Missing property commnent " + cpi.Identifier + ".", Report.INDENT);
             }
             cpi.AppendPropertyInfo(xmlProperty);
             retXml.AppendChild(xmlProperty);
@@ -387,7 +387,7 @@ public abstract class XmlBaseEntity {
                 xmlField.RemoveAllAttributes();
             } else {
                 xmlField = chiefDoc.CreateElement("member");
-                Report.AddIf(options.ShowWarnings, "WARNING: Missing field commnent " + fInfo.DeclaringType.FullName + ".", 2);
+                Report.AddIf(options.ShowWarnings, "WARNING: Missing field commnent " + fInfo.DeclaringType.FullName + ".", Report.INDENT);
             }
             xmlField.SetAttribute("name", fInfo.DeclaringType.FullName);
             xmlField.SetAttribute("shortname", fInfo.Name);
@@ -426,7 +426,7 @@ public abstract class XmlBaseEntity {
                 xmlEvent.RemoveAllAttributes();
             } else {
                 xmlEvent = chiefDoc.CreateElement("member");
-                Report.AddIf(options.ShowWarnings, "WARNING: Missing event commnent " + eInfo.DeclaringType.FullName + ".", 2);
+                Report.AddIf(options.ShowWarnings, "WARNING: Missing event commnent " + eInfo.DeclaringType.FullName + ".", Report.INDENT);
             }
             xmlEvent.SetAttribute("declaringType", eInfo.DeclaringType.FullName);
             xmlEvent.SetAttribute("shortname", eInfo.Name);

@@ -34,7 +34,7 @@ public class XmlDataObject : XmlBaseEntity {
         XmlNode tmp = chiefDoc.CreateElement("doatt");
         tmp.InnerText = DataObjectAttribute.GetDescription(type);
         if (tmp.InnerText == string.Empty) {
-            Report.AddIf(options.ShowWarnings, "WARNING: Data type " + type.FullName + " has no description. DataObject attribute missing or description is empty string.", 2);
+            Report.AddIf(options.ShowWarnings, "WARNING: Data type " + type.FullName + " has no description. DataObject attribute missing or description is empty string.", Report.INDENT);
         }
         chief.AppendChild(tmp);
     }
