@@ -15,7 +15,6 @@ namespace Jaldefen.Fennonia.MMDocCore
 		internal override void AppendMethodBaseInfo(XmlElement elem)
 		{
 			base.AppendMethodBaseInfo(elem);
-			XmlDocument doc = elem.OwnerDocument;
 			elem.SetAttribute("returns", ReturnType);
 			if(member.IsStatic == true)
 			{ 

@@ -405,7 +405,7 @@ namespace Jaldefen.Fennonia.MMDocCore
 			Report.Add("Start of CHM Help compiling.");
 			try
 			{
-				ChmCompiler chmc = new ChmCompiler( Path.Combine(options.DestinationFolder, options.OutputName), 
+				new ChmCompiler( Path.Combine(options.DestinationFolder, options.OutputName), 
 					Path.Combine(this.GetSaveDir,"project.hhp"));
 			}
 			finally

@@ -444,7 +444,6 @@ public abstract class XmlBaseEntity {
     /// <param name="comments">XML comments.</param>
     protected void AppendMethods(Hashtable comments) {
 
-        _ = chief.OwnerDocument;
         XmlElement xmlTmp;
 
         // appends public methods			
@@ -469,7 +468,6 @@ public abstract class XmlBaseEntity {
     /// <param name="comments">XML comments.</param>
     protected void AppendConstructors(Hashtable comments) {
 
-        _ = chief.OwnerDocument;
         XmlElement xmlTmp;
 
         // appends public constructors			
@@ -485,7 +483,6 @@ public abstract class XmlBaseEntity {
     /// <param name="comments">XML comments.</param>
     protected void AppendProperties(Hashtable comments) {
 
-        _ = chief.OwnerDocument;
         XmlElement xmlTmp;
 
         // appends public properties			
@@ -511,7 +508,6 @@ public abstract class XmlBaseEntity {
     protected void AppendFields(Hashtable comments) {
 
         try {
-            _ = chief.OwnerDocument;
             XmlElement xmlTmp = Fields2Xml(GetPublicFields(), comments);
             xmlTmp.SetAttribute("right", "Public");
             chief.AppendChild(xmlTmp);
@@ -534,7 +530,6 @@ public abstract class XmlBaseEntity {
     protected void AppendEvents(Hashtable comments) {
 
         try {
-            _ = chief.OwnerDocument;
             XmlElement xmlTmp = Events2Xml(GetPublicEvents(), comments);
             xmlTmp.SetAttribute("right", "Public");
             chief.AppendChild(xmlTmp);
