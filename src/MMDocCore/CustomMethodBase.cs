@@ -93,32 +93,32 @@ namespace Jaldefen.Fennonia.MMDocCore
 		/// <summary>
 		/// Gets identifier for generic parameters of method.
 		/// </summary>
-		/// <param name="genericAgrs">Generic arguments of method.</param>
+		/// <param name="genericArgs">Generic arguments of method.</param>
 		/// <param name="pi">Parameter of method.</param>
 		/// <returns></returns>
-		private string GetGenericParaIdentifier(Type[] genericAgrs, ParameterInfo pi)
+		private string GetGenericParaIdentifier(Type[] genericArgs, ParameterInfo pi)
 		{
 			//pi.ToString() - Int32[T,S] get
 			string piStr = pi.ToString();
-			int numGenericAgrs = 0, index = 0;
+			int numGenericArgs = 0, index = 0;
 			// najiti poctu generickych argumentu ve vytvarenem parametru
 			int index1 = pi.ParameterType.Name.IndexOf('`');
 			if(index1 >= 0)
 			{
-				numGenericAgrs = System.Convert.ToInt32(pi.ParameterType.Name.Substring(index1+1));
+				numGenericArgs = System.Convert.ToInt32(pi.ParameterType.Name.Substring(index1+1));
 			}
 			else
 				return string.Empty;
 
 
-			for(int i = 0; i < genericAgrs.Length; i++)
+			for(int i = 0; i < genericArgs.Length; i++)
 			{
 				StringBuilder genericParameterType = new StringBuilder();
 				StringBuilder genericParameterIdentifier = new StringBuilder();
 				index = 0; // pocitadlo pridanych argumentu
-				while(index < numGenericAgrs && i + index < genericAgrs.Length)
+				while(index < numGenericArgs && i + index < genericArgs.Length)
 				{
-					genericParameterType.Append(genericAgrs[i + index] + ",");
+					genericParameterType.Append(genericArgs[i + index] + ",");
 					genericParameterIdentifier.Append("``" + (i + index) + ","); // cislovani generickych argumentu metody
 					index++;
 				}

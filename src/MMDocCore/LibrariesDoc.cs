@@ -630,12 +630,12 @@ namespace Jaldefen.Fennonia.MMDocCore
 
 		/// <summary> Create writer. </summary>
 		/// <param name="filename"> Name of the file. </param>
-		/// <param name="intended"> Intented or not. </param>
+		/// <param name="indented"> Indented or not. </param>
 		/// <returns> Writer. </returns>
-		static XmlTextWriter XmlTextWriter(string filename, bool intended)
+		static XmlTextWriter XmlTextWriter(string filename, bool indented)
 		{
 			XmlTextWriter writer = new XmlTextWriter(filename, Encoding.Default);
-			if(intended)
+			if(indented)
 			{
 				writer.Formatting = Formatting.Indented;
 			}
