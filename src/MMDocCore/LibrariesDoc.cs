@@ -129,13 +129,13 @@ namespace Jaldefen.Fennonia.MMDocCore
 		Hashtable CrossDataObjectsOnlyInLibs()
 		{
 			Hashtable htab = new Hashtable();
-			Type tmp;
+			Type type;
 			foreach(DictionaryEntry entry in crossDataObjects)
 			{
-				tmp = (Type)entry.Value;
-				if(IsTypeInLibs(tmp))
+				type = (Type)entry.Value;
+				if(IsTypeInLibs(type))
 				{
-					htab.Add(tmp.FullName, tmp);
+					htab.Add(type.FullName, type);
 				}
 			}
 			return crossDataObjects = htab;
@@ -146,13 +146,13 @@ namespace Jaldefen.Fennonia.MMDocCore
 		Hashtable InterfacesInLibs()
 		{
 			Hashtable htab = new Hashtable();
-			Type tmp;
+			Type type;
 			foreach(DictionaryEntry entry in crossDataObjects)
 			{
-				tmp = (Type)entry.Value;
-				if(IsTypeInLibs(tmp))
+				type = (Type)entry.Value;
+				if(IsTypeInLibs(type))
 				{
-					htab.Add(tmp.FullName, tmp);
+					htab.Add(type.FullName, type);
 				}
 			}
 			return crossDataObjects = htab;
@@ -544,20 +544,20 @@ namespace Jaldefen.Fennonia.MMDocCore
 			//	specified in img tags and convert all file links into full link
 			// in order to be possible generating Mht
 			XmlNodeList all_images = doc.SelectNodes("root//img");
-			string tmp;
+			string src;
 			foreach(XmlElement img in all_images)
 			{
-				tmp = img.GetAttribute("src").Trim();
+				src = img.GetAttribute("src").Trim();
 				try
 				{
-					if(tmp!=null)
+					if(src!=null)
 					{
-						new Uri(tmp); 
+						new Uri(src); 
 					}
 				}
 				catch(Exception)
 				{
-					img.SetAttribute("src", @"file:"+tmp);
+					img.SetAttribute("src", @"file:"+src);
 				}
 			} // foreach
 		

@@ -61,9 +61,9 @@ public abstract class XmlBaseEntity {
     /// <param name="xml">Source XML file containing all comments.</param>
     public virtual void AppendComments(XmlDocument xml) {
         XmlDocument chiefDoc = chief.OwnerDocument;
-        XmlNode tmp = DescriptionComment(xml);
-        if (tmp != null) {
-            chief.AppendChild(chiefDoc.ImportNode(tmp, true));
+        XmlNode summary = DescriptionComment(xml);
+        if (summary != null) {
+            chief.AppendChild(chiefDoc.ImportNode(summary, true));
         } else {
             Report.AddIf(options.ShowWarnings, "WARNING: Missing class commnent " + type.FullName + ".", Report.INDENT);
         }
@@ -261,7 +261,7 @@ public abstract class XmlBaseEntity {
     /// <param name="comments">Collection of source XML comments.</param>
     /// <returns>XML representation of documenting type's methods.</returns>
     XmlElement Methods2Xml(Hashtable members, Hashtable comments) {
-        XmlElement tLib = null;
+        XmlElement comment = null;
         XmlElement xmlMethod;
         CustomMethodInfo cmi;
 
@@ -274,9 +274,9 @@ public abstract class XmlBaseEntity {
         foreach (DictionaryEntry entry in members) {
             MethodInfo method = (MethodInfo)entry.Value;
             cmi = new CustomMethodInfo(method);
-            tLib = (XmlElement)comments["M:" + cmi.Identifier];
-            if (tLib != null) {
-                xmlMethod = tLib;
+            comment = (XmlElement)comments["M:" + cmi.Identifier];
+            if (comment != null) {
+                xmlMethod = comment;
                 xmlMethod.RemoveAllAttributes();
             } else {
                 xmlMethod = chiefDoc.CreateElement("member");
@@ -297,7 +297,7 @@ public abstract class XmlBaseEntity {
     /// <param name="comments">Collection of source XML comments.</param>
     /// <returns>XML representation of documenting type's constructors.</returns>
     XmlElement Constructors2Xml(Hashtable members, Hashtable comments) {
-        XmlElement tLib = null;
+        XmlElement comment = null;
         XmlElement xmlMethod;
         CustomConstructorInfo cci;
 
@@ -310,9 +310,9 @@ public abstract class XmlBaseEntity {
         foreach (DictionaryEntry entry in members) {
             ConstructorInfo method = (ConstructorInfo)entry.Value;
             cci = new CustomConstructorInfo(method);
-            tLib = (XmlElement)comments["M:" + cci.Identifier];
-            if (tLib != null) {
-                xmlMethod = tLib;
+            comment = (XmlElement)comments["M:" + cci.Identifier];
+            if (comment != null) {
+                xmlMethod = comment;
                 xmlMethod.RemoveAllAttributes();
             } else {
                 xmlMethod = chiefDoc.CreateElement("member");
@@ -334,7 +334,7 @@ public abstract class XmlBaseEntity {
     protected XmlElement Properties2Xml(Hashtable members, Hashtable comments) {
 
         XmlElement retXml;
-        XmlElement tLib = null;
+        XmlElement comment = null;
         XmlElement xmlProperty;
         CustomPropertyInfo cpi;
 
@@ -347,9 +347,9 @@ public abstract class XmlBaseEntity {
         foreach (DictionaryEntry entry in members) {
             PropertyInfo prop = (PropertyInfo)entry.Value;
             cpi = new CustomPropertyInfo(prop);
-            tLib = (XmlElement)comments["P:" + cpi.Identifier];
-            if (tLib != null) {
-                xmlProperty = tLib;
+            comment = (XmlElement)comments["P:" + cpi.Identifier];
+            if (comment != null) {
+                xmlProperty = comment;
                 xmlProperty.RemoveAllAttributes();
             } else {
                 xmlProperty = chiefDoc.CreateElement("member");
@@ -370,7 +370,7 @@ public abstract class XmlBaseEntity {
     /// <returns>XML representation of documenting type's fields.</returns>
     protected XmlElement Fields2Xml(Hashtable members, Hashtable comments) {
         XmlElement retXml;
-        XmlElement tLib = null;
+        XmlElement comment = null;
         XmlElement xmlField;
 
         XmlDocument chiefDoc = chief.OwnerDocument;
@@ -381,9 +381,9 @@ public abstract class XmlBaseEntity {
         // appends all field attributes
         foreach (DictionaryEntry entry in members) {
             FieldInfo fInfo = (FieldInfo)entry.Value;
-            tLib = (XmlElement)comments["F:" + fInfo.DeclaringType + "." + fInfo.Name];
-            if (tLib != null) {
-                xmlField = tLib;
+            comment = (XmlElement)comments["F:" + fInfo.DeclaringType + "." + fInfo.Name];
+            if (comment != null) {
+                xmlField = comment;
                 xmlField.RemoveAllAttributes();
             } else {
                 xmlField = chiefDoc.CreateElement("member");
@@ -409,7 +409,7 @@ public abstract class XmlBaseEntity {
     /// <returns>XML representation of documenting type's events.</returns>
     protected XmlElement Events2Xml(Hashtable members, Hashtable comments) {
         XmlElement retXml;
-        XmlElement tLib = null;
+        XmlElement comment = null;
         XmlElement xmlEvent;
 
         XmlDocument chiefDoc = chief.OwnerDocument;
@@ -420,9 +420,9 @@ public abstract class XmlBaseEntity {
         // appends all event attributes
         foreach (DictionaryEntry entry in members) {
             EventInfo eInfo = (EventInfo)entry.Value;
-            tLib = (XmlElement)comments["E:" + eInfo.DeclaringType + "." + eInfo.Name];
-            if (tLib != null) {
-                xmlEvent = tLib;
+            comment = (XmlElement)comments["E:" + eInfo.DeclaringType + "." + eInfo.Name];
+            if (comment != null) {
+                xmlEvent = comment;
                 xmlEvent.RemoveAllAttributes();
             } else {
                 xmlEvent = chiefDoc.CreateElement("member");
@@ -447,15 +447,15 @@ public abstract class XmlBaseEntity {
         XmlElement xmlTmp;
 
         // appends public methods			
-        Hashtable publicMembers = GetPublicMethods();
-        xmlTmp = Methods2Xml(publicMembers, comments);
+        Hashtable members = GetPublicMethods();
+        xmlTmp = Methods2Xml(members, comments);
         xmlTmp.SetAttribute("right", "Public");
         chief.AppendChild(xmlTmp);
 
         if (options.IncludeProtected) {
             // appends protected methods			
-            publicMembers = GetProtectedMethods();
-            xmlTmp = Methods2Xml(publicMembers, comments);
+            members = GetProtectedMethods();
+            xmlTmp = Methods2Xml(members, comments);
             xmlTmp.SetAttribute("right", "Protected");
             chief.AppendChild(xmlTmp);
         }
@@ -471,8 +471,8 @@ public abstract class XmlBaseEntity {
         XmlElement xmlTmp;
 
         // appends public constructors			
-        Hashtable publicMembers = GetConstructors();
-        xmlTmp = Constructors2Xml(publicMembers, comments);
+        Hashtable members = GetConstructors();
+        xmlTmp = Constructors2Xml(members, comments);
         chief.AppendChild(xmlTmp);
     }
 
@@ -486,15 +486,15 @@ public abstract class XmlBaseEntity {
         XmlElement xmlTmp;
 
         // appends public properties			
-        Hashtable publicMembers = GetPublicProperties();
-        xmlTmp = Properties2Xml(publicMembers, comments);
+        Hashtable members = GetPublicProperties();
+        xmlTmp = Properties2Xml(members, comments);
         xmlTmp.SetAttribute("right", "Public");
         chief.AppendChild(xmlTmp);
 
         if (options.IncludeProtected) {
             // appends protected properties			
-            publicMembers = GetProtectedProperties();
-            xmlTmp = Properties2Xml(publicMembers, comments);
+            members = GetProtectedProperties();
+            xmlTmp = Properties2Xml(members, comments);
             xmlTmp.SetAttribute("right", "Protected");
             chief.AppendChild(xmlTmp);
         }

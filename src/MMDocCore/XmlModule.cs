@@ -90,7 +90,7 @@ namespace Jaldefen.Fennonia.MMDocCore
 		{ 
 			XmlDocument xmlDoc = chief.OwnerDocument;
 			XmlElement elemMod;
-			XmlElement elemMet;
+			XmlElement elemPorts;
 
 			// Add Module-Attribute-Infos
 			Hashtable attributes = Attributes2Hashtable();
@@ -105,7 +105,7 @@ namespace Jaldefen.Fennonia.MMDocCore
 			// Add information about block's ports.
 			if(type.IsAbstract == false) // if a module is abstract class it cannot be instance and so Port classes does not contain item !
 			{
-				elemMet = xmlDoc.CreateElement("ports");
+				elemPorts = xmlDoc.CreateElement("ports");
 				PortInfoAttribute[] portsAtt = PortInfoAttribute.GetPorts(type);
 				Module block = (Module)Activator.CreateInstance(type);
 				PortInfoAttribute foundAtt;
@@ -123,7 +123,7 @@ namespace Jaldefen.Fennonia.MMDocCore
 					{
 						Report.AddIf(options.ShowWarnings, "WARNING: Module " + type.FullName + " has no PortInfo attribute for port named " + p.Name + ".", Report.INDENT);
 					}
-					elemMet.AppendChild(elemMod);
+					elemPorts.AppendChild(elemMod);
 				}
 
 				foreach (Port p in block.OutPorts)
@@ -140,10 +140,10 @@ namespace Jaldefen.Fennonia.MMDocCore
 					{
 						Report.AddIf(options.ShowWarnings, "WARNING: Module " + type.FullName + " has no PortInfo attribute for port named " + p.Name + ".", Report.INDENT);
 					}
-					elemMet.AppendChild(elemMod);
+					elemPorts.AppendChild(elemMod);
 				} // for
 
-				chief.AppendChild(elemMet);
+				chief.AppendChild(elemPorts);
 			} // if module is not abstract class
 		}
 

@@ -22,7 +22,7 @@ namespace Jaldefen.Fennonia.MMDocCore
 		/// <summary>
 		/// Place where resources for xslt are situated.
 		/// </summary>
-		private string seat;
+		private string resourceNamespace;
 
 		#endregion
 
@@ -30,9 +30,9 @@ namespace Jaldefen.Fennonia.MMDocCore
 
 		#region CONSTRUCTORS
 
-		public XmlResourceResolver(string seat)
+		public XmlResourceResolver(string resourceNamespace)
 		{
-			this.seat = seat;
+			this.resourceNamespace = resourceNamespace;
 		}
 
 		#endregion
@@ -50,7 +50,7 @@ namespace Jaldefen.Fennonia.MMDocCore
 			Stream input;
 			switch(absoluteUri.Scheme.ToLower())
 			{
-				case "res": input = Assembly.GetExecutingAssembly().GetManifestResourceStream(seat+"."+absoluteUri.AbsolutePath); break;
+				case "res": input = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceNamespace+"."+absoluteUri.AbsolutePath); break;
 				default: input = (Stream)base.GetEntity(absoluteUri, role, Type.GetType("System.IO.Stream")); break;
 			}
 
