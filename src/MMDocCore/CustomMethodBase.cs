@@ -102,10 +102,10 @@ namespace Jaldefen.Fennonia.MMDocCore
 			string piStr = pi.ToString();
 			int numGenericArgs = 0, index = 0;
 			// najiti poctu generickych argumentu ve vytvarenem parametru
-			int index1 = pi.ParameterType.Name.IndexOf('`');
-			if(index1 >= 0)
+			int backtickIndex = pi.ParameterType.Name.IndexOf('`');
+			if(backtickIndex >= 0)
 			{
-				numGenericArgs = System.Convert.ToInt32(pi.ParameterType.Name.Substring(index1+1));
+				numGenericArgs = System.Convert.ToInt32(pi.ParameterType.Name.Substring(backtickIndex+1));
 			}
 			else
 				return string.Empty;
