@@ -129,13 +129,13 @@ namespace Jaldefen.Fennonia.MMDocCore
 		Hashtable CrossDataObjectsOnlyInLibs()
 		{
 			Hashtable htab = new Hashtable();
-			Type tmp;
+			Type type;
 			foreach(DictionaryEntry entry in crossDataObjects)
 			{
-				tmp = (Type)entry.Value;
-				if(IsTypeInLibs(tmp))
+				type = (Type)entry.Value;
+				if(IsTypeInLibs(type))
 				{
-					htab.Add(tmp.FullName, tmp);
+					htab.Add(type.FullName, type);
 				}
 			}
 			return crossDataObjects = htab;
@@ -146,13 +146,13 @@ namespace Jaldefen.Fennonia.MMDocCore
 		Hashtable InterfacesInLibs()
 		{
 			Hashtable htab = new Hashtable();
-			Type tmp;
+			Type type;
 			foreach(DictionaryEntry entry in crossDataObjects)
 			{
-				tmp = (Type)entry.Value;
-				if(IsTypeInLibs(tmp))
+				type = (Type)entry.Value;
+				if(IsTypeInLibs(type))
 				{
-					htab.Add(tmp.FullName, tmp);
+					htab.Add(type.FullName, type);
 				}
 			}
 			return crossDataObjects = htab;
@@ -298,12 +298,12 @@ namespace Jaldefen.Fennonia.MMDocCore
 				xsltArgs.AddParam("title", "", options.Title);
 				docFilename = Path.Combine(this.GetSaveDir,
 					"index-"+lib.GetLibraryName+".html");
-				Report.Add("index-"+lib.GetLibraryName+".html", 2);
+				Report.Add("index-"+lib.GetLibraryName+".html", Report.INDENT);
 				TransformXmlByXsl(doc, XmlTextWriter(docFilename, true), 
 					"index-library.xslt", xsltArgs);
 			}
 			// if only one library, index.html will appear after the library is completed
-			Report.Add("index.html", 2);
+			Report.Add("index.html", Report.INDENT);
 			if(libraries.Length==1)
 			{
 				File.Copy(docFilename, 
@@ -331,15 +331,15 @@ namespace Jaldefen.Fennonia.MMDocCore
 				xsltArgs.AddParam("libraryname", "", lib.GetLibraryName);		
 				xsltArgs.AddParam("title", "", options.Title);
 				// classes without constructors and default types are converted into structures
-				Report.Add(t.FullName+".html", 2);
+				Report.Add(t.FullName+".html", Report.INDENT);
 				TransformXmlByXsl(doc, 
 					XmlTextWriter(this.GetSaveDir+t.FullName+".html", true), 
 					"module.xslt", xsltArgs);
-				Report.Add(t.FullName+"-dialog.html", 2);
+				Report.Add(t.FullName+"-dialog.html", Report.INDENT);
 				TransformXmlByXsl(doc, 
 					XmlTextWriter(this.GetSaveDir+t.FullName+"-dialog.html", true), 
 					"module-dialog.xslt", xsltArgs);
-				Report.Add(t.FullName+"-members.html", 2);
+				Report.Add(t.FullName+"-members.html", Report.INDENT);
 				TransformXmlByXsl(doc, 
 					XmlTextWriter(this.GetSaveDir+t.FullName+"-members.html", true), 
 					"module-members.xslt", xsltArgs);
@@ -363,10 +363,10 @@ namespace Jaldefen.Fennonia.MMDocCore
 				xsltArgs.AddParam("librarynodename", "", lib.GetLibraryName);		
 				xsltArgs.AddParam("title", "", options.Title);
 				// classes without constructors and default types are converted into structures
-				Report.Add(t.FullName+".html", 2);
+				Report.Add(t.FullName+".html", Report.INDENT);
 				TransformXmlByXsl(doc, XmlTextWriter(this.GetSaveDir+t.FullName+".html", true), 
 					"dataobject.xslt", xsltArgs);
-				Report.Add(t.FullName+"-members.html", 2);
+				Report.Add(t.FullName+"-members.html", Report.INDENT);
 				TransformXmlByXsl(doc, XmlTextWriter(this.GetSaveDir+t.FullName+"-members.html", true), 
 					"dataobject-members.xslt", xsltArgs);
 			}
@@ -405,7 +405,7 @@ namespace Jaldefen.Fennonia.MMDocCore
 			Report.Add("Start of CHM Help compiling.");
 			try
 			{
-				ChmCompiler chmc = new ChmCompiler( Path.Combine(options.DestinationFolder, options.OutputName), 
+				new ChmCompiler( Path.Combine(options.DestinationFolder, options.OutputName), 
 					Path.Combine(this.GetSaveDir,"project.hhp"));
 			}
 			finally
@@ -428,7 +428,7 @@ namespace Jaldefen.Fennonia.MMDocCore
 		{
 			string filename=string.Empty;
 			filename = Path.Combine(this.GetSaveDir, "linear-"+options.OutputName+".html");
-			Report.Add(filename, 2);
+			Report.Add(filename, Report.INDENT);
 			XsltArgumentList xsltArgs = new XsltArgumentList();
 			xsltArgs.AddParam("title", "", options.Title);
 			TransformXmlByXsl(doc, XmlTextWriter(filename, true), 
@@ -449,7 +449,7 @@ namespace Jaldefen.Fennonia.MMDocCore
 			xsltArgs = new XsltArgumentList();
 			xsltArgs.AddParam("prefix", "", "file:");
 			xsltArgs.AddParam("title", "", options.Title);
-			Report.Add(docFilename, 2);
+			Report.Add(docFilename, Report.INDENT);
 			TransformXmlByXsl(doc, XmlTextWriter(docFilename, true), 
 				"linearHTML.xslt", xsltArgs);
 			// move current directory into save directory to convert html 
@@ -469,7 +469,7 @@ namespace Jaldefen.Fennonia.MMDocCore
 			Report.Add("Start of DOC file generating.");
 
 			// change all links into local links, svg graphs into bitmaps
-			Report.Add(docFilename, 2);
+			Report.Add(docFilename, Report.INDENT);
 			XsltArgumentList xsltArgs= new XsltArgumentList();
 			xsltArgs.AddParam("title", "", options.Title);
 			TransformXmlByXsl(doc, XmlTextWriter(docFilename, true), 
@@ -502,7 +502,7 @@ namespace Jaldefen.Fennonia.MMDocCore
 			Report.Add("Start of RTF file generating.");
 
 			// change all links into local links, svg graphs into bitmaps
-			Report.Add(docFilename, 2);
+			Report.Add(docFilename, Report.INDENT);
 			XsltArgumentList xsltArgs= new XsltArgumentList();
 			xsltArgs.AddParam("title", "", options.Title);
 			TransformXmlByXsl(doc, XmlTextWriter(docFilename, true), 
@@ -544,20 +544,20 @@ namespace Jaldefen.Fennonia.MMDocCore
 			//	specified in img tags and convert all file links into full link
 			// in order to be possible generating Mht
 			XmlNodeList all_images = doc.SelectNodes("root//img");
-			string tmp;
+			string src;
 			foreach(XmlElement img in all_images)
 			{
-				tmp = img.GetAttribute("src").Trim();
+				src = img.GetAttribute("src").Trim();
 				try
 				{
-					if(tmp!=null)
+					if(src!=null)
 					{
-						new Uri(tmp); 
+						new Uri(src); 
 					}
 				}
 				catch(Exception)
 				{
-					img.SetAttribute("src", @"file:"+tmp);
+					img.SetAttribute("src", @"file:"+src);
 				}
 			} // foreach
 		
@@ -616,7 +616,7 @@ namespace Jaldefen.Fennonia.MMDocCore
 					CdoMHTMLFlags.cdoSuppressNone,"","");
 				stream = msgClass.GetStream();
 				filename = Path.GetFileName(Path.ChangeExtension(filename, "mht"));
-				Report.Add(filename, 2);
+				Report.Add(filename, Report.INDENT);
 				stream.SaveToFile(filename, SaveOptionsEnum.adSaveCreateOverWrite);
 				stream.Close();
 				stream=null;
@@ -630,12 +630,12 @@ namespace Jaldefen.Fennonia.MMDocCore
 
 		/// <summary> Create writer. </summary>
 		/// <param name="filename"> Name of the file. </param>
-		/// <param name="intended"> Intented or not. </param>
+		/// <param name="indented"> Indented or not. </param>
 		/// <returns> Writer. </returns>
-		static XmlTextWriter XmlTextWriter(string filename, bool intended)
+		static XmlTextWriter XmlTextWriter(string filename, bool indented)
 		{
 			XmlTextWriter writer = new XmlTextWriter(filename, Encoding.Default);
-			if(intended)
+			if(indented)
 			{
 				writer.Formatting = Formatting.Indented;
 			}

@@ -61,11 +61,11 @@ public abstract class XmlBaseEntity {
     /// <param name="xml">Source XML file containing all comments.</param>
     public virtual void AppendComments(XmlDocument xml) {
         XmlDocument chiefDoc = chief.OwnerDocument;
-        XmlNode tmp = DescriptionComment(xml);
-        if (tmp != null) {
-            chief.AppendChild(chiefDoc.ImportNode(tmp, true));
+        XmlNode summary = DescriptionComment(xml);
+        if (summary != null) {
+            chief.AppendChild(chiefDoc.ImportNode(summary, true));
         } else {
-            Report.AddIf(options.ShowWarnings, "WARNING: Missing class commnent " + type.FullName + ".", 2);
+            Report.AddIf(options.ShowWarnings, "WARNING: Missing class commnent " + type.FullName + ".", Report.INDENT);
         }
     }
 
@@ -261,7 +261,7 @@ public abstract class XmlBaseEntity {
     /// <param name="comments">Collection of source XML comments.</param>
     /// <returns>XML representation of documenting type's methods.</returns>
     XmlElement Methods2Xml(Hashtable members, Hashtable comments) {
-        XmlElement tLib = null;
+        XmlElement comment = null;
         XmlElement xmlMethod;
         CustomMethodInfo cmi;
 
@@ -274,13 +274,13 @@ public abstract class XmlBaseEntity {
         foreach (DictionaryEntry entry in members) {
             MethodInfo method = (MethodInfo)entry.Value;
             cmi = new CustomMethodInfo(method);
-            tLib = (XmlElement)comments["M:" + cmi.Identifier];
-            if (tLib != null) {
-                xmlMethod = tLib;
+            comment = (XmlElement)comments["M:" + cmi.Identifier];
+            if (comment != null) {
+                xmlMethod = comment;
                 xmlMethod.RemoveAllAttributes();
             } else {
                 xmlMethod = chiefDoc.CreateElement("member");
-                Report.AddIf(options.ShowWarnings, "WARNING: Missing method commnent " + cmi.Identifier + ".", 2);
+                Report.AddIf(options.ShowWarnings, "WARNING: Missing method commnent " + cmi.Identifier + ".", Report.INDENT);
             }
             cmi.AppendMethodBaseInfo(xmlMethod);
             retXml.AppendChild(xmlMethod);
@@ -297,7 +297,7 @@ public abstract class XmlBaseEntity {
     /// <param name="comments">Collection of source XML comments.</param>
     /// <returns>XML representation of documenting type's constructors.</returns>
     XmlElement Constructors2Xml(Hashtable members, Hashtable comments) {
-        XmlElement tLib = null;
+        XmlElement comment = null;
         XmlElement xmlMethod;
         CustomConstructorInfo cci;
 
@@ -310,13 +310,13 @@ public abstract class XmlBaseEntity {
         foreach (DictionaryEntry entry in members) {
             ConstructorInfo method = (ConstructorInfo)entry.Value;
             cci = new CustomConstructorInfo(method);
-            tLib = (XmlElement)comments["M:" + cci.Identifier];
-            if (tLib != null) {
-                xmlMethod = tLib;
+            comment = (XmlElement)comments["M:" + cci.Identifier];
+            if (comment != null) {
+                xmlMethod = comment;
                 xmlMethod.RemoveAllAttributes();
             } else {
                 xmlMethod = chiefDoc.CreateElement("member");
-                Report.AddIf(options.ShowWarnings, "WARNING: Missing constructor commnent " + cci.Identifier + ".", 2);
+                Report.AddIf(options.ShowWarnings, "WARNING: Missing constructor commnent " + cci.Identifier + ".", Report.INDENT);
             }
             cci.AppendMethodBaseInfo(xmlMethod);
             retXml.AppendChild(xmlMethod);
@@ -334,7 +334,7 @@ public abstract class XmlBaseEntity {
     protected XmlElement Properties2Xml(Hashtable members, Hashtable comments) {
 
         XmlElement retXml;
-        XmlElement tLib = null;
+        XmlElement comment = null;
         XmlElement xmlProperty;
         CustomPropertyInfo cpi;
 
@@ -347,13 +347,13 @@ public abstract class XmlBaseEntity {
         foreach (DictionaryEntry entry in members) {
             PropertyInfo prop = (PropertyInfo)entry.Value;
             cpi = new CustomPropertyInfo(prop);
-            tLib = (XmlElement)comments["P:" + cpi.Identifier];
-            if (tLib != null) {
-                xmlProperty = tLib;
+            comment = (XmlElement)comments["P:" + cpi.Identifier];
+            if (comment != null) {
+                xmlProperty = comment;
                 xmlProperty.RemoveAllAttributes();
             } else {
                 xmlProperty = chiefDoc.CreateElement("member");
-                Report.AddIf(options.ShowWarnings, "WARNING: Missing property commnent " + cpi.Identifier + ".", 2);
+                Report.AddIf(options.ShowWarnings, "WARNING: Missing property commnent " + cpi.Identifier + ".", Report.INDENT);
             }
             cpi.AppendPropertyInfo(xmlProperty);
             retXml.AppendChild(xmlProperty);
@@ -370,7 +370,7 @@ public abstract class XmlBaseEntity {
     /// <returns>XML representation of documenting type's fields.</returns>
     protected XmlElement Fields2Xml(Hashtable members, Hashtable comments) {
         XmlElement retXml;
-        XmlElement tLib = null;
+        XmlElement comment = null;
         XmlElement xmlField;
 
         XmlDocument chiefDoc = chief.OwnerDocument;
@@ -381,13 +381,13 @@ public abstract class XmlBaseEntity {
         // appends all field attributes
         foreach (DictionaryEntry entry in members) {
             FieldInfo fInfo = (FieldInfo)entry.Value;
-            tLib = (XmlElement)comments["F:" + fInfo.DeclaringType + "." + fInfo.Name];
-            if (tLib != null) {
-                xmlField = tLib;
+            comment = (XmlElement)comments["F:" + fInfo.DeclaringType + "." + fInfo.Name];
+            if (comment != null) {
+                xmlField = comment;
                 xmlField.RemoveAllAttributes();
             } else {
                 xmlField = chiefDoc.CreateElement("member");
-                Report.AddIf(options.ShowWarnings, "WARNING: Missing field commnent " + fInfo.DeclaringType.FullName + ".", 2);
+                Report.AddIf(options.ShowWarnings, "WARNING: Missing field commnent " + fInfo.DeclaringType.FullName + ".", Report.INDENT);
             }
             xmlField.SetAttribute("name", fInfo.DeclaringType.FullName);
             xmlField.SetAttribute("shortname", fInfo.Name);
@@ -409,7 +409,7 @@ public abstract class XmlBaseEntity {
     /// <returns>XML representation of documenting type's events.</returns>
     protected XmlElement Events2Xml(Hashtable members, Hashtable comments) {
         XmlElement retXml;
-        XmlElement tLib = null;
+        XmlElement comment = null;
         XmlElement xmlEvent;
 
         XmlDocument chiefDoc = chief.OwnerDocument;
@@ -420,13 +420,13 @@ public abstract class XmlBaseEntity {
         // appends all event attributes
         foreach (DictionaryEntry entry in members) {
             EventInfo eInfo = (EventInfo)entry.Value;
-            tLib = (XmlElement)comments["E:" + eInfo.DeclaringType + "." + eInfo.Name];
-            if (tLib != null) {
-                xmlEvent = tLib;
+            comment = (XmlElement)comments["E:" + eInfo.DeclaringType + "." + eInfo.Name];
+            if (comment != null) {
+                xmlEvent = comment;
                 xmlEvent.RemoveAllAttributes();
             } else {
                 xmlEvent = chiefDoc.CreateElement("member");
-                Report.AddIf(options.ShowWarnings, "WARNING: Missing event commnent " + eInfo.DeclaringType.FullName + ".", 2);
+                Report.AddIf(options.ShowWarnings, "WARNING: Missing event commnent " + eInfo.DeclaringType.FullName + ".", Report.INDENT);
             }
             xmlEvent.SetAttribute("declaringType", eInfo.DeclaringType.FullName);
             xmlEvent.SetAttribute("shortname", eInfo.Name);
@@ -444,19 +444,18 @@ public abstract class XmlBaseEntity {
     /// <param name="comments">XML comments.</param>
     protected void AppendMethods(Hashtable comments) {
 
-        _ = chief.OwnerDocument;
         XmlElement xmlTmp;
 
         // appends public methods			
-        Hashtable publicMembers = GetPublicMethods();
-        xmlTmp = Methods2Xml(publicMembers, comments);
+        Hashtable members = GetPublicMethods();
+        xmlTmp = Methods2Xml(members, comments);
         xmlTmp.SetAttribute("right", "Public");
         chief.AppendChild(xmlTmp);
 
         if (options.IncludeProtected) {
             // appends protected methods			
-            publicMembers = GetProtectedMethods();
-            xmlTmp = Methods2Xml(publicMembers, comments);
+            members = GetProtectedMethods();
+            xmlTmp = Methods2Xml(members, comments);
             xmlTmp.SetAttribute("right", "Protected");
             chief.AppendChild(xmlTmp);
         }
@@ -469,12 +468,11 @@ public abstract class XmlBaseEntity {
     /// <param name="comments">XML comments.</param>
     protected void AppendConstructors(Hashtable comments) {
 
-        _ = chief.OwnerDocument;
         XmlElement xmlTmp;
 
         // appends public constructors			
-        Hashtable publicMembers = GetConstructors();
-        xmlTmp = Constructors2Xml(publicMembers, comments);
+        Hashtable members = GetConstructors();
+        xmlTmp = Constructors2Xml(members, comments);
         chief.AppendChild(xmlTmp);
     }
 
@@ -485,19 +483,18 @@ public abstract class XmlBaseEntity {
     /// <param name="comments">XML comments.</param>
     protected void AppendProperties(Hashtable comments) {
 
-        _ = chief.OwnerDocument;
         XmlElement xmlTmp;
 
         // appends public properties			
-        Hashtable publicMembers = GetPublicProperties();
-        xmlTmp = Properties2Xml(publicMembers, comments);
+        Hashtable members = GetPublicProperties();
+        xmlTmp = Properties2Xml(members, comments);
         xmlTmp.SetAttribute("right", "Public");
         chief.AppendChild(xmlTmp);
 
         if (options.IncludeProtected) {
             // appends protected properties			
-            publicMembers = GetProtectedProperties();
-            xmlTmp = Properties2Xml(publicMembers, comments);
+            members = GetProtectedProperties();
+            xmlTmp = Properties2Xml(members, comments);
             xmlTmp.SetAttribute("right", "Protected");
             chief.AppendChild(xmlTmp);
         }
@@ -511,7 +508,6 @@ public abstract class XmlBaseEntity {
     protected void AppendFields(Hashtable comments) {
 
         try {
-            _ = chief.OwnerDocument;
             XmlElement xmlTmp = Fields2Xml(GetPublicFields(), comments);
             xmlTmp.SetAttribute("right", "Public");
             chief.AppendChild(xmlTmp);
@@ -534,7 +530,6 @@ public abstract class XmlBaseEntity {
     protected void AppendEvents(Hashtable comments) {
 
         try {
-            _ = chief.OwnerDocument;
             XmlElement xmlTmp = Events2Xml(GetPublicEvents(), comments);
             xmlTmp.SetAttribute("right", "Public");
             chief.AppendChild(xmlTmp);
