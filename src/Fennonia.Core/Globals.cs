@@ -120,7 +120,7 @@ namespace Jaldefen.Fennonia.Core
 		}
 
 		public FennoniaException(Type source, string message)
-			: this((object)source, message, null)
+			: this(source, message, null)
 		{
 		}
 
