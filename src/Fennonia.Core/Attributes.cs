@@ -14,7 +14,7 @@ namespace Jaldefen.Fennonia.Core
 		/// <summary>Resource name of the icon of modules that name none.</summary>
 		private const string DefaultIconName = "Jaldefen.Fennonia.Core.fennonia_module.ico";
 
-		private string name = "";
+		private string author = "";
 		private string desc = "";
 		private string category = "";
 		private string iconName;
@@ -25,15 +25,15 @@ namespace Jaldefen.Fennonia.Core
 
 		public ModuleInfoAttribute(string author, string description)
 		{
-			name = author;
+			this.author = author;
 			desc = description;
 		}
 
 		/// <summary>The author.</summary>
 		public string Name
 		{
-			get { return name; }
-			set { name = value; }
+			get { return author; }
+			set { author = value; }
 		}
 
 		/// <summary>What the module does.</summary>
