@@ -55,7 +55,7 @@ namespace Jaldefen.Fennonia.Core
 		private string name;
 		private Point position;
 		internal int mapLvl;
-		internal int executedStep = -1;
+		internal int executedStamp = -1;
 		internal ModuleGroup group;
 		internal Runtime runtime;
 

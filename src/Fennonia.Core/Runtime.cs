@@ -97,7 +97,7 @@ namespace Jaldefen.Fennonia.Core
 						int j = i;
 						while (j < modules.Count && modules[j].mapLvl == modules[i].mapLvl)
 							j++;
-						List<Module> level = modules.GetRange(i, j - i).FindAll(m => m.executedStep != stamp);
+						List<Module> level = modules.GetRange(i, j - i).FindAll(m => m.executedStamp != stamp);
 						if (performParallelUpdates && level.Count > 1)
 						{
 							try
@@ -204,7 +204,7 @@ namespace Jaldefen.Fennonia.Core
 		private void Run(Module module)
 		{
 			Stopwatch watch = Stopwatch.StartNew();
-			module.executedStep = stamp;
+			module.executedStamp = stamp;
 			try
 			{
 				module.ExecuteModule();
