@@ -27,7 +27,7 @@ namespace Jaldefen.Fennonia.RunMap
             {
                 Globals.FormsHost = new FormsHost();
                 Globals.FormsHost.CloseWithLastForm = true;
-                Application.Run((Form)Globals.FormsHost);
+                Application.Run(Globals.FormsHost);
             };
             Thread thr = new Thread(ts);
             thr.SetApartmentState(ApartmentState.STA);
@@ -90,7 +90,7 @@ namespace Jaldefen.Fennonia.RunMap
                     Globals.FormsHost.BeginInvoke(new MethodInvoker(delegate
                     {
                         if (Globals.FormsHost.ActiveFormsCount == 0)
-                            ((Form)Globals.FormsHost).Close();
+                            Globals.FormsHost.Close();
                     }));
 
                 Console.WriteLine("Waiting for forms...");
