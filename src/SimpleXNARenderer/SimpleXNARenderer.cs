@@ -12,13 +12,9 @@ using Jaldefen.Fennonia.Core;
 using Jaldefen.Fennonia.Numerics;
 using Jaldefen.Fennonia.Visualization;
 
-using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Content;
 using Module = Jaldefen.Fennonia.Core.Module;
 using System.Runtime.CompilerServices;
-using Microsoft.Xna.Framework.Design;
 
 namespace Jaldefen.Fennonia.DorbeVan.SimpleXNARenderer
 {
