@@ -271,7 +271,7 @@ namespace Jaldefen.Fennonia.DorbeVan.SimpleXNARenderer
 
         private void ShowRenderWindow()
         {
-            UnstrGrid mUg = null;
+            UnstrGrid mesh = null;
 
             try
             {
@@ -279,18 +279,18 @@ namespace Jaldefen.Fennonia.DorbeVan.SimpleXNARenderer
                 SetOutput("MeshIndex", new Integer(0), false);
                 UpdateInput("UnstrGrid");
 
-                mUg = (UnstrGrid)GetInput("UnstrGrid");
+                mesh = (UnstrGrid)GetInput("UnstrGrid");
 
-                renderWindow.SetTransforms(mUg);
+                renderWindow.SetTransforms(mesh);
 
                 for (int index = 0; index < meshCount; index++)
                 {
                     SetOutput("MeshIndex", new Integer(index), false);
                     UpdateInput("UnstrGrid");
 
-                    mUg = (UnstrGrid)GetInput("UnstrGrid");
+                    mesh = (UnstrGrid)GetInput("UnstrGrid");
 
-                    renderWindow.SetMesh(index, mUg);
+                    renderWindow.SetMesh(index, mesh);
 
                     ProgressInfo((float)index / (float)meshCount);
                 }
