@@ -63,7 +63,7 @@ namespace Jaldefen.Fennonia.Testing
     #endregion
 
     #region Methods
-    void incraseCoordinate(int[] coordinates, int[] dimensions, int position)
+    void increaseCoordinate(int[] coordinates, int[] dimensions, int position)
     {
       coordinates[position]++;
       if (coordinates[position] == dimensions[position])
@@ -71,7 +71,7 @@ namespace Jaldefen.Fennonia.Testing
         if (position != 0)
         {
           coordinates[position] = 0;
-          incraseCoordinate(coordinates, dimensions, position-1);
+          increaseCoordinate(coordinates, dimensions, position-1);
         }
         if (position == 1)
           ProgressInfo((float)coordinates[0]/dimensions[0]);
@@ -118,7 +118,7 @@ namespace Jaldefen.Fennonia.Testing
               coordinates[selectedDimension] ++;
             }
           output[outCoordinates] = outdata / (Scalar)(float)downsampleFactor;
-          incraseCoordinate(outCoordinates, output.Lengths, output.Lengths.Length-1);
+          increaseCoordinate(outCoordinates, output.Lengths, output.Lengths.Length-1);
         }
 
         // Copy the data to output port
