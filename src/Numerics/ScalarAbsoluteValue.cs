@@ -30,7 +30,7 @@ namespace Jaldefen.Fennonia.Numerics
             {
                 Scalar a = (Scalar)GetInput("Arg");
 
-                result = (Scalar)(float)Math.Abs((float)a);
+                result = (Scalar)Math.Abs((float)a);
 
                 ProgressInfo(1.0);
 
