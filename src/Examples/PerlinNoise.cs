@@ -14,7 +14,7 @@ namespace Examples
         int[] multipliers;
 
         // Nastavi hodnotu do vektoru jednotlivych souradnic.
-        void setElenemtAt(int[] indices, double value,int coord)
+        void setElementAt(int[] indices, double value,int coord)
         {
             int real_index = 0;
             
