@@ -40,8 +40,7 @@ namespace Jaldefen.Fennonia.Strings
 		private void CheckAssignRegex(string value)
 		{
 			try{
-				Regex tmp=new Regex(value,RegexOptions.Compiled);
-				_regex=tmp;
+				_regex=new Regex(value,RegexOptions.Compiled);
 				_inPat=value;
 			}catch(System.ArgumentException){
 				WriteConsole("The specified match pattern cannot be compiled!");
