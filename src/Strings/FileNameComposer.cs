@@ -93,10 +93,10 @@ namespace Jaldefen.Fennonia.Strings
 				{
 					// calculate the number of zeros to add
 					int strLen = str.Length;
-					string strNull = "";
+					string zeros = "";
 					for (int i = 0; i < this.numberLength - strLen; i++)
-						strNull += "0";
-					newStr += strNull;
+						zeros += "0";
+					newStr += zeros;
 				}
 				newStr += str;
 
