@@ -1,5 +1,0 @@
-using Jaldefen.Graphics.D3DUT;
-
-namespace Jaldefen.Fennonia.UnstrGridRendering
-{
-}
