@@ -81,8 +81,8 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
     {
       // Create form
       _window = new Form();
-      WindowCreatedEventHandler handler1 = this.WindowCreated;
-      if (handler1 != null) handler1();
+      WindowCreatedEventHandler windowCreated = this.WindowCreated;
+      if (windowCreated != null) windowCreated();
 
       _window.Text = _rParams.Text;
       _window.FormBorderStyle = FormBorderStyle.Sizable;
@@ -123,8 +123,8 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
     {
       _window.Show();
 
-      RenderingStartEventHandler handler1 = this.RenderingLoopStart;
-      if (handler1 != null) handler1();
+      RenderingStartEventHandler loopStart = this.RenderingLoopStart;
+      if (loopStart != null) loopStart();
 
       _doRendering = true;
 
@@ -154,8 +154,8 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
           }
 
           // event OnIdle
-          var handler2 = this.OnIdle;
-          if (handler2 != null) handler2();
+          var onIdle = this.OnIdle;
+          if (onIdle != null) onIdle();
 
           System.Threading.Thread.Sleep(1);
         }
@@ -168,8 +168,8 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         
       }
 
-      var handler = this.RenderingLoopEnd;
-      if (handler != null) handler();
+      var loopEnd = this.RenderingLoopEnd;
+      if (loopEnd != null) loopEnd();
     }
 
 

@@ -13,7 +13,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         
         protected float cameraDistance;
         
-        protected FontWrapper fo;
+        protected FontWrapper font;
         protected string infoStr;
         
         private const string INFO_BASE = 
@@ -70,15 +70,15 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
         private void Renderer_RenderingLoopStart()
         {
-            this.fo = new FontWrapper(this._runtime.Device);
-            this.fo.Enable = false;
+            this.font = new FontWrapper(this._runtime.Device);
+            this.font.Enable = false;
         }
 
         private void Renderer_RenderingLoopEnd()
         {
-            if (this.fo != null)
-                this.fo.Dispose();
-            this.fo = null;
+            if (this.font != null)
+                this.font.Dispose();
+            this.font = null;
         }
 
         protected override void UpdateScene(Device device)
@@ -97,8 +97,8 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             device.Clear(ClearFlags.Target | ClearFlags.ZBuffer, this._rParams.BackgroundColor, 1.0f, 0);
 
             device.BeginScene();
-            this.fo.Draw("FPS: " + this.fpsCounter.GetFPS().ToString());
-            this.fo.Draw(this.infoStr);
+            this.font.Draw("FPS: " + this.fpsCounter.GetFPS().ToString());
+            this.font.Draw(this.infoStr);
             this.scene.Draw(device);
 
             device.EndScene();
@@ -108,7 +108,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         {
             switch (e.KeyCode)
             {
-                case Keys.F1: if (this.fo != null) this.fo.Enable = !this.fo.Enable; break;
+                case Keys.F1: if (this.font != null) this.font.Enable = !this.font.Enable; break;
                 case Keys.Escape: this.StopRendering(); break;
                 case Keys.F: this.ChangeWindowMode(); break;
             }

@@ -71,7 +71,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 			InitializeGraphics(wndHandles, 0);
 		}
 
-		public SwapChain CreateAditionalSwapChain(int index)
+		public SwapChain CreateAdditionalSwapChain(int index)
 		{
 			SwapChain swc = new SwapChain(_device, presentParams[index]);
 			return swc;  
@@ -123,12 +123,12 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 			}
 				
 			// Get device capabilities.
-			Caps ccc = Manager.GetDeviceCaps(ai.Adapter,
+			Caps caps = Manager.GetDeviceCaps(ai.Adapter,
 				DeviceType.Hardware);			
 
 			CreateFlags flags = CreateFlags.SoftwareVertexProcessing;
-			if (ccc.DeviceCaps.SupportsHardwareTransformAndLight &&
-				ccc.VertexShaderVersion >= new Version(2, 0))
+			if (caps.DeviceCaps.SupportsHardwareTransformAndLight &&
+				caps.VertexShaderVersion >= new Version(2, 0))
 			{
 				flags = CreateFlags.HardwareVertexProcessing;
 			}

@@ -24,17 +24,17 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             : base(scene, legends, camera, rendererParameters)
         {
             
-            this.WindowCreated+=new WindowCreatedEventHandler(D3DUTStereoRenderer_WindowCreated);
-            this.RenderingLoopStart+=new RenderingStartEventHandler(D3DUTStereoRenderer_RenderingLoopStart);
+            this.WindowCreated+=new WindowCreatedEventHandler(StereoRenderer_WindowCreated);
+            this.RenderingLoopStart+=new RenderingStartEventHandler(StereoRenderer_RenderingLoopStart);
             paralaxstep=rendererParameters.EyeParalax*0.1f;
             _rParams.EyeParalax = 0.01f * (float)Math.Abs(this.scene.MaxPoint.X - this.scene.MinPoint.X);
         }
 
-        void D3DUTStereoRenderer_RenderingLoopStart()
+        void StereoRenderer_RenderingLoopStart()
         {
             RenderStereoShader();
         }
-        void D3DUTStereoRenderer_WindowCreated()
+        void StereoRenderer_WindowCreated()
         {
             this._window.KeyDown += new KeyEventHandler(form_KeyDown);
             this._window.ResizeEnd += new EventHandler(form_Resize);
@@ -119,8 +119,8 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             effect.EndPass();
             effect.End();
 
-            fo.Draw(("FPS: " + fpsCounter.GetFPS().ToString()));
-            fo.Draw(infoStr);
+            font.Draw(("FPS: " + fpsCounter.GetFPS().ToString()));
+            font.Draw(infoStr);
             device.EndScene();
         }
 

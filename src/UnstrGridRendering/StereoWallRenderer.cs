@@ -14,7 +14,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         protected SceneWrapper scene;
         protected CameraWrapper camera;
         protected FPSCounter fpsCounter;
-        protected FontWrapper fo;
+        protected FontWrapper font;
         private const string INFO_BASE =
 
     "\n" +
@@ -58,8 +58,8 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             this.fpsCounter = new FPSCounter();
 
 
-            this.RenderingLoopStart += new RenderingStartEventHandler(D3DStereoWallRenderer_RenderingLoopStart);
-            this.RenderingLoopEnd += new RenderingEndEventHandler(D3DStereoWallRenderer_RenderingLoopEnd);
+            this.RenderingLoopStart += new RenderingStartEventHandler(StereoWallRenderer_RenderingLoopStart);
+            this.RenderingLoopEnd += new RenderingEndEventHandler(StereoWallRenderer_RenderingLoopEnd);
         }
 
      
@@ -151,8 +151,8 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
         protected override void DrawScene(Microsoft.DirectX.Direct3D.Device device)
         {
-            this.fo.Draw("FPS: " + this.fpsCounter.GetFPS().ToString());
-            this.fo.Draw(this.infoStr);
+            this.font.Draw("FPS: " + this.fpsCounter.GetFPS().ToString());
+            this.font.Draw(this.infoStr);
 
             camera.SetCamera(device);
             if (eye)
@@ -201,7 +201,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             this.StopRendering();
         }
 
-        private void D3DStereoWallRenderer_RenderingLoopStart()
+        private void StereoWallRenderer_RenderingLoopStart()
         {      
             secWindow.Show();
             this.UpdateSecondaryScreenPosition();
@@ -210,24 +210,24 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             this.swapChain = new SwapChain[2];
             this.backBufferSurface = new Surface[2];
 
-            this.fo = new FontWrapper(_runtime.Device);
+            this.font = new FontWrapper(_runtime.Device);
 
             if (_runtime != null)
                 _runtime.Device.DeviceLost += new EventHandler(device_DeviceLost); 
             if (_runtime != null)
                 _runtime.Device.DeviceReset += new EventHandler(Device_DeviceReset);
 
-            this.swapChain[0] = _runtime.CreateAditionalSwapChain(0);
-            this.swapChain[1] = _runtime.CreateAditionalSwapChain(1);
+            this.swapChain[0] = _runtime.CreateAdditionalSwapChain(0);
+            this.swapChain[1] = _runtime.CreateAdditionalSwapChain(1);
             this.backBufferSurface[0] = this.swapChain[0].GetBackBuffer(0, BackBufferType.Mono);
             this.backBufferSurface[1] = this.swapChain[1].GetBackBuffer(0, BackBufferType.Mono);
         }
 
-        private void D3DStereoWallRenderer_RenderingLoopEnd()
+        private void StereoWallRenderer_RenderingLoopEnd()
         {            
             this.device_DeviceLost(null, null);
-            if (this.fo != null)
-                this.fo.Dispose();
+            if (this.font != null)
+                this.font.Dispose();
         }
 
         private void device_DeviceLost(object sender, EventArgs e)
@@ -242,8 +242,8 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         {
             this.swapChain = new SwapChain[2];
             this.backBufferSurface = new Surface[2];
-            this.swapChain[0] = _runtime.CreateAditionalSwapChain(0);
-            this.swapChain[1] = _runtime.CreateAditionalSwapChain(1);
+            this.swapChain[0] = _runtime.CreateAdditionalSwapChain(0);
+            this.swapChain[1] = _runtime.CreateAdditionalSwapChain(1);
             this.backBufferSurface[0] = this.swapChain[0].GetBackBuffer(0, BackBufferType.Mono);
             this.backBufferSurface[1] = this.swapChain[1].GetBackBuffer(0, BackBufferType.Mono);
         }
@@ -253,7 +253,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             switch (e.KeyCode)
             {
                 case Keys.F1:
-                    fo.Enable = !fo.Enable;
+                    font.Enable = !font.Enable;
                     break;
 
                 case Keys.Left:
@@ -298,8 +298,8 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             UpdateSecondaryScreenPosition();
             if (mouseCapture)
             {
-                int xx = e.X - startX;
-                int yy = e.Y - startY;
+                int dX = e.X - startX;
+                int dY = e.Y - startY;
 
                 while (mouseY > 360)
                     mouseY -= 360;
@@ -307,10 +307,10 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
                     mouseY += 360;
 
                 if (mouseY > 90 && mouseY < 270)
-                    mouseX += xx;
+                    mouseX += dX;
                 else
-                    mouseX -= xx;
-                mouseY += yy;
+                    mouseX -= dX;
+                mouseY += dY;
 
                 startX = e.X;
                 startY = e.Y;

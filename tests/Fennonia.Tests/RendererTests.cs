@@ -204,9 +204,9 @@ namespace Jaldefen.Fennonia.Tests
 				Assert.True(present[0].BackBufferWidth > 600);
 				Press(window, Keys.F);
 				Until(() => present[0].Windowed);
-				Assert.False(((FontWrapper)Get(renderer, "fo")).Enable);
+				Assert.False(((FontWrapper)Get(renderer, "font")).Enable);
 				Press(window, Keys.F1);
-				Assert.True(((FontWrapper)Get(renderer, "fo")).Enable);
+				Assert.True(((FontWrapper)Get(renderer, "font")).Enable);
 			});
 			Assert.IsType<BasePicker>(MapRunner.Output(map, "R", "outPicker"));
 			Directory.Delete(dir, true);
