@@ -140,31 +140,31 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             }
             else
             {
-                float pL; //Pitch
-                float yL; //Yaw
+                float pitch;
+                float yaw;
 
-                pL = (float)((mouseY * Math.PI) / 180);
-                yL = (float)((mouseX * Math.PI) / 180);
+                pitch = (float)((mouseY * Math.PI) / 180);
+                yaw = (float)((mouseX * Math.PI) / 180);
 
-                while (pL > 2 * Math.PI)
-                    pL -= (float)(2 * Math.PI);
-                while (pL < 0)
-                    pL += (float)(2 * Math.PI);
-                while (yL > 2 * Math.PI)
-                    yL -= (float)(2 * Math.PI);
-                while (yL < 0)
-                    yL += (float)(2 * Math.PI);
+                while (pitch > 2 * Math.PI)
+                    pitch -= (float)(2 * Math.PI);
+                while (pitch < 0)
+                    pitch += (float)(2 * Math.PI);
+                while (yaw > 2 * Math.PI)
+                    yaw -= (float)(2 * Math.PI);
+                while (yaw < 0)
+                    yaw += (float)(2 * Math.PI);
 
                 Vector3 positionL = new Vector3(0, 0, 0);
                 Vector3 newLookAt= new Vector3(0, 0, 0);
                 Vector3 relativeUp= new Vector3(0,0,0);
-                positionL.X = (float)(Math.Sin(yL) * Math.Cos(pL));
-                positionL.Z = (float)((-Math.Cos(yL)) * Math.Cos(pL));
-                positionL.Y = (float)(Math.Sin(pL));
+                positionL.X = (float)(Math.Sin(yaw) * Math.Cos(pitch));
+                positionL.Z = (float)((-Math.Cos(yaw)) * Math.Cos(pitch));
+                positionL.Y = (float)(Math.Sin(pitch));
 
-                relativeUp.X = (float)(Math.Sin(yL) * Math.Cos(pL + 0.2f)) - positionL.X;
-                relativeUp.Z = (float)((-Math.Cos(yL)) * Math.Cos(pL + 0.2f)) - positionL.Z;
-                relativeUp.Y = (float)(Math.Sin(pL + 0.2f)) - positionL.Y;
+                relativeUp.X = (float)(Math.Sin(yaw) * Math.Cos(pitch + 0.2f)) - positionL.X;
+                relativeUp.Z = (float)((-Math.Cos(yaw)) * Math.Cos(pitch + 0.2f)) - positionL.Z;
+                relativeUp.Y = (float)(Math.Sin(pitch + 0.2f)) - positionL.Y;
 
                 viewMatrix = Matrix.Translation(-target.X, -target.Y, -target.Z);
                 if (camera.ProjectionType == ProjectionType.Orthogonal)

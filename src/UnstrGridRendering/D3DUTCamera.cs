@@ -146,22 +146,22 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 			{
 				d3dut.Vector3 direction;
 				d3dut.Vector3 upVector;
-				float azimuth = mouseY * (float)Math.PI / 180;
-				float inclination = mouseX * (float)Math.PI / 180;
+				float pitch = mouseY * (float)Math.PI / 180;
+				float yaw = mouseX * (float)Math.PI / 180;
 
 				// normalize angles to 0..2pi
-				while (azimuth > Math.PI * 2.0) azimuth-=(float)(Math.PI * 2.0);
-                while (azimuth < 0.0) azimuth += (float)(Math.PI * 2.0);
-                while (inclination > Math.PI * 2.0) inclination -= (float)(Math.PI * 2.0);
-                while (inclination < 0.0) inclination += (float)(Math.PI * 2.0);
+				while (pitch > Math.PI * 2.0) pitch-=(float)(Math.PI * 2.0);
+                while (pitch < 0.0) pitch += (float)(Math.PI * 2.0);
+                while (yaw > Math.PI * 2.0) yaw -= (float)(Math.PI * 2.0);
+                while (yaw < 0.0) yaw += (float)(Math.PI * 2.0);
 
-				direction.X = (float)Math.Sin(inclination) * (float)Math.Cos(azimuth);
-				direction.Z = (float)(-Math.Cos(inclination)) * (float)Math.Cos(azimuth);
-				direction.Y = (float)Math.Sin(azimuth);
+				direction.X = (float)Math.Sin(yaw) * (float)Math.Cos(pitch);
+				direction.Z = (float)(-Math.Cos(yaw)) * (float)Math.Cos(pitch);
+				direction.Y = (float)Math.Sin(pitch);
 				
-				upVector.X = (float)Math.Sin(inclination) * (float)Math.Cos(azimuth + 0.2f) - direction.X;
-				upVector.Z = (float)(-Math.Cos(inclination)) * (float)Math.Cos(azimuth + 0.2f) - direction.Z;
-				upVector.Y = (float)(Math.Sin(azimuth + 0.2f) - direction.Y);
+				upVector.X = (float)Math.Sin(yaw) * (float)Math.Cos(pitch + 0.2f) - direction.X;
+				upVector.Z = (float)(-Math.Cos(yaw)) * (float)Math.Cos(pitch + 0.2f) - direction.Z;
+				upVector.Y = (float)(Math.Sin(pitch + 0.2f) - direction.Y);
 
 				viewMatrix = d3dut.Matrix.Translation(-target.X, -target.Y, -target.Z);
 				if (camera.ProjectionType == ProjectionType.Orthogonal)
