@@ -131,7 +131,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         private void AdvancedRenderer_WindowCreated()
         {
             _tSaver = new TextureSaver();
-            _tSaver.Framelenght = _rParams.SavetextureFPS;
+            _tSaver.FrameRate = _rParams.SavetextureFPS;
             _picker = new BasePicker(_window.ClientSize, _camera);
             this.HookWindowEvents();            
         }

@@ -17,7 +17,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         /* Class generated on one certain event have to be declared globally 
          * for being safely accessible from another methods
          */
-        ColorMappingFunction fcDelegate;
+        ColorMappingFunction mappingFunction;
         #endregion
 
         #region Properties
@@ -26,10 +26,10 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         public FunctionEnum MappingFunctions
         {
             set {
-                fcDelegate.Functions = value;
+                mappingFunction.Functions = value;
             }
             get {
-                return fcDelegate.Functions;
+                return mappingFunction.Functions;
             }
         }
 
@@ -42,7 +42,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         public ColorMappingFunctionModule()
         {
             AddOutPort("ColorFunction", typeof(ColorMappingFunction));
-            fcDelegate = new ColorMappingFunction();
+            mappingFunction = new ColorMappingFunction();
         }
 
         /// <summary>
@@ -51,7 +51,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         /// </summary>
         public override void Execute()
         {
-            SetOutput("ColorFunction", fcDelegate);
+            SetOutput("ColorFunction", mappingFunction);
         }
 
         /// <summary>
@@ -62,8 +62,8 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         {
             System.Xml.XmlElement properties = config.OwnerDocument.CreateElement("Properties");
             System.Xml.XmlElement funcs = config.OwnerDocument.CreateElement("functions");
-            funcs.SetAttribute("type", fcDelegate.Functions.GetType().FullName);
-            funcs.InnerText = fcDelegate.Functions.ToString();
+            funcs.SetAttribute("type", mappingFunction.Functions.GetType().FullName);
+            funcs.InnerText = mappingFunction.Functions.ToString();
             properties.AppendChild(funcs);
             config.AppendChild(properties);
         }
@@ -83,7 +83,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
                         switch (childNode.Name)
                         {
                             case "functions":
-                                fcDelegate.Functions = (FunctionEnum)Enum.Parse(typeof(FunctionEnum), childNode.InnerText);
+                                mappingFunction.Functions = (FunctionEnum)Enum.Parse(typeof(FunctionEnum), childNode.InnerText);
                                 break;
                         }
                     }

@@ -95,13 +95,13 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 				material.Ambient.Alpha.ToString(CultureInfo.InvariantCulture.NumberFormat);
 			properties.AppendChild(ambient);
 
-			XmlElement difusse = config.OwnerDocument.CreateElement("Diffuse");
-			difusse.SetAttribute("type",material.Diffuse.GetType().FullName);
-			difusse.InnerText = material.Diffuse.Red.ToString(CultureInfo.InvariantCulture.NumberFormat) +" "+ 
+			XmlElement diffuse = config.OwnerDocument.CreateElement("Diffuse");
+			diffuse.SetAttribute("type",material.Diffuse.GetType().FullName);
+			diffuse.InnerText = material.Diffuse.Red.ToString(CultureInfo.InvariantCulture.NumberFormat) +" "+ 
 				material.Diffuse.Green.ToString(CultureInfo.InvariantCulture.NumberFormat)+ " " +
 				material.Diffuse.Blue.ToString(CultureInfo.InvariantCulture.NumberFormat)+ " " +
 				material.Diffuse.Alpha.ToString(CultureInfo.InvariantCulture.NumberFormat);
-			properties.AppendChild(difusse);
+			properties.AppendChild(diffuse);
 			
 			XmlElement emissive = config.OwnerDocument.CreateElement("Emissive");
 			emissive.SetAttribute("type",material.Emissive.GetType().FullName);

@@ -14,10 +14,10 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         bool snapShot;
         long lastSaved;
 
-        float framelenght;
-        public int Framelenght
+        float frameLength;
+        public int FrameRate
         {
-            set { framelenght = 1000.0f / value; }
+            set { frameLength = 1000.0f / value; }
         }
 
         public bool SnapShot
@@ -62,7 +62,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         /// <param name="device">direcXt device</param>
         public void SaveToFile(Surface surface, string path, Device device)
         {
-            if ((Environment.TickCount - lastSaved > framelenght))
+            if ((Environment.TickCount - lastSaved > frameLength))
             {
                 id++;
                 SurfaceLoader.Save(path + id.ToString("000") + ".png", ImageFileFormat.Png, surface);
@@ -80,7 +80,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         /// <param name="device">direcXt device</param>
         public void SaveToFile(Texture texture, string path, Device device)
         {
-            if ((Environment.TickCount - lastSaved > framelenght))
+            if ((Environment.TickCount - lastSaved > frameLength))
             {
                 id++;
                 TextureLoader.Save(path + id + ".png",

@@ -90,10 +90,10 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             XmlElement properties = config.OwnerDocument.CreateElement("Properties");
 
             //fps
-            XmlElement scale = config.OwnerDocument.CreateElement("fps");
-            scale.SetAttribute("type", fps.GetType().FullName);
-            scale.InnerText = fps.ToString();
-            properties.AppendChild(scale);
+            XmlElement framesPerSecond = config.OwnerDocument.CreateElement("fps");
+            framesPerSecond.SetAttribute("type", fps.GetType().FullName);
+            framesPerSecond.InnerText = fps.ToString();
+            properties.AppendChild(framesPerSecond);
 
             XmlElement numOfFrames = config.OwnerDocument.CreateElement("numberOfFrames");
             numOfFrames.SetAttribute("type", numberOfFrames.GetType().FullName);

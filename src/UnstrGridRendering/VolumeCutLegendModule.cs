@@ -18,7 +18,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
          * for being safely accessible from another methods
          */
 
-        VolumeCutLegend tl;
+        VolumeCutLegend legend;
         #endregion
 
         #region Properties
@@ -64,10 +64,10 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         /// </summary>
         public override void Execute()
         {
-            tl = new VolumeCutLegend(_location, _size);
-            tl.MapFunction = (ColorMappingFunction)GetInput("inColorMappingFunction");
-            tl.Draw();
-            SetOutput("outLegend", tl, false);
+            legend = new VolumeCutLegend(_location, _size);
+            legend.MapFunction = (ColorMappingFunction)GetInput("inColorMappingFunction");
+            legend.Draw();
+            SetOutput("outLegend", legend, false);
         }
 
         /// <summary>
