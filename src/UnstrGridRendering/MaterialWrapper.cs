@@ -6,7 +6,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
   public class MaterialWrapper
   {
     private Jaldefen.Fennonia.UnstrGridRendering.Material material;
-    private Microsoft.DirectX.Direct3D.Material d3dutMaterial;
+    private Microsoft.DirectX.Direct3D.Material d3dMaterial;
 
     private long lmtMaterial = 0;
 
@@ -20,36 +20,36 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
         if (materialEnable)
         {
-          d3dutMaterial = new Microsoft.DirectX.Direct3D.Material();
+          d3dMaterial = new Microsoft.DirectX.Direct3D.Material();
 
-          d3dutMaterial.Ambient = System.Drawing.Color.FromArgb(
+          d3dMaterial.Ambient = System.Drawing.Color.FromArgb(
             material.Ambient.Alpha,
             material.Ambient.Red,
             material.Ambient.Green,
             material.Ambient.Blue);
-          d3dutMaterial.Diffuse = System.Drawing.Color.FromArgb(
+          d3dMaterial.Diffuse = System.Drawing.Color.FromArgb(
             material.Diffuse.Alpha,
             material.Diffuse.Red,
             material.Diffuse.Green,
             material.Diffuse.Blue);
-          d3dutMaterial.Emissive = System.Drawing.Color.FromArgb(
+          d3dMaterial.Emissive = System.Drawing.Color.FromArgb(
             material.Emissive.Alpha,
             material.Emissive.Red,
             material.Emissive.Green,
             material.Emissive.Blue);
-          d3dutMaterial.Specular = System.Drawing.Color.FromArgb(
+          d3dMaterial.Specular = System.Drawing.Color.FromArgb(
             material.Specular.Alpha,
             material.Specular.Red,
             material.Specular.Green,
             material.Specular.Blue);
-          d3dutMaterial.SpecularSharpness = material.SpecularSharpness;
+          d3dMaterial.SpecularSharpness = material.SpecularSharpness;
 
 
           lmtMaterial = material.ModificationTime;
         }
         else
         {
-          d3dutMaterial = new Microsoft.DirectX.Direct3D.Material();
+          d3dMaterial = new Microsoft.DirectX.Direct3D.Material();
           lmtMaterial = 0;
         }
       }
@@ -66,7 +66,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
       {
         device.RenderState.SpecularEnable = material.SpecularEnable;
       }
-      device.Material = d3dutMaterial;
+      device.Material = d3dMaterial;
     }
   }
 }

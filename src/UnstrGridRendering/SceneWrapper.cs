@@ -11,9 +11,9 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 	/// </summary>
 	public class SceneWrapper : IDisposable
 	{
-		private SceneObjectWrapper[] d3dutSceneObjects;
-		private LightWrapper[] d3dutLights;
-		private SceneOrigin d3dutSceneOrigin;
+		private SceneObjectWrapper[] sceneObjectWrappers;
+		private LightWrapper[] lightWrappers;
+		private SceneOrigin sceneOrigin;
 
 		private Scene scene;
 
@@ -48,7 +48,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 			this.scene = scene;
 			lmtScene = 0;
 
-			d3dutSceneOrigin = new SceneOrigin();
+			sceneOrigin = new SceneOrigin();
 			UpdateBoundingBox();
 		}
 
@@ -74,12 +74,12 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 						i++;
 					}
 				}
-				if (d3dutSceneObjects == null || i != d3dutSceneObjects.Length)
+				if (sceneObjectWrappers == null || i != sceneObjectWrappers.Length)
 				{
-					d3dutSceneObjects = new SceneObjectWrapper[i];
+					sceneObjectWrappers = new SceneObjectWrapper[i];
 					for (int j = 0; j < i; j++)
 					{
-						d3dutSceneObjects[j] = new SceneObjectWrapper();
+						sceneObjectWrappers[j] = new SceneObjectWrapper();
 					}
 				}
 				i = 0;
@@ -87,7 +87,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 				{
 					if (scene.SceneObjects[j] != null)
 					{
-						d3dutSceneObjects[i++].Update(device, (SceneObject)scene.SceneObjects[j]);
+						sceneObjectWrappers[i++].Update(device, (SceneObject)scene.SceneObjects[j]);
 					}
 				}
 			}
@@ -103,12 +103,12 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 						i++;
 					}
 				}
-				if (d3dutLights == null || i != d3dutLights.Length)
+				if (lightWrappers == null || i != lightWrappers.Length)
 				{
-					d3dutLights = new LightWrapper[i];
+					lightWrappers = new LightWrapper[i];
 					for (int j = 0; j < i; j++)
 					{
-						d3dutLights[j] = new LightWrapper();
+						lightWrappers[j] = new LightWrapper();
 					}
 				}
 				i = 0;
@@ -116,13 +116,13 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 				{
 					if (scene.Lights[j] != null)
 					{
-						d3dutLights[i++].Update(device, (Light)scene.Lights[j]);
+						lightWrappers[i++].Update(device, (Light)scene.Lights[j]);
 					}
 				}
 			}
 			if (scene.ShowSceneOrigin)
 			{
-				d3dutSceneOrigin.Update(device, scene.SceneOriginSize);
+				sceneOrigin.Update(device, scene.SceneOriginSize);
 			}
 		}
 
@@ -133,10 +133,10 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 		public void Draw(Device device)
 		{
 			//set light
-			if (d3dutLights != null)
+			if (lightWrappers != null)
 			{
 				int i = 0;
-				foreach (LightWrapper w in d3dutLights)
+				foreach (LightWrapper w in lightWrappers)
 				{
 					w.SetLight(device, i);
 					i++;
@@ -144,16 +144,16 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 			}
 
 			//draws the scene
-			if (d3dutSceneObjects != null)
+			if (sceneObjectWrappers != null)
 			{
-				foreach (SceneObjectWrapper w in d3dutSceneObjects)
+				foreach (SceneObjectWrapper w in sceneObjectWrappers)
 				{
 					w.Draw(device, scene.Frame);
 				}
 			}
 			if (scene.ShowSceneOrigin)
 			{
-				d3dutSceneOrigin.Draw();
+				sceneOrigin.Draw();
 			}
 		}
 		/// <summary>
@@ -214,11 +214,11 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
 		public void Dispose()
 		{
-			if (d3dutSceneObjects == null)
+			if (sceneObjectWrappers == null)
 			{
 				return;
 			}
-			foreach (SceneObjectWrapper w in d3dutSceneObjects)
+			foreach (SceneObjectWrapper w in sceneObjectWrappers)
 			{
 				w.Dispose();
 			}

@@ -175,9 +175,9 @@ namespace Jaldefen.Fennonia.Tests
 			{
 				Assert.Equal(new Size(200, 150), window.ClientSize);
 				// the first scene reaches the renderer after its rendering starts
-				Until(() => Get(renderer, "scene") is object s && Get(s, "d3dutSceneObjects") is Array a && a.Length > 0
+				Until(() => Get(renderer, "scene") is object s && Get(s, "sceneObjectWrappers") is Array a && a.Length > 0
 					&& a.GetValue(0) is object o && Get(o, "vertexBuffer") is object b && Get(b, "vertexBuffer") != null);
-				var objects = (Array)Get(Get(renderer, "scene"), "d3dutSceneObjects");
+				var objects = (Array)Get(Get(renderer, "scene"), "sceneObjectWrappers");
 				Assert.Equal(48, ((Array)Get(Get(Get(objects.GetValue(0), "vertexBuffer"), "vertexBuffer"), "data")).Length);
 				Assert.Single((System.Collections.IList)Get(Get(Get(renderer, "_lRenderer"), "_composer"), "dataList"));
 				Until(() => ((Scene)MapRunner.Output(m, "S", "outScene")).Frame > 2);
@@ -252,7 +252,7 @@ namespace Jaldefen.Fennonia.Tests
 				Assert.Equal(0.2f, z(), 5);
 				Assert.Equal(3, Get(Get(cut, "texture"), "_cutValue"));
 				// the moved quad reaches the renderer's vertex buffer
-				Until(() => ((D3D.CustomVertex.PositionOnly[])Get(Get(Get(((Array)Get(Get(renderer, "scene"), "d3dutSceneObjects")).GetValue(0),
+				Until(() => ((D3D.CustomVertex.PositionOnly[])Get(Get(Get(((Array)Get(Get(renderer, "scene"), "sceneObjectWrappers")).GetValue(0),
 					"vertexBuffer"), "vertexBuffer"), "data"))[0].Z > 0.19f);
 			});
 		}
@@ -343,8 +343,8 @@ namespace Jaldefen.Fennonia.Tests
 				Lights = UniformDataArray.FromArray(new[] { null, new Light() })
 			});
 			wrapper.Update(Device());
-			Assert.Same(so, Get(((Array)Get(wrapper, "d3dutSceneObjects")).GetValue(0), "sceneObject"));
-			Assert.Single((Array)Get(wrapper, "d3dutLights"));
+			Assert.Same(so, Get(((Array)Get(wrapper, "sceneObjectWrappers")).GetValue(0), "sceneObject"));
+			Assert.Single((Array)Get(wrapper, "lightWrappers"));
 			Assert.Equal(0.025, wrapper.MidPoint.Y, 6);
 			Assert.Equal(0.0, new SceneWrapper(new Scene { SceneObjects = UniformDataArray.FromArray(new SceneObject[] { null }) }).MidPoint.X);
 		}
