@@ -82,8 +82,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering {
             return true;
         }
         public override IDataObject DeepCopy() {
-            BasePicker d = new BasePicker(new Size(_w, _h), _camera);
-            return d;
+            return new BasePicker(new Size(_w, _h), _camera);
         }
         public override void ReadData(System.Xml.XmlTextReader xmlTextReader) {
         }

@@ -73,8 +73,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
 		public SwapChain CreateAdditionalSwapChain(int index)
 		{
-			SwapChain swc = new SwapChain(_device, presentParams[index]);
-			return swc;  
+			return new SwapChain(_device, presentParams[index]);
 		}
 
 		private bool InitializeGraphics(IntPtr[] wndHandles, 

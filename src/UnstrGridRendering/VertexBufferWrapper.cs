@@ -46,8 +46,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
       count = sceneObject.UnstructuredGrid.Points.Count;
       unstructuredGrid = sceneObject.UnstructuredGrid;
 
-      VertexAttributes preffered = sceneObject.PrefferedVertexAttributes;
-      switch (preffered)
+      switch (sceneObject.PrefferedVertexAttributes)
       {
         case VertexAttributes.None:
           updatePositionOnlyVB();

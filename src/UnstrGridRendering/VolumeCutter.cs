@@ -319,10 +319,8 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
 		public override void ReadConfig(XmlElement config)
 		{
-			XmlElement element;
-			foreach (XmlElement element1 in config.ChildNodes)
+			foreach (XmlElement element in config.ChildNodes)
 			{
-				element = element1;
 				if (element.Name == "Properties")
 				{
 					foreach (XmlElement i in element.ChildNodes)
