@@ -26,22 +26,22 @@ namespace Jaldefen.Fennonia.UnstrGridRendering {
         }
         public void ComputeSelectionLine() {
             Microsoft.DirectX.Matrix proj = new Microsoft.DirectX.Matrix();
-            proj.M11 = (float)_camera.ProjectionTransform[0, 0];
-            proj.M12 = (float)_camera.ProjectionTransform[0, 1];
-            proj.M13 = (float)_camera.ProjectionTransform[0, 2];
-            proj.M14 = (float)_camera.ProjectionTransform[0, 3];
-            proj.M21 = (float)_camera.ProjectionTransform[1, 0];
-            proj.M22 = (float)_camera.ProjectionTransform[1, 1];
-            proj.M23 = (float)_camera.ProjectionTransform[1, 2];
-            proj.M24 = (float)_camera.ProjectionTransform[1, 3];
-            proj.M31 = (float)_camera.ProjectionTransform[2, 0];
-            proj.M32 = (float)_camera.ProjectionTransform[2, 1];
-            proj.M33 = (float)_camera.ProjectionTransform[2, 2];
-            proj.M34 = (float)_camera.ProjectionTransform[2, 3];
-            proj.M41 = (float)_camera.ProjectionTransform[3, 0];
-            proj.M42 = (float)_camera.ProjectionTransform[3, 1];
-            proj.M43 = (float)_camera.ProjectionTransform[3, 2];
-            proj.M44 = (float)_camera.ProjectionTransform[3, 3];
+            proj.M11 = _camera.ProjectionTransform[0, 0];
+            proj.M12 = _camera.ProjectionTransform[0, 1];
+            proj.M13 = _camera.ProjectionTransform[0, 2];
+            proj.M14 = _camera.ProjectionTransform[0, 3];
+            proj.M21 = _camera.ProjectionTransform[1, 0];
+            proj.M22 = _camera.ProjectionTransform[1, 1];
+            proj.M23 = _camera.ProjectionTransform[1, 2];
+            proj.M24 = _camera.ProjectionTransform[1, 3];
+            proj.M31 = _camera.ProjectionTransform[2, 0];
+            proj.M32 = _camera.ProjectionTransform[2, 1];
+            proj.M33 = _camera.ProjectionTransform[2, 2];
+            proj.M34 = _camera.ProjectionTransform[2, 3];
+            proj.M41 = _camera.ProjectionTransform[3, 0];
+            proj.M42 = _camera.ProjectionTransform[3, 1];
+            proj.M43 = _camera.ProjectionTransform[3, 2];
+            proj.M44 = _camera.ProjectionTransform[3, 3];
             proj.Invert();
             float x = (float)_mX / (float)_w;
             float y = (float)_mY / (float)_h;
@@ -56,7 +56,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering {
             v.Transform(proj);
             view.Invert();
             v.Transform(view);
-            _sLine = new Vector3D((double)v.X, (double)v.Y, (double)v.Z);
+            _sLine = new Vector3D(v.X, v.Y, v.Z);
         }        
         public void OnKeyUp(KeyEventArgs e) {
             if (KeyUp != null) { KeyUp(this, e); }

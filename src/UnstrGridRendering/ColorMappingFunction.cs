@@ -50,8 +50,8 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 		{
 			value *= 255.0f;
 
-			value = (float)Math.Min(255.0f, value);
-			value = (float)Math.Max(0.0f, value);
+			value = Math.Min(255.0f, value);
+			value = Math.Max(0.0f, value);
 
 			ColorRGBA color = new ColorRGBA();
 
@@ -68,8 +68,8 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 		{
 			value *= 255.0f;
 
-			value = (float)Math.Min(255.0f, value);
-			value = (float)Math.Max(0.0f, value);
+			value = Math.Min(255.0f, value);
+			value = Math.Max(0.0f, value);
 
 			ColorRGBA color = new ColorRGBA();
 

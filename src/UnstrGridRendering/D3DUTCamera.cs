@@ -116,22 +116,22 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 		private void updateProjectionMatrix()
 		{
 			projectionMatrix = new d3dut.Matrix();
-			projectionMatrix.M11 = (float)camera.ProjectionTransform[0, 0];
-			projectionMatrix.M12 = (float)camera.ProjectionTransform[0, 1];
-			projectionMatrix.M13 = (float)camera.ProjectionTransform[0, 2];
-			projectionMatrix.M14 = (float)camera.ProjectionTransform[0, 3];
-			projectionMatrix.M21 = (float)camera.ProjectionTransform[1, 0];
-			projectionMatrix.M22 = (float)camera.ProjectionTransform[1, 1];
-			projectionMatrix.M23 = (float)camera.ProjectionTransform[1, 2];
-			projectionMatrix.M24 = (float)camera.ProjectionTransform[1, 3];
-			projectionMatrix.M31 = (float)camera.ProjectionTransform[2, 0];
-			projectionMatrix.M32 = (float)camera.ProjectionTransform[2, 1];
-			projectionMatrix.M33 = (float)camera.ProjectionTransform[2, 2];
-			projectionMatrix.M34 = (float)camera.ProjectionTransform[2, 3];
-			projectionMatrix.M41 = (float)camera.ProjectionTransform[3, 0];
-			projectionMatrix.M42 = (float)camera.ProjectionTransform[3, 1];
-			projectionMatrix.M43 = (float)camera.ProjectionTransform[3, 2];
-			projectionMatrix.M44 = (float)camera.ProjectionTransform[3, 3];
+			projectionMatrix.M11 = camera.ProjectionTransform[0, 0];
+			projectionMatrix.M12 = camera.ProjectionTransform[0, 1];
+			projectionMatrix.M13 = camera.ProjectionTransform[0, 2];
+			projectionMatrix.M14 = camera.ProjectionTransform[0, 3];
+			projectionMatrix.M21 = camera.ProjectionTransform[1, 0];
+			projectionMatrix.M22 = camera.ProjectionTransform[1, 1];
+			projectionMatrix.M23 = camera.ProjectionTransform[1, 2];
+			projectionMatrix.M24 = camera.ProjectionTransform[1, 3];
+			projectionMatrix.M31 = camera.ProjectionTransform[2, 0];
+			projectionMatrix.M32 = camera.ProjectionTransform[2, 1];
+			projectionMatrix.M33 = camera.ProjectionTransform[2, 2];
+			projectionMatrix.M34 = camera.ProjectionTransform[2, 3];
+			projectionMatrix.M41 = camera.ProjectionTransform[3, 0];
+			projectionMatrix.M42 = camera.ProjectionTransform[3, 1];
+			projectionMatrix.M43 = camera.ProjectionTransform[3, 2];
+			projectionMatrix.M44 = camera.ProjectionTransform[3, 3];
 		}
 		private void updateViewMatrix()
 		{

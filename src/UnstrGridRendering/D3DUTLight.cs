@@ -128,9 +128,9 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 			d3dut.CustomVertex.PositionColored[] vertices = new d3dut.CustomVertex.PositionColored[2];
 			int index = 0;
 			// position of source
-			vertices[index++] = new d3dut.CustomVertex.PositionColored((float)position.X, (float)position.Y, (float)position.Z, diffuse.ToArgb());
+			vertices[index++] = new d3dut.CustomVertex.PositionColored(position.X, position.Y, position.Z, diffuse.ToArgb());
 			// infinity direction
-			vertices[index++] = new d3dut.CustomVertex.PositionColored((float)position.X + direction.X, (float)position.Y + direction.Y, (float)position.Z + direction.Z, ambient.ToArgb());
+			vertices[index++] = new d3dut.CustomVertex.PositionColored(position.X + direction.X, position.Y + direction.Y, position.Z + direction.Z, ambient.ToArgb());
 
 			vertexBuffer.SetData(vertices, 0, d3dut.LockFlags.None);
 		}

@@ -24,25 +24,25 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
                 {
                     d3dutMaterial = new Jaldefen.Graphics.D3DUT.Material();
                     d3dutMaterial.Ambient = Jaldefen.Graphics.D3DUT.Color.FromArgb(
-                        (int)material.Ambient.Alpha,
-                        (int)material.Ambient.Red,
-                        (int)material.Ambient.Green,
-                        (int)material.Ambient.Blue);
+                        material.Ambient.Alpha,
+                        material.Ambient.Red,
+                        material.Ambient.Green,
+                        material.Ambient.Blue);
                     d3dutMaterial.Diffuse = Jaldefen.Graphics.D3DUT.Color.FromArgb(
-                        (int)material.Diffuse.Alpha,
-                        (int)material.Diffuse.Red,
-                        (int)material.Diffuse.Green,
-                        (int)material.Diffuse.Blue);
+                        material.Diffuse.Alpha,
+                        material.Diffuse.Red,
+                        material.Diffuse.Green,
+                        material.Diffuse.Blue);
                     d3dutMaterial.Emissive = Jaldefen.Graphics.D3DUT.Color.FromArgb(
-                        (int)material.Emissive.Alpha,
-                        (int)material.Emissive.Red,
-                        (int)material.Emissive.Green,
-                        (int)material.Emissive.Blue);
+                        material.Emissive.Alpha,
+                        material.Emissive.Red,
+                        material.Emissive.Green,
+                        material.Emissive.Blue);
                     d3dutMaterial.Specular = Jaldefen.Graphics.D3DUT.Color.FromArgb(
-                        (int)material.Specular.Alpha,
-                        (int)material.Specular.Red,
-                        (int)material.Specular.Green,
-                        (int)material.Specular.Blue);
+                        material.Specular.Alpha,
+                        material.Specular.Red,
+                        material.Specular.Green,
+                        material.Specular.Blue);
                     d3dutMaterial.SpecularSharpness = material.SpecularSharpness;
 
                     lmtMaterial = material.ModificationTime;

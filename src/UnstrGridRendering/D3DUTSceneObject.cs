@@ -51,7 +51,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             // Apply all transformation from SceneObject
             if (sceneObject.UnstructuredGrid.Transform is Transform3D)
             {
-                transform3DToMatrix((Transform3D)sceneObject.UnstructuredGrid.Transform);
+                transform3DToMatrix(sceneObject.UnstructuredGrid.Transform);
                 device.Transform.World = transformMatrix;
             }
 

@@ -249,11 +249,11 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
             // Position
             position = new Fennonia.Numerics.Vector3D(
-                (double)0.0f, (double)0.0f, (double)0.0f);
+                0.0f, 0.0f, 0.0f);
 
             // Direction
             direction = new Fennonia.Numerics.Vector3D(
-                (double)0.0f, (double)(-1.0f), (double)0.0f);
+                0.0f, -1.0f, 0.0f);
 
             // Falloff
             falloff = 1.0f;

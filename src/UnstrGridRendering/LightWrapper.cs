@@ -91,10 +91,10 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             CustomVertex.PositionColored[] data = new CustomVertex.PositionColored[2];
             int i = 0;
             data[i++] = new CustomVertex.PositionColored(
-                (float)position.X, (float)position.Y, (float)position.Z, diffuse.ToArgb());
+                position.X, position.Y, position.Z, diffuse.ToArgb());
             data[i++] = new CustomVertex.PositionColored(
-                (float)position.X + direction.X, (float)position.Y + direction.Y,
-                (float)position.Z + direction.Z, ambient.ToArgb());
+                position.X + direction.X, position.Y + direction.Y,
+                position.Z + direction.Z, ambient.ToArgb());
             vertexBuffer.SetData(data, 0, LockFlags.None);
         }
         #endregion

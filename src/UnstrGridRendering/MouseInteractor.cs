@@ -192,7 +192,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             }
             if (showOutVector)
             {
-                Vector3D temp = new Vector3D((double)x, (double)y, mouseButtons);
+                Vector3D temp = new Vector3D(x, y, mouseButtons);
                 if (temp == vector)
                     SetOutput("outVector", vector, true);
                 else

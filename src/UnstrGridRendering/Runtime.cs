@@ -205,13 +205,13 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 			_device.CheckCooperativeLevel(out coopLevelRes);
 
 			// Device lost - Device was lost and can't be reseted at the moment
-			if ((System.UInt32)coopLevelRes == (System.UInt32)0x88760868)
+			if ((System.UInt32)coopLevelRes == 0x88760868)
 			{
 				_deviceLost = true;
 				System.Threading.Thread.Sleep(100);
 			}
 			// Device not reset - Device lost but is now in a state where it can be reset
-			else if ((uint)coopLevelRes == (uint)0x88760869)
+			else if ((uint)coopLevelRes == 0x88760869)
 			{
 				_deviceLost = false;
 				_deviceNotReset = true;

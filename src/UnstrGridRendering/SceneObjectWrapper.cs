@@ -83,7 +83,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
          {
             if (sceneObject.UnstructuredGrid.Transform is Transform3D)
             {
-               transform3DToMatrix((Transform3D)sceneObject.UnstructuredGrid.Transform);
+               transform3DToMatrix(sceneObject.UnstructuredGrid.Transform);
                device.Transform.World = transformMatrix;
             }
 
@@ -112,22 +112,22 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
       private void transform3DToMatrix(Transform3D transform)
       {
-         transformMatrix.M11 = (float)transform[0, 0];
-         transformMatrix.M12 = (float)transform[1, 0];
-         transformMatrix.M13 = (float)transform[2, 0];
-         transformMatrix.M14 = (float)transform[3, 0];
-         transformMatrix.M21 = (float)transform[0, 1];
-         transformMatrix.M22 = (float)transform[1, 1];
-         transformMatrix.M23 = (float)transform[2, 1];
-         transformMatrix.M24 = (float)transform[3, 1];
-         transformMatrix.M31 = (float)transform[0, 2];
-         transformMatrix.M32 = (float)transform[1, 2];
-         transformMatrix.M33 = (float)transform[2, 2];
-         transformMatrix.M34 = (float)transform[3, 2];
-         transformMatrix.M41 = (float)transform[0, 3];
-         transformMatrix.M42 = (float)transform[1, 3];
-         transformMatrix.M43 = (float)transform[2, 3];
-         transformMatrix.M44 = (float)transform[3, 3];
+         transformMatrix.M11 = transform[0, 0];
+         transformMatrix.M12 = transform[1, 0];
+         transformMatrix.M13 = transform[2, 0];
+         transformMatrix.M14 = transform[3, 0];
+         transformMatrix.M21 = transform[0, 1];
+         transformMatrix.M22 = transform[1, 1];
+         transformMatrix.M23 = transform[2, 1];
+         transformMatrix.M24 = transform[3, 1];
+         transformMatrix.M31 = transform[0, 2];
+         transformMatrix.M32 = transform[1, 2];
+         transformMatrix.M33 = transform[2, 2];
+         transformMatrix.M34 = transform[3, 2];
+         transformMatrix.M41 = transform[0, 3];
+         transformMatrix.M42 = transform[1, 3];
+         transformMatrix.M43 = transform[2, 3];
+         transformMatrix.M44 = transform[3, 3];
       }
 
       /// <summary>

@@ -83,7 +83,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 			}
 			set
 			{
-				rendererParameters.BackgroundColor = Color.FromArgb((int)value.Alpha, (int)value.Red, (int)value.Green, (int)value.Blue);
+				rendererParameters.BackgroundColor = Color.FromArgb(value.Alpha, value.Red, value.Green, value.Blue);
 			}
 		}
 
