@@ -66,7 +66,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
                     for (int i = 0; i < indexBuffer.Length; i++)
                     {
                         device.Indices = indexBuffer[i];
-                        if (vertexBuffer.Count < 65535)
+                        if (vertexBuffer.Count < ushort.MaxValue)
                             device.DrawIndexedPrimitives(primitiveType, 0, 0, vertexBuffer.Count, 0, indexBuffer[i].SizeInBytes / 2 - 2);
                         else
                             device.DrawIndexedPrimitives(primitiveType, 0, 0, vertexBuffer.Count, 0, indexBuffer[i].SizeInBytes / 4 - 2);
@@ -77,7 +77,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
                     for (int i = 0; i < indexBuffer.Length; i++)
                     {
                         device.Indices = indexBuffer[i];
-                        if (vertexBuffer.Count < 65535)
+                        if (vertexBuffer.Count < ushort.MaxValue)
                             device.DrawIndexedPrimitives(primitiveType, 0, 0, vertexBuffer.Count, 0, indexBuffer[i].SizeInBytes / 2 - 2);
                         else
                             device.DrawIndexedPrimitives(primitiveType, 0, 0, vertexBuffer.Count, 0, indexBuffer[i].SizeInBytes / 4 - 2);
@@ -99,7 +99,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
                     for (int i = 0; i < indexBuffer.Length; i++)
                     {
                         device.Indices = indexBuffer[i];
-                        if (vertexBuffer.Count < 65535)
+                        if (vertexBuffer.Count < ushort.MaxValue)
                             device.DrawIndexedPrimitives(primitiveType, 0, 0, vertexBuffer.Count, 0, indexBuffer[i].SizeInBytes / 2 - 1);
                         else
                             device.DrawIndexedPrimitives(primitiveType, 0, 0, vertexBuffer.Count, 0, indexBuffer[i].SizeInBytes / 4 - 1);
@@ -109,7 +109,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
                     for (int i = 0; i < indexBuffer.Length; i++)
                     {
                         device.Indices = indexBuffer[i];
-                        if (vertexBuffer.Count < 65535)
+                        if (vertexBuffer.Count < ushort.MaxValue)
                             device.DrawIndexedPrimitives(primitiveType, 0, 0, vertexBuffer.Count, 0, indexBuffer[i].SizeInBytes / 2 - 1);
                         else
                             device.DrawIndexedPrimitives(primitiveType, 0, 0, vertexBuffer.Count, 0, indexBuffer[i].SizeInBytes / 4 - 1);
@@ -166,7 +166,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
                 {
                     PolyLine polyLine = slice.GetPolyLine(j);
                     // USHORT
-                    if (vertexBuffer.Count < 65535)
+                    if (vertexBuffer.Count < ushort.MaxValue)
                     {
                         ushort[] indices = new ushort[polyLine.PointCount];
                         for (int k = 0; k < polyLine.PointCount; k++)
@@ -201,7 +201,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             {
                 PolyLine line = (PolyLine)cells[i];
                 // USHORT
-                if (vertexBuffer.Count < 65535)
+                if (vertexBuffer.Count < ushort.MaxValue)
                 {
                     ushort[] indices = new ushort[line.PointCount];
                     for (int j = 0; j < line.PointCount; j++)
@@ -227,7 +227,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             indexBuffer = new IndexBuffer[1];
 
             // USHORT
-            if (vertexBuffer.Count < 65535)
+            if (vertexBuffer.Count < ushort.MaxValue)
             {
                 indexBuffer[0] = new IndexBuffer(typeof(ushort), 2 * cells.Count, device, Usage.WriteOnly, Pool.Managed);
                 ushort[] indices = new ushort[2 * cells.Count];
@@ -264,7 +264,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             {
                 Tetrahedron tetra = (Tetrahedron)cells[i];
                 // USHORT
-                if (vertexBuffer.Count < 65535)
+                if (vertexBuffer.Count < ushort.MaxValue)
                 {
                     indexBuffer[i] = new IndexBuffer(typeof(ushort), 6, device, Usage.WriteOnly, Pool.Managed);
                     ushort[] indices = new ushort[6];
@@ -301,7 +301,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             {
                 TriangleFan fan = (TriangleFan)cells[i];
                 // USHORT
-                if (vertexBuffer.Count < 65535)
+                if (vertexBuffer.Count < ushort.MaxValue)
                 {
                     indexBuffer[i] = new IndexBuffer(typeof(ushort), fan.PointCount, device, Usage.WriteOnly, Pool.Managed);
                     ushort[] indices = new ushort[fan.PointCount];
@@ -330,7 +330,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             {
                 TriangleStrip tstrip = (TriangleStrip)cells[i];
                 // USHORT
-                if (vertexBuffer.Count < 65535)
+                if (vertexBuffer.Count < ushort.MaxValue)
                 {
                     indexBuffer[i] = new IndexBuffer(typeof(ushort), tstrip.PointCount, device, Usage.WriteOnly, Pool.Managed);
                     ushort[] indices = new ushort[tstrip.PointCount];
@@ -356,7 +356,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             indexBuffer = new IndexBuffer[1];
 
             // USHORT
-            if (vertexBuffer.Count < 65535)
+            if (vertexBuffer.Count < ushort.MaxValue)
             {
                 indexBuffer[0] = new IndexBuffer(typeof(ushort), 3 * cells.Count, device, Usage.WriteOnly, Pool.Managed);
                 ushort[] indices = new ushort[3 * cells.Count];

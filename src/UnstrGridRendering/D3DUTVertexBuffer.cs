@@ -49,7 +49,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             count = sceneObject.UnstructuredGrid.Points.Count;
             this.unstructuredGrid = sceneObject.UnstructuredGrid;
 
-            if (count > 65535)
+            if (count > ushort.MaxValue)
                 Console.WriteLine("[!] Number of vertices (" + count + ") in VertexBuffer is greater than " + ushort.MaxValue + " what should cause problems with rendering on lowend and onboard graphics accelerators.");
 
             switch (sceneObject.PrefferedVertexAttributes)

@@ -54,7 +54,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 						for (int i = 0; i < indexBuffer.Length; i++)
 						{
 							device.Indices = indexBuffer[i];
-							if (vertexBuffer.Count < 65535)
+							if (vertexBuffer.Count < ushort.MaxValue)
 							{
 								device.DrawIndexedPrimitives(primitiveType, 0,
 									0, vertexBuffer.Count, 0,
@@ -73,7 +73,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 						for (int i = 0; i < indexBuffer.Length; i++)
 						{
 							device.Indices = indexBuffer[i];
-							if (vertexBuffer.Count < 65535)
+							if (vertexBuffer.Count < ushort.MaxValue)
 							{
 								device.DrawIndexedPrimitives(primitiveType, 0,
 									0, vertexBuffer.Count, 0,
@@ -107,7 +107,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 						for (int i = 0; i < indexBuffer.Length; i++)
 						{
 							device.Indices = indexBuffer[i];
-							if (vertexBuffer.Count < 65535)
+							if (vertexBuffer.Count < ushort.MaxValue)
 							{									
 								device.DrawIndexedPrimitives(primitiveType, 0,
 									0, vertexBuffer.Count, 0,
@@ -127,7 +127,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 						for (int i = 0; i < indexBuffer.Length; i++)
 						{
 							device.Indices = indexBuffer[i];
-							if (vertexBuffer.Count < 65535)
+							if (vertexBuffer.Count < ushort.MaxValue)
 							{									
 								device.DrawIndexedPrimitives(primitiveType, 0,
 									0, vertexBuffer.Count, 0,
@@ -209,7 +209,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
 					// vertex buffer has less than 65535 points, create an index
 					// buffer using ushort type (2 bytes) otherwise int (4 bytes)
-					if (vertexBuffer.Count < 65535)
+					if (vertexBuffer.Count < ushort.MaxValue)
 					{
 						ushort[] indices = new ushort[pl.PointCount];
 						for (int k = 0; k < pl.PointCount; k++)
@@ -259,7 +259,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
 				// vertex buffer has less than 65535 points, create an index
 				// buffer using ushort type (2 bytes) otherwise int (4 bytes)
-				if (vertexBuffer.Count < 65535)
+				if (vertexBuffer.Count < ushort.MaxValue)
 				{
 					ushort[] indices = new ushort[ln.PointCount];
 					for (int j = 0; j < ln.PointCount; j++)
@@ -299,7 +299,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 			
 			// vertex buffer has less than 65535 points, create an index
 			// buffer using ushort type (2 bytes) otherwise int (4 bytes)
-			if (vertexBuffer.Count < 65535)
+			if (vertexBuffer.Count < ushort.MaxValue)
 			{
 				indexBuffer[0] = new IndexBuffer(typeof(ushort),
 					2 * cells.Count,
@@ -344,7 +344,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
 				// vertex buffer has less than 65535 points, create an index
 				// buffer using ushort type (2 bytes) otherwise int (4 bytes)
-				if (vertexBuffer.Count < 65535)
+				if (vertexBuffer.Count < ushort.MaxValue)
 				{			
 					indexBuffer[i] = new IndexBuffer(typeof(ushort),
 						6,
@@ -393,7 +393,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
 				// vertex buffer has less than 65535 points, create an index
 				// buffer using ushort type (2 bytes) otherwise int (4 bytes)
-				if (vertexBuffer.Count < 65535)
+				if (vertexBuffer.Count < ushort.MaxValue)
 				{
 					indexBuffer[i] = new IndexBuffer(typeof(ushort),
 						pointCount,
@@ -434,7 +434,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
 				// vertex buffer has less than 65535 points, create an index
 				// buffer using ushort type (2 bytes) otherwise int (4 bytes)
-				if (vertexBuffer.Count < 65535)
+				if (vertexBuffer.Count < ushort.MaxValue)
 				{
 					indexBuffer[i] = new IndexBuffer(typeof(ushort),
 						ts.PointCount,
@@ -469,7 +469,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
 			// vertex buffer has less than 65535 points, create an index
 			// buffer using ushort type (2 bytes) otherwise int (4 bytes)
-			if (vertexBuffer.Count < 65535)
+			if (vertexBuffer.Count < ushort.MaxValue)
 			{
 				indexBuffer[0] = new IndexBuffer(typeof(ushort),
 					3 * cells.Count,
