@@ -10,7 +10,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
     public abstract class AdvancedRenderer : BaseRenderer
     {
         private Camera _camera;
-        private UniformDataArray _uda;
+        private UniformDataArray _legends;
         private bool _enablePicker;
 
 
@@ -45,11 +45,11 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             }
         }
 
-        public AdvancedRenderer(Camera camera, UniformDataArray uda, RendererParameters rendererParameters)
+        public AdvancedRenderer(Camera camera, UniformDataArray legends, RendererParameters rendererParameters)
             : base(rendererParameters)
         {
             _camera = camera;
-            _uda = uda;
+            _legends = legends;
             _enablePicker = rendererParameters.PickerEnabled;
 
             this.WindowCreated += new WindowCreatedEventHandler(AdvancedRenderer_WindowCreated);
@@ -118,7 +118,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         private void AdvancedRenderer_RenderingLoopStart()
         {      
             _lRenderer = new LegendRenderer(_runtime.Device);
-            _lRenderer.Composer.Add(_uda);
+            _lRenderer.Composer.Add(_legends);
         }
 
         private void AdvancedRenderer_RenderingLoopEnd()

@@ -36,8 +36,8 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         private int startY;
         private bool mouseCapture;
 
-        public Renderer(Scene scene,UniformDataArray uda, Camera camera, RendererParameters rendererParameters)
-            :base(camera,uda,rendererParameters)
+        public Renderer(Scene scene,UniformDataArray legends, Camera camera, RendererParameters rendererParameters)
+            :base(camera,legends,rendererParameters)
         {
             this.mouseCapture = false;
             this.cameraDistance = 1.0f;

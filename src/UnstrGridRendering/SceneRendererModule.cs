@@ -297,12 +297,12 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             frameIn = false;
             showLegend = false;
 
-            this.ModuleExecutionAborted += new ModuleExecutionAbortedEventHandler(SceneRenderer_ModuleExecutionAborted);
-             this.PortConnected += new PortConnectedEventHandler(SceneRenderer_PortConnecting);
-            this.PortDisconnected += new PortDisconnectedEventHandler(SceneRenderer_PortDisconnecting);
+            this.ModuleExecutionAborted += new ModuleExecutionAbortedEventHandler(SceneRendererModule_ModuleExecutionAborted);
+             this.PortConnected += new PortConnectedEventHandler(SceneRendererModule_PortConnected);
+            this.PortDisconnected += new PortDisconnectedEventHandler(SceneRendererModule_PortDisconnected);
          }
 
-        private void SceneRenderer_PortDisconnecting(object source, OutPort portFrom, InPort portTo)
+        private void SceneRendererModule_PortDisconnected(object source, OutPort portFrom, InPort portTo)
         {
             if (portTo.Name == "frameNumber")
             {
@@ -315,7 +315,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             
         }
 
-        private void SceneRenderer_PortConnecting(object source, OutPort portFrom, InPort portTo)
+        private void SceneRendererModule_PortConnected(object source, OutPort portFrom, InPort portTo)
         {
             if (portTo.Name == "frameNumber")
             {
@@ -328,7 +328,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         }
 
 
-        private void SceneRenderer_ModuleExecutionAborted(object source, bool abortImmediately)
+        private void SceneRendererModule_ModuleExecutionAborted(object source, bool abortImmediately)
         {
             if (this.renderer != null)
             {

@@ -43,8 +43,8 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         private SwapChain[] swapChain;
         private Surface[] backBufferSurface;
 
-        public StereoWallRenderer(Scene scene, UniformDataArray uda, Camera camera,RendererParameters rendererParameters)
-            : base(camera, uda, rendererParameters)
+        public StereoWallRenderer(Scene scene, UniformDataArray legends, Camera camera,RendererParameters rendererParameters)
+            : base(camera, legends, rendererParameters)
         {
             CheckScreens();
             infoStr = INFO_BASE + (_rParams.UseInternalVirtualTrackball ? INFO_ADVANCE : string.Empty);

@@ -13,7 +13,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 	[Jaldefen.Fennonia.Core.PortInfo("ColorFunction", "module which encapsulates color mapping function")]
 	class VolumeCutter : Jaldefen.Fennonia.Core.Module
 	{
-		int zLocation;
+		int cutLocation;
 		int size;
 		int sizeX;
 		int sizeY;
@@ -97,7 +97,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
 			exterColorFce = false;
 
-			zLocation = 5;
+			cutLocation = 5;
 			axis = AxisEnum.Z;
 			moveUp = Keys.Up;
 			moveDown = Keys.Down;
@@ -126,7 +126,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 				data = VolumeLoad();
 				InitUNSTRGrid();
 
-				texture = new TextureVolCut(sizeX, sizeY, sizeZ, data, zLocation, axis);
+				texture = new TextureVolCut(sizeX, sizeY, sizeZ, data, cutLocation, axis);
 
 				if(exterColorFce)
 				{
@@ -170,9 +170,9 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 			if (texture == null) return;
 			if (e.KeyCode == moveUp)
 			{
-				if (zLocation < size - 2)
+				if (cutLocation < size - 2)
 				{
-					zLocation++;
+					cutLocation++;
 					ReloadData();
 					change = true;
 				}
@@ -180,9 +180,9 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
 			if (e.KeyCode == moveDown)
 			{
-				if (zLocation > 1)
+				if (cutLocation > 1)
 				{
-					zLocation--;
+					cutLocation--;
 					change = true;
 					ReloadData();
 				}
@@ -195,7 +195,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 			UniformDataArray vertices = new UniformDataArray(typeof(Jaldefen.Fennonia.Visualization.Point3D), 6);
 			UniformDataArray texCoords = new UniformDataArray(typeof(Jaldefen.Fennonia.Visualization.TextureCoord), 6);
 
-			float v = 2*((float)zLocation / (float)size) -1 ;
+			float v = 2*((float)cutLocation / (float)size) -1 ;
 
 			if (axis == AxisEnum.X)
 			{
@@ -245,7 +245,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 
 		void ReloadData()
 		{
-			texture.UpdateData(data, zLocation, axis);
+			texture.UpdateData(data, cutLocation, axis);
 			InitUNSTRGrid();
 			SetOutput("quad", mesh, false);
 		}
@@ -290,7 +290,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 					break;
 			}
 
-			zLocation = size /  2;
+			cutLocation = size /  2;
 
 			return res;
 		}

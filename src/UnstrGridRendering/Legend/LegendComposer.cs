@@ -42,12 +42,12 @@ namespace Jaldefen.Fennonia.UnstrGridRendering.Legend
             Insert(bLegend);
         }
 
-        public void Add(UniformDataArray uda)
+        public void Add(UniformDataArray legends)
         {
-            if (uda != null)
+            if (legends != null)
             {
 
-                foreach (BaseLegend bl in uda)
+                foreach (BaseLegend bl in legends)
                 {
                     Insert(bl);
                 }
