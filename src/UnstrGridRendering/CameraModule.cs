@@ -281,11 +281,11 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             //Set to output.
             if (dataChanged)
             {
-                SetOutput("outCamera", (IDataObject)camera, false);
+                SetOutput("outCamera", camera, false);
                 dataChanged = false;
             }
             else
-                SetOutput("outCamera", (IDataObject)camera, true);
+                SetOutput("outCamera", camera, true);
         }
 
         /// <summary>
