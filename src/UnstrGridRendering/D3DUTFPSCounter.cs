@@ -10,7 +10,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 	public class D3DUTFPSCounter
 	{
 		private int lastTickCount;
-		private int fpsTmp;
+		private int frameCount;
 		private int fps;
 
 		/// <summary>
@@ -28,7 +28,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 		{
 			this.lastTickCount = Environment.TickCount;
 			this.fps = 0;
-			this.fpsTmp = 0;
+			this.frameCount = 0;
 		}
 
 		/// <summary>
@@ -36,12 +36,12 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 		/// </summary>
 		public void Update()
 		{
-			fpsTmp++;
+			frameCount++;
 			if(Environment.TickCount - lastTickCount > 1000)
 			{
 				lastTickCount = Environment.TickCount;
-				fps = fpsTmp;
-				fpsTmp = 0;
+				fps = frameCount;
+				frameCount = 0;
 			}
 		}
 

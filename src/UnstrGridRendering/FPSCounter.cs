@@ -11,7 +11,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
       /// <summary>
       /// Frame count in current second.
       /// </summary>
-      private int fpsTmp;
+      private int frameCount;
       /// <summary>
       /// Frame count of the last full second step.
       /// </summary>
@@ -29,7 +29,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
       {
          lastTickCount = Environment.TickCount;
          fps = 0;
-         fpsTmp = 0;
+         frameCount = 0;
       }
 
       /// <summary>
@@ -38,13 +38,13 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
       public void Update()
       {
          // Add frame in current second.
-         fpsTmp++;
+         frameCount++;
          if (Environment.TickCount - lastTickCount > 1000)
          {
             // Sets start of new second and reset count value.
             lastTickCount = Environment.TickCount;
-            fps = fpsTmp;
-            fpsTmp = 0;
+            fps = frameCount;
+            frameCount = 0;
          }
       }
 
