@@ -1,7 +1,6 @@
 using System;
 using Jaldefen.Fennonia.Numerics;
 using d3dut = Jaldefen.Graphics.D3DUT;
-using lights = Jaldefen.Fennonia.UnstrGridRendering;
 
 namespace Jaldefen.Fennonia.UnstrGridRendering
 {
@@ -20,7 +19,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 		private d3dut.Vector3 position;
 		private d3dut.Vector3 direction;
 
-		private lights.Light light;
+		private Light light;
 		private long lmtLight;
 		private d3dut.VertexBuffer vertexBuffer;
 		private d3dut.Device device;
@@ -46,7 +45,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 		/// </summary>
 		/// <param name="device">The device currently used for rendering.</param>
 		/// <param name="light">Light with properties (color etc.).</param>
-		public void Update(d3dut.Device device, lights.Light light)
+		public void Update(d3dut.Device device, Light light)
 		{
 			if (lmtLight != light.ModificationTime)
 			{
