@@ -43,7 +43,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             this.mouseY = 0;
             this.traverseCoefficient = 1.0f;
 
-            projectionMatrix = Matrix.PerspectiveFovLH((float)(Math.PI / 4), (float)((float)wndSize.Width / (float)wndSize.Height), 0.1f, 100.0f);
+            projectionMatrix = Matrix.PerspectiveFovLH((float)(Math.PI / 4), (float)wndSize.Width / (float)wndSize.Height, 0.1f, 100.0f);
         }
 
         public void Update(Size wndSize)
@@ -88,7 +88,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
                         break;
                     case ProjectionType.Perspective:
                         {
-                            device.Transform.Projection = Matrix.PerspectiveFovLH((float)(camera.Fov), (float)wndSize.Width / (float)wndSize.Height, camera.ZNearPlane, camera.ZFarPlane);
+                            device.Transform.Projection = Matrix.PerspectiveFovLH(camera.Fov, (float)wndSize.Width / (float)wndSize.Height, camera.ZNearPlane, camera.ZFarPlane);
                         }
                         break;
                     case ProjectionType.User:
@@ -106,22 +106,22 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
         private void updateProjectionMatrix()
         {
             projectionMatrix = new Matrix();
-            projectionMatrix.M11 = (float)camera.ProjectionTransform[0, 0];
-            projectionMatrix.M12 = (float)camera.ProjectionTransform[0, 1];
-            projectionMatrix.M13 = (float)camera.ProjectionTransform[0, 2];
-            projectionMatrix.M14 = (float)camera.ProjectionTransform[0, 3];
-            projectionMatrix.M21 = (float)camera.ProjectionTransform[1, 0];
-            projectionMatrix.M22 = (float)camera.ProjectionTransform[1, 1];
-            projectionMatrix.M23 = (float)camera.ProjectionTransform[1, 2];
-            projectionMatrix.M24 = (float)camera.ProjectionTransform[1, 3];
-            projectionMatrix.M31 = (float)camera.ProjectionTransform[2, 0];
-            projectionMatrix.M32 = (float)camera.ProjectionTransform[2, 1];
-            projectionMatrix.M33 = (float)camera.ProjectionTransform[2, 2];
-            projectionMatrix.M34 = (float)camera.ProjectionTransform[2, 3];
-            projectionMatrix.M41 = (float)camera.ProjectionTransform[3, 0];
-            projectionMatrix.M42 = (float)camera.ProjectionTransform[3, 1];
-            projectionMatrix.M43 = (float)camera.ProjectionTransform[3, 2];
-            projectionMatrix.M44 = (float)camera.ProjectionTransform[3, 3];
+            projectionMatrix.M11 = camera.ProjectionTransform[0, 0];
+            projectionMatrix.M12 = camera.ProjectionTransform[0, 1];
+            projectionMatrix.M13 = camera.ProjectionTransform[0, 2];
+            projectionMatrix.M14 = camera.ProjectionTransform[0, 3];
+            projectionMatrix.M21 = camera.ProjectionTransform[1, 0];
+            projectionMatrix.M22 = camera.ProjectionTransform[1, 1];
+            projectionMatrix.M23 = camera.ProjectionTransform[1, 2];
+            projectionMatrix.M24 = camera.ProjectionTransform[1, 3];
+            projectionMatrix.M31 = camera.ProjectionTransform[2, 0];
+            projectionMatrix.M32 = camera.ProjectionTransform[2, 1];
+            projectionMatrix.M33 = camera.ProjectionTransform[2, 2];
+            projectionMatrix.M34 = camera.ProjectionTransform[2, 3];
+            projectionMatrix.M41 = camera.ProjectionTransform[3, 0];
+            projectionMatrix.M42 = camera.ProjectionTransform[3, 1];
+            projectionMatrix.M43 = camera.ProjectionTransform[3, 2];
+            projectionMatrix.M44 = camera.ProjectionTransform[3, 3];
         }
 
         private void updateViewMatrix()
@@ -140,37 +140,37 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
             }
             else
             {
-                float pL; //Pitch
-                float yL; //Yaw
+                float pitch;
+                float yaw;
 
-                pL = (float)((mouseY * Math.PI) / 180);
-                yL = (float)((mouseX * Math.PI) / 180);
+                pitch = (float)((mouseY * Math.PI) / 180);
+                yaw = (float)((mouseX * Math.PI) / 180);
 
-                while (pL > 2 * Math.PI)
-                    pL -= (float)(2 * Math.PI);
-                while (pL < 0)
-                    pL += (float)(2 * Math.PI);
-                while (yL > 2 * Math.PI)
-                    yL -= (float)(2 * Math.PI);
-                while (yL < 0)
-                    yL += (float)(2 * Math.PI);
+                while (pitch > 2 * Math.PI)
+                    pitch -= (float)(2 * Math.PI);
+                while (pitch < 0)
+                    pitch += (float)(2 * Math.PI);
+                while (yaw > 2 * Math.PI)
+                    yaw -= (float)(2 * Math.PI);
+                while (yaw < 0)
+                    yaw += (float)(2 * Math.PI);
 
                 Vector3 positionL = new Vector3(0, 0, 0);
                 Vector3 newLookAt= new Vector3(0, 0, 0);
                 Vector3 relativeUp= new Vector3(0,0,0);
-                positionL.X = (float)(Math.Sin(yL) * Math.Cos(pL));
-                positionL.Z = (float)((-Math.Cos(yL)) * Math.Cos(pL));
-                positionL.Y = (float)(Math.Sin(pL));
+                positionL.X = (float)(Math.Sin(yaw) * Math.Cos(pitch));
+                positionL.Z = (float)((-Math.Cos(yaw)) * Math.Cos(pitch));
+                positionL.Y = (float)(Math.Sin(pitch));
 
-                relativeUp.X = (float)(Math.Sin(yL) * Math.Cos(pL + 0.2f)) - positionL.X;
-                relativeUp.Z = (float)((-Math.Cos(yL)) * Math.Cos(pL + 0.2f)) - positionL.Z;
-                relativeUp.Y = (float)(Math.Sin(pL + 0.2f)) - positionL.Y;
+                relativeUp.X = (float)(Math.Sin(yaw) * Math.Cos(pitch + 0.2f)) - positionL.X;
+                relativeUp.Z = (float)((-Math.Cos(yaw)) * Math.Cos(pitch + 0.2f)) - positionL.Z;
+                relativeUp.Y = (float)(Math.Sin(pitch + 0.2f)) - positionL.Y;
 
                 viewMatrix = Matrix.Translation(-target.X, -target.Y, -target.Z);
                 if (camera.ProjectionType == ProjectionType.Orthogonal)
                     viewMatrix *=  Matrix.LookAtLH(positionL, newLookAt, relativeUp);
                 else
-                    viewMatrix *= Matrix.LookAtLH((float)traverse * positionL, newLookAt, relativeUp);
+                    viewMatrix *= Matrix.LookAtLH(traverse * positionL, newLookAt, relativeUp);
             }
 
         }

@@ -116,22 +116,22 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 		private void updateProjectionMatrix()
 		{
 			projectionMatrix = new d3dut.Matrix();
-			projectionMatrix.M11 = (float)camera.ProjectionTransform[0, 0];
-			projectionMatrix.M12 = (float)camera.ProjectionTransform[0, 1];
-			projectionMatrix.M13 = (float)camera.ProjectionTransform[0, 2];
-			projectionMatrix.M14 = (float)camera.ProjectionTransform[0, 3];
-			projectionMatrix.M21 = (float)camera.ProjectionTransform[1, 0];
-			projectionMatrix.M22 = (float)camera.ProjectionTransform[1, 1];
-			projectionMatrix.M23 = (float)camera.ProjectionTransform[1, 2];
-			projectionMatrix.M24 = (float)camera.ProjectionTransform[1, 3];
-			projectionMatrix.M31 = (float)camera.ProjectionTransform[2, 0];
-			projectionMatrix.M32 = (float)camera.ProjectionTransform[2, 1];
-			projectionMatrix.M33 = (float)camera.ProjectionTransform[2, 2];
-			projectionMatrix.M34 = (float)camera.ProjectionTransform[2, 3];
-			projectionMatrix.M41 = (float)camera.ProjectionTransform[3, 0];
-			projectionMatrix.M42 = (float)camera.ProjectionTransform[3, 1];
-			projectionMatrix.M43 = (float)camera.ProjectionTransform[3, 2];
-			projectionMatrix.M44 = (float)camera.ProjectionTransform[3, 3];
+			projectionMatrix.M11 = camera.ProjectionTransform[0, 0];
+			projectionMatrix.M12 = camera.ProjectionTransform[0, 1];
+			projectionMatrix.M13 = camera.ProjectionTransform[0, 2];
+			projectionMatrix.M14 = camera.ProjectionTransform[0, 3];
+			projectionMatrix.M21 = camera.ProjectionTransform[1, 0];
+			projectionMatrix.M22 = camera.ProjectionTransform[1, 1];
+			projectionMatrix.M23 = camera.ProjectionTransform[1, 2];
+			projectionMatrix.M24 = camera.ProjectionTransform[1, 3];
+			projectionMatrix.M31 = camera.ProjectionTransform[2, 0];
+			projectionMatrix.M32 = camera.ProjectionTransform[2, 1];
+			projectionMatrix.M33 = camera.ProjectionTransform[2, 2];
+			projectionMatrix.M34 = camera.ProjectionTransform[2, 3];
+			projectionMatrix.M41 = camera.ProjectionTransform[3, 0];
+			projectionMatrix.M42 = camera.ProjectionTransform[3, 1];
+			projectionMatrix.M43 = camera.ProjectionTransform[3, 2];
+			projectionMatrix.M44 = camera.ProjectionTransform[3, 3];
 		}
 		private void updateViewMatrix()
 		{
@@ -146,22 +146,22 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 			{
 				d3dut.Vector3 direction;
 				d3dut.Vector3 upVector;
-				float azimuth = mouseY * (float)Math.PI / 180;
-				float inclination = mouseX * (float)Math.PI / 180;
+				float pitch = mouseY * (float)Math.PI / 180;
+				float yaw = mouseX * (float)Math.PI / 180;
 
 				// normalize angles to 0..2pi
-				while (azimuth > Math.PI * 2.0) azimuth-=(float)(Math.PI * 2.0);
-                while (azimuth < 0.0) azimuth += (float)(Math.PI * 2.0);
-                while (inclination > Math.PI * 2.0) inclination -= (float)(Math.PI * 2.0);
-                while (inclination < 0.0) inclination += (float)(Math.PI * 2.0);
+				while (pitch > Math.PI * 2.0) pitch-=(float)(Math.PI * 2.0);
+                while (pitch < 0.0) pitch += (float)(Math.PI * 2.0);
+                while (yaw > Math.PI * 2.0) yaw -= (float)(Math.PI * 2.0);
+                while (yaw < 0.0) yaw += (float)(Math.PI * 2.0);
 
-				direction.X = (float)Math.Sin(inclination) * (float)Math.Cos(azimuth);
-				direction.Z = (float)(-Math.Cos(inclination)) * (float)Math.Cos(azimuth);
-				direction.Y = (float)Math.Sin(azimuth);
+				direction.X = (float)Math.Sin(yaw) * (float)Math.Cos(pitch);
+				direction.Z = (float)(-Math.Cos(yaw)) * (float)Math.Cos(pitch);
+				direction.Y = (float)Math.Sin(pitch);
 				
-				upVector.X = (float)Math.Sin(inclination) * (float)Math.Cos(azimuth + 0.2f) - direction.X;
-				upVector.Z = (float)(-Math.Cos(inclination)) * (float)Math.Cos(azimuth + 0.2f) - direction.Z;
-				upVector.Y = (float)(Math.Sin(azimuth + 0.2f) - direction.Y);
+				upVector.X = (float)Math.Sin(yaw) * (float)Math.Cos(pitch + 0.2f) - direction.X;
+				upVector.Z = (float)(-Math.Cos(yaw)) * (float)Math.Cos(pitch + 0.2f) - direction.Z;
+				upVector.Y = (float)(Math.Sin(pitch + 0.2f) - direction.Y);
 
 				viewMatrix = d3dut.Matrix.Translation(-target.X, -target.Y, -target.Z);
 				if (camera.ProjectionType == ProjectionType.Orthogonal)

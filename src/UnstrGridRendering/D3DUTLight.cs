@@ -1,7 +1,6 @@
 using System;
 using Jaldefen.Fennonia.Numerics;
 using d3dut = Jaldefen.Graphics.D3DUT;
-using lights = Jaldefen.Fennonia.UnstrGridRendering;
 
 namespace Jaldefen.Fennonia.UnstrGridRendering
 {
@@ -20,7 +19,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 		private d3dut.Vector3 position;
 		private d3dut.Vector3 direction;
 
-		private lights.Light light;
+		private Light light;
 		private long lmtLight;
 		private d3dut.VertexBuffer vertexBuffer;
 		private d3dut.Device device;
@@ -46,7 +45,7 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 		/// </summary>
 		/// <param name="device">The device currently used for rendering.</param>
 		/// <param name="light">Light with properties (color etc.).</param>
-		public void Update(d3dut.Device device, lights.Light light)
+		public void Update(d3dut.Device device, Light light)
 		{
 			if (lmtLight != light.ModificationTime)
 			{
@@ -128,9 +127,9 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 			d3dut.CustomVertex.PositionColored[] vertices = new d3dut.CustomVertex.PositionColored[2];
 			int index = 0;
 			// position of source
-			vertices[index++] = new d3dut.CustomVertex.PositionColored((float)position.X, (float)position.Y, (float)position.Z, diffuse.ToArgb());
+			vertices[index++] = new d3dut.CustomVertex.PositionColored(position.X, position.Y, position.Z, diffuse.ToArgb());
 			// infinity direction
-			vertices[index++] = new d3dut.CustomVertex.PositionColored((float)position.X + direction.X, (float)position.Y + direction.Y, (float)position.Z + direction.Z, ambient.ToArgb());
+			vertices[index++] = new d3dut.CustomVertex.PositionColored(position.X + direction.X, position.Y + direction.Y, position.Z + direction.Z, ambient.ToArgb());
 
 			vertexBuffer.SetData(vertices, 0, d3dut.LockFlags.None);
 		}

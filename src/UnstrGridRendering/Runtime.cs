@@ -71,10 +71,9 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 			InitializeGraphics(wndHandles, 0);
 		}
 
-		public SwapChain CreateAditionalSwapChain(int index)
+		public SwapChain CreateAdditionalSwapChain(int index)
 		{
-			SwapChain swc = new SwapChain(_device, presentParams[index]);
-			return swc;  
+			return new SwapChain(_device, presentParams[index]);
 		}
 
 		private bool InitializeGraphics(IntPtr[] wndHandles, 
@@ -123,12 +122,12 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 			}
 				
 			// Get device capabilities.
-			Caps ccc = Manager.GetDeviceCaps(ai.Adapter,
+			Caps caps = Manager.GetDeviceCaps(ai.Adapter,
 				DeviceType.Hardware);			
 
 			CreateFlags flags = CreateFlags.SoftwareVertexProcessing;
-			if (ccc.DeviceCaps.SupportsHardwareTransformAndLight &&
-				ccc.VertexShaderVersion >= new Version(2, 0))
+			if (caps.DeviceCaps.SupportsHardwareTransformAndLight &&
+				caps.VertexShaderVersion >= new Version(2, 0))
 			{
 				flags = CreateFlags.HardwareVertexProcessing;
 			}
@@ -206,13 +205,13 @@ namespace Jaldefen.Fennonia.UnstrGridRendering
 			_device.CheckCooperativeLevel(out coopLevelRes);
 
 			// Device lost - Device was lost and can't be reseted at the moment
-			if ((System.UInt32)coopLevelRes == (System.UInt32)0x88760868)
+			if ((System.UInt32)coopLevelRes == 0x88760868)
 			{
 				_deviceLost = true;
 				System.Threading.Thread.Sleep(100);
 			}
 			// Device not reset - Device lost but is now in a state where it can be reset
-			else if ((uint)coopLevelRes == (uint)0x88760869)
+			else if ((uint)coopLevelRes == 0x88760869)
 			{
 				_deviceLost = false;
 				_deviceNotReset = true;
