@@ -71,13 +71,13 @@ namespace Jaldefen.Fennonia.Compression
 				//Get input data
 				UniformDataArray animation = (UniformDataArray)GetInput("Animation");
 
-				UnstrGrid sample = (UnstrGrid) ((UniformDataArray)animation)[0];
+				UnstrGrid sample = (UnstrGrid) animation[0];
 				UniformDataArray triangles = sample.GetCells(typeof(Triangle))[0];
 
 				w.Write(triangles.Count);
 				for (int t = 0; t < triangles.Count; t++)
 				{
-					Triangle tri = (Triangle)((UniformDataArray)triangles)[t];
+					Triangle tri = (Triangle)triangles[t];
 					w.Write(tri.V1);
 					w.Write(tri.V2);
 					w.Write(tri.V3);
@@ -93,10 +93,10 @@ namespace Jaldefen.Fennonia.Compression
 				double maxPos = 0.0;
 				for (int i = 0; i < animation.Count; ++i)
 				{
-					UnstrGrid m = (UnstrGrid) ((UniformDataArray)animation)[i];
+					UnstrGrid m = (UnstrGrid) animation[i];
 					for (int j = 0; j < vertNum; ++j)
 					{
-						Point3D vert = (Point3D) ((UniformDataArray)m.Points)[j];
+						Point3D vert = (Point3D) m.Points[j];
 						if (Math.Abs(vert.X) > maxPos) { maxPos = Math.Abs(vert.X); }
 						if (Math.Abs(vert.Y) > maxPos) { maxPos = Math.Abs(vert.Y); }
 						if (Math.Abs(vert.Z) > maxPos) { maxPos = Math.Abs(vert.Z); }
@@ -106,7 +106,7 @@ namespace Jaldefen.Fennonia.Compression
 				// Save data into the file; save relative positions (original pos. * mult. factor)
 				for (int i = 0; i < animation.Count; ++i)
 				{
-					UnstrGrid m = (UnstrGrid)((UniformDataArray)animation)[i];
+					UnstrGrid m = (UnstrGrid)animation[i];
 					UniformDataArray normals = null;
 
 					// Save normals only if the use wants it
@@ -117,13 +117,13 @@ namespace Jaldefen.Fennonia.Compression
 					{
 						for (int j = 0; j < vertNum; ++j)
 						{
-							Point3D vert = (Point3D)((UniformDataArray)m.Points)[j];
+							Point3D vert = (Point3D)m.Points[j];
 							w.Write((float)(vert.X * this.mult));
 							w.Write((float)(vert.Y * this.mult));
 							w.Write((float)(vert.Z * this.mult));
 							if (this.saveNormals)
 							{
-								Normal3D normal = (Normal3D)((UniformDataArray)normals)[j];
+								Normal3D normal = (Normal3D)normals[j];
 								w.Write((float)normal.Nx);
 								w.Write((float)normal.Ny);
 								w.Write((float)normal.Nz);
@@ -134,16 +134,16 @@ namespace Jaldefen.Fennonia.Compression
 					{
 						for (int j = 0; j < vertNum; ++j)
 						{
-							Point3D vert = (Point3D)((UniformDataArray)m.Points)[j];
-							w.Write((double)(vert.X * this.mult));
-							w.Write((double)(vert.Y * this.mult));
-							w.Write((double)(vert.Z * this.mult));
+							Point3D vert = (Point3D)m.Points[j];
+							w.Write(vert.X * this.mult);
+							w.Write(vert.Y * this.mult);
+							w.Write(vert.Z * this.mult);
 							if (this.saveNormals)
 							{
-								Normal3D normal = (Normal3D)((UniformDataArray)normals)[j];
-								w.Write((double)normal.Nx);
-								w.Write((double)normal.Ny);
-								w.Write((double)normal.Nz);
+								Normal3D normal = (Normal3D)normals[j];
+								w.Write(normal.Nx);
+								w.Write(normal.Ny);
+								w.Write(normal.Nz);
 							}
 						}
 					}

@@ -113,7 +113,7 @@ namespace Jaldefen.Fennonia.Compression
 
             invMaxDiag = 1.0 / maxDiag;
 
-            UniformDataArray faceArray = (UniformDataArray) firstCell.GetCells(typeof(Triangle))[0];
+            UniformDataArray faceArray = firstCell.GetCells(typeof(Triangle))[0];
 
             int faceIndex = 0;
             if (edgeIncidence == null || recomputeIncidence || !IsDataSame("AnimationA") || !IsAllUserSettingsSame())

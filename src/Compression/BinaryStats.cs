@@ -25,32 +25,32 @@ namespace Jaldefen.Fennonia.Compression
         static QuantizedStats()
         {
             double p = 0.5;
-            double spd = Math.Pow(0.0375, 1.0 / (double)63.0);
-            p0[(int)63] = 512;
-            p1[(int)63] = 512;
-            p1[(int)63] = 512;
-            p0[(int)63] = 512;
-            trans0[(int)63] = 62;
-            trans1[(int)63] = 64;
+            double spd = Math.Pow(0.0375, 1.0 / 63.0);
+            p0[63] = 512;
+            p1[63] = 512;
+            p1[63] = 512;
+            p0[63] = 512;
+            trans0[63] = 62;
+            trans1[63] = 64;
             
             for (int j = 1; j < 64; j++)
             {
                 p *= spd;
-                p0[(int)63 + j] = (int)(1024 * p);
-                p1[(int)63 + j] = 1024 - p0[(int)63 + j];
-                p1[(int)63 - j] = p0[(int)63 + j];
-                p0[(int)63 - j] = p1[(int)63 + j];
-                trans1[(int)63 + j] = (int)63 + j + 1;
-                trans0[(int)63 - j] = (int)63 - j - 1;
+                p0[63 + j] = (int)(1024 * p);
+                p1[63 + j] = 1024 - p0[63 + j];
+                p1[63 - j] = p0[63 + j];
+                p0[63 - j] = p1[63 + j];
+                trans1[63 + j] = 63 + j + 1;
+                trans0[63 - j] = 63 - j - 1;
                 double netSpeed = spd * p + (1.0 - spd);
                 int nextP = (int)(1024 * netSpeed);
-                int pos = (int)(63 + j);
+                int pos = 63 + j;
                 while (p0[pos - 1] < nextP)
                 {
                     pos--;
                 }
-                trans0[(int)63 + j] = (int)pos;
-                trans1[(int)63 - j] = (int)126 - pos;
+                trans0[63 + j] = pos;
+                trans1[63 - j] = 126 - pos;
             }
             trans1[126] = 126;
             trans0[0] = 0;

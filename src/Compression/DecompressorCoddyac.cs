@@ -49,7 +49,7 @@ namespace Jaldefen.Fennonia.Compression
         {
             int left, right, corner;
 
-            var topoInfo = (TopologyEventData)(object)args;
+            var topoInfo = (TopologyEventData)args;
             left = topoInfo.LeftCornerVertexIndex;
             right = topoInfo.RightCornerVertexIndex;
             corner = topoInfo.CornerVertexIndex;
@@ -75,7 +75,7 @@ namespace Jaldefen.Fennonia.Compression
         {
             int left, right, corner, opposite;
 
-            var topoInfo = (TopologyEventData)(object)args;
+            var topoInfo = (TopologyEventData)args;
             left = topoInfo.LeftCornerVertexIndex;
             right = topoInfo.RightCornerVertexIndex;
             corner = topoInfo.CornerVertexIndex;

@@ -904,18 +904,18 @@ namespace Jaldefen.Fennonia.Compression
                 bw.Write((UInt16)_basis[0].Length);
 				if(count>5 && approximateQuantizations)
 				{
-					bw.Write((double)B);
-					bw.Write((double)A);
-					bw.Write((double)C);
+					bw.Write(B);
+					bw.Write(A);
+					bw.Write(C);
 				}
 				else
 				{
 					for (int i = 0; i < mydeltas.Length; i++)
 					{
-						bw.Write((double)mydeltas[i]);
+						bw.Write(mydeltas[i]);
 					}
 				}
-                bw.Write((double)losslessCoef);
+                bw.Write(losslessCoef);
             }
 
             List<int> output = new List<int>();
@@ -969,12 +969,12 @@ namespace Jaldefen.Fennonia.Compression
 
             for (int k = 0; k < count; k++)
             {
-                for (int j = 0; j < (int)order * 3; j++)
+                for (int j = 0; j < order * 3; j++)
                 {
                     output.Add((int)Math.Round(_basis[k][j] / mydeltas[k]));
                     _basis[k][j] = output[output.Count - 1] * mydeltas[k];
                 }
-                for (int i = (int)order * 3; i < _basis[0].Length; i++)
+                for (int i = order * 3; i < _basis[0].Length; i++)
                 {
                     double pred = 0;
 
@@ -1157,18 +1157,18 @@ namespace Jaldefen.Fennonia.Compression
                 bw.Write((UInt16)_basis[0].Length);
 				if(count>5 && approximateQuantizations)
 				{
-					bw.Write((double)B);
-					bw.Write((double)A);
-					bw.Write((double)C);
+					bw.Write(B);
+					bw.Write(A);
+					bw.Write(C);
 				}
 				else
 				{
 					for (int i = 0; i < mydeltas.Length; i++)
 					{
-						bw.Write((double)mydeltas[i]);
+						bw.Write(mydeltas[i]);
 					}
 				}
-                bw.Write((double)losslessCoef);
+                bw.Write(losslessCoef);
             }
 
             List<int> output = new List<int>();
@@ -1342,7 +1342,7 @@ namespace Jaldefen.Fennonia.Compression
             int s = use1DPrediction ? 1 : 3; // EncodeBasisCobra1D extrapolates along the values, the other one along each coordinate
             for (int i = 0; i < order * s; i++)
             {
-                _means[i] = ((int)quantized[a]) * losslessCoef;
+                _means[i] = quantized[a] * losslessCoef;
                 a++;
             }
             for (int i = order * s; i < _basis[0].Length; i++)
@@ -1370,7 +1370,7 @@ namespace Jaldefen.Fennonia.Compression
             {
                 for (int i = 0; i < order * s; i++)
                 {
-                    _basis[k][i] = ((int)quantized[a]) * mydeltas[k];
+                    _basis[k][i] = quantized[a] * mydeltas[k];
                     a++;
                 }
                 for (int i = order * s; i < _basis[0].Length; i++)
@@ -1490,7 +1490,7 @@ namespace Jaldefen.Fennonia.Compression
 			bw.Write(_basis[0].Length);
 			for (int i = 0; i < count; i++)
 			{
-				bw.Write((double)mydeltas[i]);
+				bw.Write(mydeltas[i]);
 			}
 
 			ArithCoder.encode(encoded.ToArray(), target);

@@ -310,7 +310,7 @@ namespace Jaldefen.Fennonia.Compression
         else
           SetOutput(
             GetPortName(i),
-            (Scalar)(double)_outputVal[i],
+            (Scalar)_outputVal[i],
             _dataSame[i]);
       }
 
@@ -328,7 +328,7 @@ namespace Jaldefen.Fennonia.Compression
         else
           SetOutput(
             GetPortName(i),
-            (Scalar)(double)_outputVal[i],
+            (Scalar)_outputVal[i],
             true);
       }
 
