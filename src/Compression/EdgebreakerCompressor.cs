@@ -344,7 +344,7 @@ namespace Jaldefen.Fennonia.Compression
 					M[V[next(c)]] = next(c) + 1;
 					M[V[prev(c)]] = prev(c) + 1;
 
-					holes.AddLast(-9);
+					holes.AddLast((int)HoleTypes.HANDLE);
 					holes.AddLast(3);
 					
 					return;
@@ -377,7 +377,7 @@ namespace Jaldefen.Fennonia.Compression
 					holes.RemoveLast();
 					holes.RemoveLast();
 
-					holes.AddLast(-1);
+					holes.AddLast((int)HoleTypes.DG_2Ef);
 					holes.AddLast(bla);
 					break;
 				case 2://pinched vertices S-hole group
@@ -394,14 +394,14 @@ namespace Jaldefen.Fennonia.Compression
 					{
 						if (M[V[prev(c)]] == -1)
 						{
-							holes.AddLast(-7);
+							holes.AddLast((int)HoleTypes.DG_4PE);
 							holes.AddLast(bla);
 
 							markHole(prev(c));
 							bla = (int)holes.Last.Value;
 							holes.RemoveLast();
 							holes.RemoveLast();
-							holes.AddLast(-7);
+							holes.AddLast((int)HoleTypes.DG_4PE);
 							holes.AddLast(bla);
 
 							M[V[c]] = c + 1;
@@ -411,7 +411,7 @@ namespace Jaldefen.Fennonia.Compression
 						}
 						else
 						{
-							holes.AddLast(-4);
+							holes.AddLast((int)HoleTypes.DG_3OE);
 							holes.AddLast(bla);
 
 							M[V[c]] = c + 1;
@@ -428,7 +428,7 @@ namespace Jaldefen.Fennonia.Compression
 						M[V[next(c)]] = next(c) + 1;
 						M[V[prev(c)]] = prev(c) + 1;
 
-						holes.AddLast(-2);
+						holes.AddLast((int)HoleTypes.DG_2Ofb);
 						holes.AddLast(bla);
 						holeStartingComponents.AddLast(numOfComponents);
 					}
@@ -443,7 +443,7 @@ namespace Jaldefen.Fennonia.Compression
 						bla = (int)holes.Last.Value;
 						holes.RemoveLast();
 						holes.RemoveLast();
-						holes.AddLast(-3);
+						holes.AddLast((int)HoleTypes.DG_2Ob);
 						holes.AddLast(bla);
 
 						M[V[c]] = c + 1;
@@ -465,7 +465,7 @@ namespace Jaldefen.Fennonia.Compression
 						bla = (int)holes.Last.Value;
 						holes.RemoveLast();
 						holes.RemoveLast();
-						holes.AddLast(-6);
+						holes.AddLast((int)HoleTypes.DG_3W);
 						holes.AddLast(bla);
 					}
 					else if (O[next(c)] != -1 || O[prev(c)] != -1)
@@ -482,14 +482,14 @@ namespace Jaldefen.Fennonia.Compression
 						if (M[V[prev(c)]] == -1)
 						{
 
-							holes.AddLast(-8);
+							holes.AddLast((int)HoleTypes.DG_4Ofb);
 							holes.AddLast(bla);
 
 							markHole(prev(c));
 							bla = (int)holes.Last.Value;
 							holes.RemoveLast();
 							holes.RemoveLast();
-							holes.AddLast(-8);
+							holes.AddLast((int)HoleTypes.DG_4Ofb);
 							holes.AddLast(bla);
 
 							M[V[c]] = c + 1;
@@ -504,7 +504,7 @@ namespace Jaldefen.Fennonia.Compression
 							M[V[prev(c)]] = prev(c) + 1;
 
 							compress(O[next(c)]);
-							holes.AddLast(-5);
+							holes.AddLast((int)HoleTypes.DG_2W);
 							holes.AddLast(bla);
 							holeStartingComponents.AddLast(numOfComponents);
 						}
