@@ -373,12 +373,12 @@ namespace Jaldefen.Fennonia.Compression
 
 					markHole(c);
 
-					int bla = (int)holes.Last.Value;
+					int holeLength = (int)holes.Last.Value;
 					holes.RemoveLast();
 					holes.RemoveLast();
 
 					holes.AddLast((int)HoleTypes.DG_2Ef);
-					holes.AddLast(bla);
+					holes.AddLast(holeLength);
 					break;
 				case 2://pinched vertices S-hole group
 					if (bne == 0) c = prev(c);
@@ -386,7 +386,7 @@ namespace Jaldefen.Fennonia.Compression
                     
 					initFirstTriangle(c);
 					markHole(c);
-					bla = (int)holes.Last.Value;
+					holeLength = (int)holes.Last.Value;
 					holes.RemoveLast();
 					holes.RemoveLast();
                     
@@ -395,14 +395,14 @@ namespace Jaldefen.Fennonia.Compression
 						if (M[V[prev(c)]] == -1)
 						{
 							holes.AddLast((int)HoleTypes.DG_4PE);
-							holes.AddLast(bla);
+							holes.AddLast(holeLength);
 
 							markHole(prev(c));
-							bla = (int)holes.Last.Value;
+							holeLength = (int)holes.Last.Value;
 							holes.RemoveLast();
 							holes.RemoveLast();
 							holes.AddLast((int)HoleTypes.DG_4PE);
-							holes.AddLast(bla);
+							holes.AddLast(holeLength);
 
 							M[V[c]] = c + 1;
 							M[V[next(c)]] = next(c) + 1;
@@ -412,7 +412,7 @@ namespace Jaldefen.Fennonia.Compression
 						else
 						{
 							holes.AddLast((int)HoleTypes.DG_3OE);
-							holes.AddLast(bla);
+							holes.AddLast(holeLength);
 
 							M[V[c]] = c + 1;
 							M[V[next(c)]] = next(c) + 1;
@@ -429,7 +429,7 @@ namespace Jaldefen.Fennonia.Compression
 						M[V[prev(c)]] = prev(c) + 1;
 
 						holes.AddLast((int)HoleTypes.DG_2Ofb);
-						holes.AddLast(bla);
+						holes.AddLast(holeLength);
 						holeStartingComponents.AddLast(numOfComponents);
 					}
 
@@ -440,11 +440,11 @@ namespace Jaldefen.Fennonia.Compression
 						initFirstTriangle(c);
 						holeStartingComponents.AddLast(numOfComponents);
 						markHole(next(c));
-						bla = (int)holes.Last.Value;
+						holeLength = (int)holes.Last.Value;
 						holes.RemoveLast();
 						holes.RemoveLast();
 						holes.AddLast((int)HoleTypes.DG_2Ob);
-						holes.AddLast(bla);
+						holes.AddLast(holeLength);
 
 						M[V[c]] = c + 1;
 						M[V[next(c)]] = next(c) + 1;
@@ -462,11 +462,11 @@ namespace Jaldefen.Fennonia.Compression
 						compress(O[prev(c)]);
 						compress(O[next(c)]);
                         
-						bla = (int)holes.Last.Value;
+						holeLength = (int)holes.Last.Value;
 						holes.RemoveLast();
 						holes.RemoveLast();
 						holes.AddLast((int)HoleTypes.DG_3W);
-						holes.AddLast(bla);
+						holes.AddLast(holeLength);
 					}
 					else if (O[next(c)] != -1 || O[prev(c)] != -1)
 					{
@@ -475,7 +475,7 @@ namespace Jaldefen.Fennonia.Compression
 
 						initFirstTriangle(c);
 						markHole(next(c));
-						bla = (int)holes.Last.Value;
+						holeLength = (int)holes.Last.Value;
 						holes.RemoveLast();
 						holes.RemoveLast();
 
@@ -483,14 +483,14 @@ namespace Jaldefen.Fennonia.Compression
 						{
 
 							holes.AddLast((int)HoleTypes.DG_4Ofb);
-							holes.AddLast(bla);
+							holes.AddLast(holeLength);
 
 							markHole(prev(c));
-							bla = (int)holes.Last.Value;
+							holeLength = (int)holes.Last.Value;
 							holes.RemoveLast();
 							holes.RemoveLast();
 							holes.AddLast((int)HoleTypes.DG_4Ofb);
-							holes.AddLast(bla);
+							holes.AddLast(holeLength);
 
 							M[V[c]] = c + 1;
 							M[V[next(c)]] = next(c) + 1;
@@ -505,7 +505,7 @@ namespace Jaldefen.Fennonia.Compression
 
 							compress(O[next(c)]);
 							holes.AddLast((int)HoleTypes.DG_2W);
-							holes.AddLast(bla);
+							holes.AddLast(holeLength);
 							holeStartingComponents.AddLast(numOfComponents);
 						}
 					}
