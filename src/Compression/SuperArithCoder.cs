@@ -75,13 +75,13 @@ namespace Jaldefen.Fennonia.Compression
             // restore parameters
             var reader = new BinaryReader(source);
             int par = reader.ReadInt32();
-            int n = par % 100;
-            int m = par / 100 % 100;
-            int i = par / 10000 % 100;
-            int bits = par / 1000000;
+            int b = par % 100;
+            int i = par / 100 % 100;
+            int m = par / 10000 % 100;
+            int n = par / 1000000;
 
             // decode data
-            var decoder = new ArithCoder(source, n, m, i, bits);
+            var decoder = new ArithCoder(source, b, i, m, n);
             return decoder.Decode();
         }
     }
