@@ -107,7 +107,7 @@ namespace Jaldefen.Fennonia.Compression
                 trajectories = null;
 
                 UniformDataArray input = (UniformDataArray)GetInput("AnimationIn");
-                int managedCount = input.Count;
+                int frameCount = input.Count;
                 int pointCount = ((TriangleMesh)input[0]).Points.Count;
                 TriangleMesh newFrame = (TriangleMesh)input[0];    //must have moving points to transform the animation
                 //1. write number of points in a frame
@@ -115,7 +115,7 @@ namespace Jaldefen.Fennonia.Compression
 
                 //2. encode residuals
                 //2.0 create list with vectors of trajectories
-                initTrajectories(input, managedCount, pointCount);
+                initTrajectories(input, frameCount, pointCount);
 
                 //3.1 PCA trajectories and construct basis
                 if (!IsDataSame("AnimationIn"))
@@ -204,7 +204,7 @@ namespace Jaldefen.Fennonia.Compression
                 if (!IsDataSame("AnimationIn"))
                 {
                     result = new UniformDataArray(typeof(TriangleMesh), input.Count);
-                    for (int i = 0; i < managedCount; i++)
+                    for (int i = 0; i < frameCount; i++)
                     {
                         TriangleMesh frame = new TriangleMesh();
                         frame.AddCells("Triangles", triangles);
@@ -213,7 +213,7 @@ namespace Jaldefen.Fennonia.Compression
                         result[i] = frame;
                     }
                 }
-                for (int j = 0; j < managedCount; j++)
+                for (int j = 0; j < frameCount; j++)
                 {
                     UniformDataArray points = ((TriangleMesh)result[j]).Points;
                     for (int i = 0; i < pointCount; i++)
@@ -223,7 +223,7 @@ namespace Jaldefen.Fennonia.Compression
                     }
 
                 }
-                int vert = pointCount * managedCount;    //number of all coordinates
+                int vert = pointCount * frameCount;    //number of all coordinates
                 int size = (int)file.Position;
                 double bpfv = ((double)size) / vert;
 
@@ -271,8 +271,8 @@ namespace Jaldefen.Fennonia.Compression
 
         private void predictAndEncode(object sender, EventArgs args){
             TopologyEventData eventData = (TopologyEventData)args;
-            int right = eventData.LeftCornerVertexIndex;
-            int left = eventData.RightCornerVertexIndex;
+            int left = eventData.LeftCornerVertexIndex;
+            int right = eventData.RightCornerVertexIndex;
             int currentV = eventData.CornerVertexIndex;
             int opV = eventData.OpositeCornerVertexIndex;
             for (int i = 0; i < baseSize; i++) {
