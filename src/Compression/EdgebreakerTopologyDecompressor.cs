@@ -76,21 +76,21 @@ namespace Jaldefen.Fennonia.Compression
 
                 numOfComponents = br.ReadInt32();
 
-                int count1 = (int)br.ReadUInt32();
-                this.handles = new int[count1];
-                for (int i = 0; i < count1; i++)
+                int handleCount = (int)br.ReadUInt32();
+                this.handles = new int[handleCount];
+                for (int i = 0; i < handleCount; i++)
                 {
                     this.handles[i] = br.ReadInt32();
                 }
-                int count2 = (int)br.ReadUInt32();
-                this.holes = new int[count2];
-                for (int i = 0; i < count2; i++)
+                int holeCount = (int)br.ReadUInt32();
+                this.holes = new int[holeCount];
+                for (int i = 0; i < holeCount; i++)
                 {
                     this.holes[i] = br.ReadInt32();
                 }
-                int count3 = (int)br.ReadUInt32();
-                this.holeStarts = new int[count3];
-                for (int i = 0; i < count3; i++)
+                int holeStartCount = (int)br.ReadUInt32();
+                this.holeStarts = new int[holeStartCount];
+                for (int i = 0; i < holeStartCount; i++)
                 {
                     this.holeStarts[i] = br.ReadInt32();
                 }
@@ -155,20 +155,20 @@ namespace Jaldefen.Fennonia.Compression
 
                 numOfComponents = br.ReadInt32();
 
-                int count1 = (int)br.ReadUInt32();
-                handles = new int[count1];
-                for (int i = 0; i < count1; i++)
+                int handleCount = (int)br.ReadUInt32();
+                handles = new int[handleCount];
+                for (int i = 0; i < handleCount; i++)
                 {
                     handles[i] = br.ReadInt32();
                 }
-                int count2 = (int)br.ReadUInt32();
-                holes = new int[count2];
-                for(int i = 0; i<count2; i++) {
+                int holeCount = (int)br.ReadUInt32();
+                holes = new int[holeCount];
+                for(int i = 0; i<holeCount; i++) {
                     holes[i] = br.ReadInt32();
                 }
-                int count3 = (int)br.ReadUInt32();
-                holeStarts = new int[count3];
-                for (int i = 0; i < count3; i++)
+                int holeStartCount = (int)br.ReadUInt32();
+                holeStarts = new int[holeStartCount];
+                for (int i = 0; i < holeStartCount; i++)
                 {
                     holeStarts[i] = br.ReadInt32();
                 }
