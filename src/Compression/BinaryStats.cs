@@ -253,8 +253,8 @@ namespace Jaldefen.Fennonia.Compression
 				}
                 using (BinaryReader b = new BinaryReader(File.Open(this.fileName, FileMode.Open)))
                 {
-                    int numOfMeshes = b.ReadInt32();
-                    UniformDataArray tris = new UniformDataArray(typeof(Triangle), numOfMeshes);
+                    int numOfTriangles = b.ReadInt32();
+                    UniformDataArray tris = new UniformDataArray(typeof(Triangle), numOfTriangles);
                     for (int i = 0; i < tris.Count; i++)
                     {
                         int t0 = b.ReadInt32();

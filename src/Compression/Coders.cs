@@ -75,7 +75,7 @@ namespace Jaldefen.Fennonia.Compression
     class AnimationComparerKG : Module
     {
         #region Fields
-        private Scalar resultMSE;
+        private Scalar resultKG;
 
         private bool recompute = false;
         public bool ForceRecompute
@@ -200,17 +200,17 @@ namespace Jaldefen.Fennonia.Compression
                 if (Bsum == 0)
                     Bsum = 1;
 
-                resultMSE = new Scalar(Math.Sqrt(Tsum) / Math.Sqrt(Bsum) * 100);
+                resultKG = new Scalar(Math.Sqrt(Tsum) / Math.Sqrt(Bsum) * 100);
 
-                SetOutput("KGError", resultMSE);
+                SetOutput("KGError", resultKG);
 
-                WriteLog("KG Error", resultMSE.Value);
+                WriteLog("KG Error", resultKG.Value);
 
                 paramsChanged = false;
             }
             else
             {
-                SetOutput("KGError", resultMSE, true);
+                SetOutput("KGError", resultKG, true);
             }
         }
 

@@ -260,10 +260,10 @@ namespace Jaldefen.Fennonia.Compression
             // read in the sizes of the matrices
             var reader = new BinaryReader(stream);
             int size = reader.ReadInt32();
-            double qb = reader.ReadDouble();
+            double quantStep = reader.ReadDouble();
 
             // create dequantizer
-            IQuantizer quant = new UniformQuantizer(qb);
+            IQuantizer quant = new UniformQuantizer(quantStep);
 
             // read in sequence
             int[] encodedValues = ArithCoder.decode(stream);

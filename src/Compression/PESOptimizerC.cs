@@ -150,7 +150,7 @@ namespace Jaldefen.Fennonia.Compression
         double sl = dDistL / dRateL;
         double sr = dDistR / dRateR;
 
-        double r3 = l + r;
+        double sum = l + r;
 
         // This is ugly but it works. In case the step is so small that it
         // does not have any influence on the bitrate (total change equals
@@ -166,7 +166,7 @@ namespace Jaldefen.Fennonia.Compression
           continue;
         }
 
-        _s[index] = (r * sl + l * sr) / r3;
+        _s[index] = (r * sl + l * sr) / sum;
 
         double rat = sl / sr;
 
