@@ -333,16 +333,16 @@ namespace Jaldefen.Fennonia.Compression
                 UnstrGrid prev = (UnstrGrid)original[frame - 1];
                 UnstrGrid prevd = (UnstrGrid)distorted[frame - 1];
 
-                Point3D curv = (Point3D) prev.Points[pointIndex];
-                Point3D nextv = (Point3D)prevd.Points[pointIndex];
+                Point3D prevp = (Point3D) prev.Points[pointIndex];
+                Point3D prevdp = (Point3D)prevd.Points[pointIndex];
 
-                Point3D curp = (Point3D)curr.Points[pointIndex];
-                Point3D nextp = (Point3D)currd.Points[pointIndex];
+                Point3D currp = (Point3D)curr.Points[pointIndex];
+                Point3D currdp = (Point3D)currd.Points[pointIndex];
 
                 // compute differences
-                double vx = (curv.X - curp.X) * invMaxDiag;
-                double vy = (curv.Y - curp.Y) * invMaxDiag;
-                double vz = (curv.Z - curp.Z) * invMaxDiag;
+                double vx = (prevp.X - currp.X) * invMaxDiag;
+                double vy = (prevp.Y - currp.Y) * invMaxDiag;
+                double vz = (prevp.Z - currp.Z) * invMaxDiag;
 
                 double spddiff = Math.Sqrt(vx*vx + vy*vy + vz*vz + frameDistance*frameDistance);
 
@@ -402,10 +402,10 @@ namespace Jaldefen.Fennonia.Compression
             int frameIndex = (int) frame;
 
             double Espat = 0;
-            double[] edgeLengthsOriginal;
+            double[] relativeDiffs;
             double[] edgels = new double[edges.Count];
 
-            edgeLengthsOriginal = edgeDifferences(original, distorted, edges, 0, frameIndex, edgels);
+            relativeDiffs = edgeDifferences(original, distorted, edges, 0, frameIndex, edgels);
 
             if (addSpatialErrorAttribute)
                 spatialErrorAttributes[frameIndex] = new UniformDataArray(typeof(Scalar), pointCount);
@@ -419,7 +419,7 @@ namespace Jaldefen.Fennonia.Compression
                     int i = 0;
                     foreach (int el in nbhoods[pointIndex])
                     {
-                        sum += edgeLengthsOriginal[el] * edgels[el];
+                        sum += relativeDiffs[el] * edgels[el];
                         elsum += edgels[el];
                         i++;
                     }
@@ -434,7 +434,7 @@ namespace Jaldefen.Fennonia.Compression
                         {
                             if (edgels[el] > double.Epsilon)
                             {
-                                double av = edgeLengthsOriginal[el] - average;
+                                double av = relativeDiffs[el] - average;
                                 sum += av*av*edgels[el];
                             }
                             else
