@@ -94,18 +94,18 @@ namespace Jaldefen.Fennonia.Compression
 
         void newTriangleDecompress(object sender, EventArgs args)
         {
-            int ov1, ov2, ov3;
+            int v1, v2, v3;
             TopologyEventData eventData = (TopologyEventData)args;
-            ov1 = eventData.LeftCornerVertexIndex;
-            ov2 = eventData.RightCornerVertexIndex;
-            ov3 = eventData.CornerVertexIndex;
-            int v1 = indices[currentIndex++];
-            int v2 = indices[currentIndex++];
-            int v3 = indices[currentIndex++];
-            //compute the triangle with id v1, v2, v3
-            copyVertex(v1, ov1);
-            copyVertex(v2, ov2);
-            copyVertex(v3, ov3);
+            v1 = eventData.LeftCornerVertexIndex;
+            v2 = eventData.RightCornerVertexIndex;
+            v3 = eventData.CornerVertexIndex;
+            int ov1 = indices[currentIndex++];
+            int ov2 = indices[currentIndex++];
+            int ov3 = indices[currentIndex++];
+            //compute the triangle with id ov1, ov2, ov3
+            copyVertex(ov1, v1);
+            copyVertex(ov2, v2);
+            copyVertex(ov3, v3);
             
         }
 
