@@ -543,17 +543,17 @@ namespace Jaldefen.Fennonia.Compression
                 Array.Sort(temp);
                 if (temp.Length > 1)
                 {
-                    List<HuffmanNode> list1 = new List<HuffmanNode>(temp);
-                    List<HuffmanNode> list2 = new List<HuffmanNode>();
+                    List<HuffmanNode> leaves = new List<HuffmanNode>(temp);
+                    List<HuffmanNode> joined = new List<HuffmanNode>();
 
-                    while (list1.Count + list2.Count > 1)
+                    while (leaves.Count + joined.Count > 1)
                     {
                         List<HuffmanNode> t = new List<HuffmanNode>();
-                        if (list1.Count > 1) t.Add(list1[1]);
-                        if (list1.Count > 0) t.Add(list1[0]);
+                        if (leaves.Count > 1) t.Add(leaves[1]);
+                        if (leaves.Count > 0) t.Add(leaves[0]);
 
-                        if (list2.Count > 1) t.Add(list2[1]);
-                        if (list2.Count > 0) t.Add(list2[0]);
+                        if (joined.Count > 1) t.Add(joined[1]);
+                        if (joined.Count > 0) t.Add(joined[0]);
 
                         HuffmanNode[] temp2 = t.ToArray();
 
@@ -566,38 +566,38 @@ namespace Jaldefen.Fennonia.Compression
 
                         if (n1.isLeaf)
                         {
-                            if (list1[0].value == n1.value)
-                                list1.RemoveAt(0);
+                            if (leaves[0].value == n1.value)
+                                leaves.RemoveAt(0);
                             else
-                                list1.RemoveAt(1);
+                                leaves.RemoveAt(1);
                         }
                         else
                         {
-                            if (list2[0].value == n1.value)
-                                list2.RemoveAt(0);
+                            if (joined[0].value == n1.value)
+                                joined.RemoveAt(0);
                             else
-                                list2.RemoveAt(1);
+                                joined.RemoveAt(1);
                         }
 
                         if (n2.isLeaf)
                         {
-                            if (list1[0].value == n2.value)
-                                list1.RemoveAt(0);
+                            if (leaves[0].value == n2.value)
+                                leaves.RemoveAt(0);
                             else
-                                list1.RemoveAt(1);
+                                leaves.RemoveAt(1);
                         }
                         else
                         {
-                            if (list2[0].value == n2.value)
-                                list2.RemoveAt(0);
+                            if (joined[0].value == n2.value)
+                                joined.RemoveAt(0);
                             else
-                                list2.RemoveAt(1);
+                                joined.RemoveAt(1);
                         }
 
-                        list2.Add(n1.Join(n2));
+                        joined.Add(n1.Join(n2));
                     }
 
-                    roots[index] = list2[0];
+                    roots[index] = joined[0];
                 }
                 else
                     roots[index] = temp[0];
