@@ -29,7 +29,6 @@ namespace Jaldefen.Fennonia.Compression
             // number of columns
             int cols = matrix[0].Length;
 
-            double qb = qBits;
             double cos, sin, psi;
             int encoded;
 
@@ -46,7 +45,7 @@ namespace Jaldefen.Fennonia.Compression
             }
 
             // quantization step covering the full angle range
-            double quantStep = qBits <= 0 ? 0 : 2 * Math.PI / (Math.Pow(2, qb) - 1);
+            double quantStep = qBits <= 0 ? 0 : 2 * Math.PI / (Math.Pow(2, qBits) - 1);
             IQuantizer quantizer = new UniformQuantizer(quantStep);
 
             // zero multiple elements in each column, starting with the

@@ -781,15 +781,13 @@ namespace Jaldefen.Fennonia.Compression
         public double EncodeBasisCobra(Stream target, int count, double delta)
         {
             double[] sums = GetSums(count);
-            double encoderror=EncodeBasisCobra(count, 3, delta, target, sums, _data.Length, 1, false);
-            return encoderror;
+            return EncodeBasisCobra(count, 3, delta, target, sums, _data.Length, 1, false);
         }
 
 		public double EncodeBasisCobra(Stream target, int count, double delta, double[][] coefs)
 		{
 			double[] sums = GetSums(coefs);
-			double encoderror=EncodeBasisCobra(count, 3, delta, target, sums, _data.Length, 1, false);
-			return encoderror;
+			return EncodeBasisCobra(count, 3, delta, target, sums, _data.Length, 1, false);
 		}
 
 

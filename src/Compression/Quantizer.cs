@@ -29,14 +29,12 @@ namespace Jaldefen.Fennonia.Compression
         }
         public int Quantize(double v)
         {
-            int q = (int)Math.Round(v*invDelta);
-            return q;
+            return (int)Math.Round(v*invDelta);
         }
 
         public double Restore(int q)
         {
-            double dq = q*delta;
-            return dq;
+            return q*delta;
         }
 
         public double QR(double v)
@@ -172,8 +170,7 @@ namespace Jaldefen.Fennonia.Compression
 
         public double Restore(int q)
         {
-            double dq = q*delta;
-            return dq;
+            return q*delta;
         }
     }
     public class SqrQuantizer : IQuantizer

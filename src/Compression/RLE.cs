@@ -118,8 +118,7 @@ namespace Jaldefen.Fennonia.Compression
 
             output.AddRange(numOfTrues);
         
-            int[] outputArr = output.ToArray();
-            return outputArr;
+            return output.ToArray();
         }
 
         /// <summary>
