@@ -105,11 +105,11 @@ namespace Jaldefen.Fennonia.Compression
 
         private double[] GetPartialSums(object index, params object[] parameters)
         {
-            int m_index = (int)index;
+            int frameIndex = (int)index;
             double[] results = new double[2];
 
-            UnstrGrid i1 = ((UnstrGrid)input1[m_index]);
-            UnstrGrid i2 = ((UnstrGrid)input2[m_index]);
+            UnstrGrid i1 = ((UnstrGrid)input1[frameIndex]);
+            UnstrGrid i2 = ((UnstrGrid)input2[frameIndex]);
 
             UniformDataArray i1points = i1.Points;
             UniformDataArray i2points = i2.Points;
@@ -129,9 +129,9 @@ namespace Jaldefen.Fennonia.Compression
                 results[0] += (p1.Y - p2.Y) * (p1.Y - p2.Y);
                 results[0] += (p1.Z - p2.Z) * (p1.Z - p2.Z);
 
-                results[1] += (p1.X - means[m_index, 0]) * (p1.X - means[m_index, 0]);
-                results[1] += (p1.Y - means[m_index, 1]) * (p1.Y - means[m_index, 1]);
-                results[1] += (p1.Z - means[m_index, 2]) * (p1.Z - means[m_index, 2]);
+                results[1] += (p1.X - means[frameIndex, 0]) * (p1.X - means[frameIndex, 0]);
+                results[1] += (p1.Y - means[frameIndex, 1]) * (p1.Y - means[frameIndex, 1]);
+                results[1] += (p1.Z - means[frameIndex, 2]) * (p1.Z - means[frameIndex, 2]);
             }
             return results;
 

@@ -1335,7 +1335,7 @@ namespace Jaldefen.Fennonia.Compression
             int[] quantized = ArithCoder.decode(source);
 
             int a = 0;
-            int prior;
+            int residual;
             double extrapolated;
             int s = use1DPrediction ? 1 : 3; // EncodeBasisCobra1D extrapolates along the values, the other one along each coordinate
             for (int i = 0; i < order * s; i++)
@@ -1358,9 +1358,9 @@ namespace Jaldefen.Fennonia.Compression
                 else if (order == 1)
                     extrapolated = _means[i - s];
 
-                prior = quantized[a];
+                residual = quantized[a];
                 a++;
-                _means[i] = extrapolated + prior * losslessCoef;
+                _means[i] = extrapolated + residual * losslessCoef;
             }
 
 
@@ -1389,9 +1389,9 @@ namespace Jaldefen.Fennonia.Compression
                     else if (order == 1)
                         extrapolated = _basis[k][i - s];
 
-                    prior = quantized[a];
+                    residual = quantized[a];
                     a++;
-                    _basis[k][i] = extrapolated + prior * mydeltas[k];
+                    _basis[k][i] = extrapolated + residual * mydeltas[k];
                 }
             }
 

@@ -346,12 +346,12 @@ namespace Jaldefen.Fennonia.Compression
     /// parameter of the optimized function).</param>
     public void SetOutputVal(double[] newVal)
     {
-      double self;
+      double val;
       for (int i = 0; i < _N; i++)
       {
-        self = _isInv[i] ? -newVal[i] : newVal[i];
-        _dataSame[i] = (_outputVal[i] == self);
-        _outputVal[i] = self;
+        val = _isInv[i] ? -newVal[i] : newVal[i];
+        _dataSame[i] = (_outputVal[i] == val);
+        _outputVal[i] = val;
       }
     }
 
