@@ -272,15 +272,15 @@ namespace Jaldefen.Fennonia.Compression
 
                     for (int frame = 1; frame < frames; frame++)
                     {
-                        UnstrGrid outFrame1 = (UnstrGrid)input[frame - 1];
-                        UnstrGrid outFrame2 = (UnstrGrid)input[frame];
+                        UnstrGrid prevFrame = (UnstrGrid)input[frame - 1];
+                        UnstrGrid currFrame = (UnstrGrid)input[frame];
 
-                        for (int j = 0; j < outFrame1.Points.Count; j++)
+                        for (int j = 0; j < prevFrame.Points.Count; j++)
                         {
-                            Point3D movePoint = (Point3D)outFrame1.Points[j];
-                            Point3D origPoint = (Point3D)outFrame2.Points[j];
+                            Point3D prevPoint = (Point3D)prevFrame.Points[j];
+                            Point3D currPoint = (Point3D)currFrame.Points[j];
 
-                            Point3D mag = origPoint - movePoint;
+                            Point3D mag = currPoint - prevPoint;
                             movementsMagnitude[j] += mag.Abs();
                         }
                     }
@@ -411,15 +411,15 @@ namespace Jaldefen.Fennonia.Compression
 
                     for (int frame = 1; frame < frames; frame++)
                     {
-                        UnstrGrid outFrame1 = (UnstrGrid)input[frame - 1];
-                        UnstrGrid outFrame2 = (UnstrGrid)input[frame];
+                        UnstrGrid prevFrame = (UnstrGrid)input[frame - 1];
+                        UnstrGrid currFrame = (UnstrGrid)input[frame];
 
-                        for (int j = 0; j < outFrame1.Points.Count; j++)
+                        for (int j = 0; j < prevFrame.Points.Count; j++)
                         {
-                            Point3D movePoint = (Point3D)outFrame1.Points[j];
-                            Point3D origPoint = (Point3D)outFrame2.Points[j];
+                            Point3D prevPoint = (Point3D)prevFrame.Points[j];
+                            Point3D currPoint = (Point3D)currFrame.Points[j];
 
-                            Point3D mag = origPoint - movePoint;
+                            Point3D mag = currPoint - prevPoint;
                             movementsMagnitude[j] += mag.Abs();
                         }
                     }

@@ -53,7 +53,7 @@ namespace Jaldefen.Fennonia.Compression
         {
             TriangleMesh[] result = null;
             int pc = 0;
-            int lines = 0;
+            int keyCount = 0;
             List<Triangle> tris = new List<Triangle>();
             bool interpCoords = false;
             bool interpNormals = false;
@@ -126,7 +126,7 @@ namespace Jaldefen.Fennonia.Compression
                     if (interpNormals)
                     {
                         interpNormals = false;
-                        lines = 0;
+                        keyCount = 0;
                         line = line.Substring(line.IndexOf("[") + 1);
                         while (line != null)
                         {
@@ -135,7 +135,7 @@ namespace Jaldefen.Fennonia.Compression
                                 string[] lineData = line.Split(']')[0].Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                                 foreach (string s in lineData)
                                 {
-                                    lines++;
+                                    keyCount++;
                                 }
                             }
                             if (line.Contains("]")) break;
@@ -175,7 +175,7 @@ namespace Jaldefen.Fennonia.Compression
                     if (interpCoords)
                     {
                         interpCoords = false;
-                        lines = 0;
+                        keyCount = 0;
                         line = line.Substring(line.IndexOf("[") + 1);
                         while (line != null)
                         {
@@ -184,14 +184,14 @@ namespace Jaldefen.Fennonia.Compression
                                 string[] lineData = line.Split(']')[0].Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                                 foreach (string s in lineData)
                                 {
-                                    lines++;
+                                    keyCount++;
                                 }
                             }
                             if (line.Contains("]")) break;
                             line = sr.ReadLine();
                         }
-                        result = new TriangleMesh[lines];
-                        for (int i = 0; i < lines; i++)
+                        result = new TriangleMesh[keyCount];
+                        for (int i = 0; i < keyCount; i++)
                         {
                             TriangleMesh t = new TriangleMesh();
                             t.Points = new UniformDataArray(typeof(Point3D), pc);

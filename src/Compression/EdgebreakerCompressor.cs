@@ -331,11 +331,11 @@ namespace Jaldefen.Fennonia.Compression
 
 			// if triangle is on the border compress from constraint edge,
 			// if we cannot find constraint edge compress from any edge
-			int startTriangle = c;
+			int startCorner = c;
 			while (O[c] == -1)
 			{
 				c = next(c);
-				if (c == startTriangle)
+				if (c == startCorner)
 				{
                     holeStartingComponents.AddLast(numOfComponents);
 					initFirstTriangle(c);
