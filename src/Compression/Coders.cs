@@ -75,7 +75,7 @@ namespace Jaldefen.Fennonia.Compression
     class AnimationComparerKG : Module
     {
         #region Fields
-        private Scalar resultMSE;
+        private Scalar resultKG;
 
         private bool recompute = false;
         public bool ForceRecompute
@@ -105,11 +105,11 @@ namespace Jaldefen.Fennonia.Compression
 
         private double[] GetPartialSums(object index, params object[] parameters)
         {
-            int m_index = (int)index;
+            int frameIndex = (int)index;
             double[] results = new double[2];
 
-            UnstrGrid i1 = ((UnstrGrid)input1[m_index]);
-            UnstrGrid i2 = ((UnstrGrid)input2[m_index]);
+            UnstrGrid i1 = ((UnstrGrid)input1[frameIndex]);
+            UnstrGrid i2 = ((UnstrGrid)input2[frameIndex]);
 
             UniformDataArray i1points = i1.Points;
             UniformDataArray i2points = i2.Points;
@@ -129,9 +129,9 @@ namespace Jaldefen.Fennonia.Compression
                 results[0] += (p1.Y - p2.Y) * (p1.Y - p2.Y);
                 results[0] += (p1.Z - p2.Z) * (p1.Z - p2.Z);
 
-                results[1] += (p1.X - means[m_index, 0]) * (p1.X - means[m_index, 0]);
-                results[1] += (p1.Y - means[m_index, 1]) * (p1.Y - means[m_index, 1]);
-                results[1] += (p1.Z - means[m_index, 2]) * (p1.Z - means[m_index, 2]);
+                results[1] += (p1.X - means[frameIndex, 0]) * (p1.X - means[frameIndex, 0]);
+                results[1] += (p1.Y - means[frameIndex, 1]) * (p1.Y - means[frameIndex, 1]);
+                results[1] += (p1.Z - means[frameIndex, 2]) * (p1.Z - means[frameIndex, 2]);
             }
             return results;
 
@@ -200,17 +200,17 @@ namespace Jaldefen.Fennonia.Compression
                 if (Bsum == 0)
                     Bsum = 1;
 
-                resultMSE = new Scalar(Math.Sqrt(Tsum) / Math.Sqrt(Bsum) * 100);
+                resultKG = new Scalar(Math.Sqrt(Tsum) / Math.Sqrt(Bsum) * 100);
 
-                SetOutput("KGError", resultMSE);
+                SetOutput("KGError", resultKG);
 
-                WriteLog("KG Error", resultMSE.Value);
+                WriteLog("KG Error", resultKG.Value);
 
                 paramsChanged = false;
             }
             else
             {
-                SetOutput("KGError", resultMSE, true);
+                SetOutput("KGError", resultKG, true);
             }
         }
 
@@ -543,17 +543,17 @@ namespace Jaldefen.Fennonia.Compression
                 Array.Sort(temp);
                 if (temp.Length > 1)
                 {
-                    List<HuffmanNode> list1 = new List<HuffmanNode>(temp);
-                    List<HuffmanNode> list2 = new List<HuffmanNode>();
+                    List<HuffmanNode> leaves = new List<HuffmanNode>(temp);
+                    List<HuffmanNode> joined = new List<HuffmanNode>();
 
-                    while (list1.Count + list2.Count > 1)
+                    while (leaves.Count + joined.Count > 1)
                     {
                         List<HuffmanNode> t = new List<HuffmanNode>();
-                        if (list1.Count > 1) t.Add(list1[1]);
-                        if (list1.Count > 0) t.Add(list1[0]);
+                        if (leaves.Count > 1) t.Add(leaves[1]);
+                        if (leaves.Count > 0) t.Add(leaves[0]);
 
-                        if (list2.Count > 1) t.Add(list2[1]);
-                        if (list2.Count > 0) t.Add(list2[0]);
+                        if (joined.Count > 1) t.Add(joined[1]);
+                        if (joined.Count > 0) t.Add(joined[0]);
 
                         HuffmanNode[] temp2 = t.ToArray();
 
@@ -566,38 +566,38 @@ namespace Jaldefen.Fennonia.Compression
 
                         if (n1.isLeaf)
                         {
-                            if (list1[0].value == n1.value)
-                                list1.RemoveAt(0);
+                            if (leaves[0].value == n1.value)
+                                leaves.RemoveAt(0);
                             else
-                                list1.RemoveAt(1);
+                                leaves.RemoveAt(1);
                         }
                         else
                         {
-                            if (list2[0].value == n1.value)
-                                list2.RemoveAt(0);
+                            if (joined[0].value == n1.value)
+                                joined.RemoveAt(0);
                             else
-                                list2.RemoveAt(1);
+                                joined.RemoveAt(1);
                         }
 
                         if (n2.isLeaf)
                         {
-                            if (list1[0].value == n2.value)
-                                list1.RemoveAt(0);
+                            if (leaves[0].value == n2.value)
+                                leaves.RemoveAt(0);
                             else
-                                list1.RemoveAt(1);
+                                leaves.RemoveAt(1);
                         }
                         else
                         {
-                            if (list2[0].value == n2.value)
-                                list2.RemoveAt(0);
+                            if (joined[0].value == n2.value)
+                                joined.RemoveAt(0);
                             else
-                                list2.RemoveAt(1);
+                                joined.RemoveAt(1);
                         }
 
-                        list2.Add(n1.Join(n2));
+                        joined.Add(n1.Join(n2));
                     }
 
-                    roots[index] = list2[0];
+                    roots[index] = joined[0];
                 }
                 else
                     roots[index] = temp[0];

@@ -331,11 +331,11 @@ namespace Jaldefen.Fennonia.Compression
 
 			// if triangle is on the border compress from constraint edge,
 			// if we cannot find constraint edge compress from any edge
-			int startTriangle = c;
+			int startCorner = c;
 			while (O[c] == -1)
 			{
 				c = next(c);
-				if (c == startTriangle)
+				if (c == startCorner)
 				{
                     holeStartingComponents.AddLast(numOfComponents);
 					initFirstTriangle(c);
@@ -344,7 +344,7 @@ namespace Jaldefen.Fennonia.Compression
 					M[V[next(c)]] = next(c) + 1;
 					M[V[prev(c)]] = prev(c) + 1;
 
-					holes.AddLast(-9);
+					holes.AddLast((int)HoleTypes.HANDLE);
 					holes.AddLast(3);
 					
 					return;
@@ -373,12 +373,12 @@ namespace Jaldefen.Fennonia.Compression
 
 					markHole(c);
 
-					int bla = (int)holes.Last.Value;
+					int holeLength = (int)holes.Last.Value;
 					holes.RemoveLast();
 					holes.RemoveLast();
 
-					holes.AddLast(-1);
-					holes.AddLast(bla);
+					holes.AddLast((int)HoleTypes.DG_2Ef);
+					holes.AddLast(holeLength);
 					break;
 				case 2://pinched vertices S-hole group
 					if (bne == 0) c = prev(c);
@@ -386,7 +386,7 @@ namespace Jaldefen.Fennonia.Compression
                     
 					initFirstTriangle(c);
 					markHole(c);
-					bla = (int)holes.Last.Value;
+					holeLength = (int)holes.Last.Value;
 					holes.RemoveLast();
 					holes.RemoveLast();
                     
@@ -394,15 +394,15 @@ namespace Jaldefen.Fennonia.Compression
 					{
 						if (M[V[prev(c)]] == -1)
 						{
-							holes.AddLast(-7);
-							holes.AddLast(bla);
+							holes.AddLast((int)HoleTypes.DG_4PE);
+							holes.AddLast(holeLength);
 
 							markHole(prev(c));
-							bla = (int)holes.Last.Value;
+							holeLength = (int)holes.Last.Value;
 							holes.RemoveLast();
 							holes.RemoveLast();
-							holes.AddLast(-7);
-							holes.AddLast(bla);
+							holes.AddLast((int)HoleTypes.DG_4PE);
+							holes.AddLast(holeLength);
 
 							M[V[c]] = c + 1;
 							M[V[next(c)]] = next(c) + 1;
@@ -411,8 +411,8 @@ namespace Jaldefen.Fennonia.Compression
 						}
 						else
 						{
-							holes.AddLast(-4);
-							holes.AddLast(bla);
+							holes.AddLast((int)HoleTypes.DG_3OE);
+							holes.AddLast(holeLength);
 
 							M[V[c]] = c + 1;
 							M[V[next(c)]] = next(c) + 1;
@@ -428,8 +428,8 @@ namespace Jaldefen.Fennonia.Compression
 						M[V[next(c)]] = next(c) + 1;
 						M[V[prev(c)]] = prev(c) + 1;
 
-						holes.AddLast(-2);
-						holes.AddLast(bla);
+						holes.AddLast((int)HoleTypes.DG_2Ofb);
+						holes.AddLast(holeLength);
 						holeStartingComponents.AddLast(numOfComponents);
 					}
 
@@ -440,11 +440,11 @@ namespace Jaldefen.Fennonia.Compression
 						initFirstTriangle(c);
 						holeStartingComponents.AddLast(numOfComponents);
 						markHole(next(c));
-						bla = (int)holes.Last.Value;
+						holeLength = (int)holes.Last.Value;
 						holes.RemoveLast();
 						holes.RemoveLast();
-						holes.AddLast(-3);
-						holes.AddLast(bla);
+						holes.AddLast((int)HoleTypes.DG_2Ob);
+						holes.AddLast(holeLength);
 
 						M[V[c]] = c + 1;
 						M[V[next(c)]] = next(c) + 1;
@@ -462,11 +462,11 @@ namespace Jaldefen.Fennonia.Compression
 						compress(O[prev(c)]);
 						compress(O[next(c)]);
                         
-						bla = (int)holes.Last.Value;
+						holeLength = (int)holes.Last.Value;
 						holes.RemoveLast();
 						holes.RemoveLast();
-						holes.AddLast(-6);
-						holes.AddLast(bla);
+						holes.AddLast((int)HoleTypes.DG_3W);
+						holes.AddLast(holeLength);
 					}
 					else if (O[next(c)] != -1 || O[prev(c)] != -1)
 					{
@@ -475,22 +475,22 @@ namespace Jaldefen.Fennonia.Compression
 
 						initFirstTriangle(c);
 						markHole(next(c));
-						bla = (int)holes.Last.Value;
+						holeLength = (int)holes.Last.Value;
 						holes.RemoveLast();
 						holes.RemoveLast();
 
 						if (M[V[prev(c)]] == -1)
 						{
 
-							holes.AddLast(-8);
-							holes.AddLast(bla);
+							holes.AddLast((int)HoleTypes.DG_4Ofb);
+							holes.AddLast(holeLength);
 
 							markHole(prev(c));
-							bla = (int)holes.Last.Value;
+							holeLength = (int)holes.Last.Value;
 							holes.RemoveLast();
 							holes.RemoveLast();
-							holes.AddLast(-8);
-							holes.AddLast(bla);
+							holes.AddLast((int)HoleTypes.DG_4Ofb);
+							holes.AddLast(holeLength);
 
 							M[V[c]] = c + 1;
 							M[V[next(c)]] = next(c) + 1;
@@ -504,8 +504,8 @@ namespace Jaldefen.Fennonia.Compression
 							M[V[prev(c)]] = prev(c) + 1;
 
 							compress(O[next(c)]);
-							holes.AddLast(-5);
-							holes.AddLast(bla);
+							holes.AddLast((int)HoleTypes.DG_2W);
+							holes.AddLast(holeLength);
 							holeStartingComponents.AddLast(numOfComponents);
 						}
 					}
